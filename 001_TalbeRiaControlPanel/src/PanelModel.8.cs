@@ -1,0 +1,5 @@
+namespace TalbeRia.ControlPanel;
+
+public sealed partial class PanelModel
+{
+}
