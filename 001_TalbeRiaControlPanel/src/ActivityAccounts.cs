@@ -103,7 +103,7 @@ public static class ActivityAccounts
         // For a plain account the display name and the Windows user name are both the account's
         // Name.
         return new Described(account.Name,
-            account.Admin ? ActivityAccountKind.Admin : ActivityAccountKind.Standard, string.Empty, account.Name);
+            account.Admin ? ActivityAccountKind.Administrator : ActivityAccountKind.Standard, string.Empty, account.Name);
     }
 
     private sealed record Described(string Name, ActivityAccountKind Kind, string ProfileName, string UserName);

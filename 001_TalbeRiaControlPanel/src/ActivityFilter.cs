@@ -1,5 +1,3 @@
-using TalbeRia.ControlPanel.UiText;
-
 namespace TalbeRia.ControlPanel;
 
 /// <summary>Pure matching for the Dashboard activity search: no UI types, no clock reads.</summary>
@@ -46,7 +44,7 @@ public sealed class ActivityFilter
             .Select(static key => (key, index: Array.IndexOf(ShieldOrder, key)))
             .OrderBy(static item => item.index < 0 ? int.MaxValue : item.index)
             .ThenBy(static item => item.key, StringComparer.Ordinal)
-            .Select(static item => new ActivityFilterItem(item.key, DashboardView.ShieldTag(item.key).Label, "")).ToArray();
+            .Select(static item => new ActivityFilterItem(item.key, DashboardView.ShieldTag(item.key).Tag, "")).ToArray();
         var accountIndex = Accounts.Select(static (item, index) => (item.Key, index))
             .ToDictionary(static pair => pair.Key, static pair => pair.index, StringComparer.Ordinal);
         var shieldIndex = Shields.Select(static (item, index) => (item.Key, index))
@@ -172,7 +170,7 @@ public sealed class ActivityFilter
         }
         // Every day except the first is ruled off from the one above it.
         return new Items<FeedDayView>(days.Select(static (day, index) =>
-            new FeedDayView(day.Day, new Items<FeedRowView>(day.Rows), Ruled: index > 0)));
+            new FeedDayView(day.Day, new Items<FeedRowView>(day.Rows), RuleAbove: index > 0)));
     }
 
     private static bool HasEvery(string text, string[] words)

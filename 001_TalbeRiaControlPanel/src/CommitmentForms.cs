@@ -1,5 +1,3 @@
-using TalbeRia.ControlPanel.UiText;
-
 namespace TalbeRia.ControlPanel;
 
 /// <summary>

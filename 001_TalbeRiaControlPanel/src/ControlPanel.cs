@@ -76,6 +76,9 @@ namespace TalbeRia.ControlPanel
 
         public IReadOnlyList<DiffPart> Parts { get; }
 
+        /// <summary>No parts: nothing to show.</summary>
+        public static YouthDiff Empty { get; } = new([]);
+
         public bool Changed => Parts.Any(part => part.Kind != DiffKind.Same);
 
         /// <summary>A key that is the same for the same change.</summary>

@@ -643,7 +643,7 @@ public static partial class CustomerCopy
         ulong minutes = Math.Max(1, (session.RemainingMs + 59_999) / 60_000);
         string unit = minutes == 1 ? "minute" : "minutes";
         string left = string.Create(CultureInfo.InvariantCulture, $"{minutes} more {unit}");
-        return session.Scope == UnlockScope.Full
+        return session.Scope == SessionScope.General
             ? "Unlocked for " + left + "."
             : "Youth settings unlocked for " + left + ".";
     }

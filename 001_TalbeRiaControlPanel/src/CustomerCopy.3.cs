@@ -9,7 +9,7 @@ namespace TalbeRia.ControlPanel;
 public static partial class CustomerCopy
 {
     public static string ReportPreviewBlocked(RevealBlocked why) =>
-        why == RevealBlocked.PartnerOnly ? ReportPreviewBlockedTier2 : ReportPreviewBlockedDelay;
+        why == RevealBlocked.Tier2 ? ReportPreviewBlockedTier2 : ReportPreviewBlockedDelay;
 
     public static string CmModeSwitchBody(PartnerMode to) =>
         to == PartnerMode.Informed

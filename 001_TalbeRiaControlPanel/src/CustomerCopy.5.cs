@@ -1,5 +1,4 @@
 using System.Globalization;
-using TalbeRia.ControlPanel.Catalog;
 
 namespace TalbeRia.ControlPanel;
 

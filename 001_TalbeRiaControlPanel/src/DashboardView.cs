@@ -667,12 +667,12 @@ public sealed partial record DashboardView : PageView
             var until = FrozenUntil(status, clock);
             return new(
                 "Frozen",
-                until is { } end ? CustomerCopy.DashBadgeFrozenTip(clock.When(end)) : "Refused while settings are frozen.",
-                Hard: true);
+                until is { } end ? CustomerCopy.ShieldsBadgeFrozenTip(clock.When(end)) : "Refused while settings are frozen.",
+                Frozen: true);
         }
         return status.GeneralSessionOpen
                    ? null
-                   : new(direction, CustomerCopy.DashBadgeTip(Need(status)), Hard: false);
+                   : new(direction, CustomerCopy.ShieldsBadgeTip(Need(status)), Frozen: false);
     }
 
     /// <summary>What unlocks the general lock, written into the badges' tips.</summary>
@@ -686,12 +686,12 @@ public sealed partial record DashboardView : PageView
         {
             return string.IsNullOrEmpty(status.PartnerName)
                        ? "a code from your accountability partner"
-                       : CustomerCopy.DashNeedPartner(status.PartnerName);
+                       : CustomerCopy.ShieldsNeedPartner(status.PartnerName);
         }
         // Same whole-minute rounding as the tier line. Under a minute of delay, the badge asks for
         // the master password instead of a wait.
         var minutes = status.DelayMs / 60000ul;
-        return minutes > 0ul ? CustomerCopy.DashNeedDelay(minutes) : "your master password";
+        return minutes > 0ul ? CustomerCopy.ShieldsNeedDelay(minutes) : "your master password";
     }
 
     /// <summary>A hard freeze is held, Ulysses or an Always-Strict schedule.</summary>
@@ -841,7 +841,7 @@ public sealed partial record DashboardView : PageView
                 NowKind.Youth, "dash-now-youth-" + profile.Id, Glyph.People,
                 CustomerCopy.DashNowYouthTitle(YouthView.NameOf(profile, null)),
                 CustomerCopy.DashNowYouthDetail(CustomerCopy.DashJoinAnd(YouthView.AccountParts(profile.Accounts, status))),
-                Status: "Armed"));
+                Tag: "Armed"));
         }
         // Only a general session is listed here. Sessions of any other scope add no row.
         if (status.Session is { Scope: SessionScope.General } session)
@@ -872,7 +872,7 @@ public sealed partial record DashboardView : PageView
                     rows.Add(new(
                         NowKind.Ready, "dash-now-ready", Glyph.Unlock,
                         "Unlock ready", "The wait is over. Activate to open protected settings.",
-                        Activate: true, ActivateEnabled: wait.CanActivate));
+                        HasButton: true, ButtonEnabled: wait.CanActivate));
                     break;
                 case WaitPhase.Lapsed:
                     rows.Add(new(

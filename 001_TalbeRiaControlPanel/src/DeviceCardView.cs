@@ -28,4 +28,29 @@ public sealed record DeviceCardView
     public bool ShowUninstall { get; init; }
 
     public CommitmentBadgeView UninstallBadge { get; init; }
+
+    /// <summary>
+    /// The card for a status, or the plain card when the service is not reachable. Quit and reset
+    /// wear the page's lock badge; uninstall is offered from Tier 1 up, where it needs an unlock.
+    /// </summary>
+    public static DeviceCardView From(ServiceStatus? status)
+    {
+        if (status is null) return new() { ResetDetail = string.Empty, QuitDetail = string.Empty };
+        var state = CommitmentView.LockOf(status);
+        var badge = CommitmentView.Badge(state, "To change", CustomerCopy.CmNeed(status));
+        var sealedLeft = status.UlyssesRemainingMs ?? 0;
+        return new()
+        {
+            Frozen = state == CommitmentLock.Frozen,
+            Tier = status.Tier,
+            ChangeOpen = CommitmentView.ChangeOpenAt(status),
+            Sealed = sealedLeft > 0,
+            SealedLeftMs = sealedLeft,
+            Badge = badge,
+            ResetDetail = badge is null ? string.Empty : CustomerCopy.CmBadgeTip(CustomerCopy.CmNeed(status)),
+            QuitDetail = badge is null ? string.Empty : CustomerCopy.CmBadgeTip(CustomerCopy.CmNeed(status)),
+            ShowUninstall = status.Tier >= 1,
+            UninstallBadge = badge,
+        };
+    }
 }

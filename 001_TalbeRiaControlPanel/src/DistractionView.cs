@@ -309,8 +309,8 @@ public sealed record DistractionView
         // Every scope in CategoryList must also appear in SchedulesView.ScopeNames, because First
         // throws InvalidOperationException when nothing matches.
         var kind = SchedulesView.ScopeNames.First(item => item.Scope == category.Scope);
-        return new DistractionTile(category.Scope, category.Name, kind.Label, category.Sample, on, heldBy,
-            ShieldsCategoryName(kind.Label), category.Sample);
+        return new DistractionTile(category.Scope, category.Name, kind.Name, category.Sample, on, heldBy,
+            ShieldsCategoryName(kind.Name), category.Sample);
     }
 
     // The matching schedule whose window is running now, otherwise the first matching one.

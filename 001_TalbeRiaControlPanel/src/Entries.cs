@@ -1,5 +1,4 @@
 using System.Windows;
-using TalbeRia.ControlPanel.UiText;
 
 namespace TalbeRia.ControlPanel;
 

@@ -154,8 +154,13 @@ public enum Reason
     SettingsFileInvalid,
     SignedInElsewhere,
     TermsNeeded,
+    CodeInvalid,
+    SignInCodeWrong,
     BadSetting,
     OutOfRange,
+    SupportCodeNotReady,
+    ParentVerifyFailed,
+    UnlockCodeNotSent,
     /// <summary>
     /// Unknown is the last member, not the zero value, so an unset Reason never holds it.
     /// </summary>
@@ -304,10 +309,12 @@ public enum ScopeId
     SocialMedia,
 }
 
+/// <summary>System is the panel's word for a session the service opened for itself; it has no wire word.</summary>
 public enum SessionScope
 {
     General,
     YouthOnly,
+    System,
 }
 
 public enum SettingSection
@@ -341,17 +348,6 @@ public enum ShieldsLock
     Hidden,
     Locked,
     Frozen,
-}
-
-public enum SignInCard
-{
-    SignIn,
-    CheckEmail,
-    PlanFull,
-    Choice,
-    SignedIn,
-    Loading,
-    Account,
 }
 
 public enum SignInEntry
@@ -615,6 +611,7 @@ public enum YouthLock
 {
     Hidden,
     Locked,
+    Unknown,
 }
 
 public enum YouthOutcomeKind

@@ -316,8 +316,8 @@ public sealed class FakeServiceClient : IServiceClient
             "Microsoft Edge (msedge.exe)", "primary",
             "shields-sample", "2.0.0-beta.30",
             ImageAvailable: !localGuard && !id.Contains("noimage", StringComparison.Ordinal),
-            RetentionSeconds: 300,
-            ReportAvailable: id.Contains("problem", StringComparison.Ordinal),
+            ImageSecondsLeft: 300,
+            Problem: id.Contains("problem", StringComparison.Ordinal),
             Youth: youth);
     }
 
@@ -731,7 +731,7 @@ public sealed class FakeServiceClient : IServiceClient
                 break;
             case Intent.SetPartnerAlerts alerts:
             {
-                // The first switch-on forces details on and state Pending. When alerts are already
+                // The first switch-on forces details on and state Waiting. When alerts are already
                 // on, the state is kept and the requested details are taken.
                 var was = Status.PartnerAlerts;
                 Status = Status with
@@ -740,7 +740,7 @@ public sealed class FakeServiceClient : IServiceClient
                         ? new PartnerAlerts(
                             true,
                             was is { On: true } ? alerts.Details : true,
-                            was is { On: true } ? was.State : AlertsState.Pending)
+                            was is { On: true } ? was.State : AlertsState.Waiting)
                         : null,
                 };
                 break;
@@ -794,7 +794,7 @@ public sealed class FakeServiceClient : IServiceClient
         if (Status.DistractionWay is not { } way) return;
         var main = Status.Shields.Distraction;
         var mode = main ? DistractionMode.Main
-            : Status.Scopes.IsUnset ? DistractionMode.Off : DistractionMode.Selected;
+            : Status.Scopes.IsUnset ? DistractionMode.None : DistractionMode.Categories;
         Status = Status with { DistractionWay = way with { Mode = mode, Main = main } };
     }
 
@@ -1121,7 +1121,7 @@ public sealed class FakeServiceClient : IServiceClient
         if (!wasOn) return null;
         if (Status.Tier < 1 || Status.GeneralSessionOpen) return null;
         return new IntentReply.NeedsUnlock(
-            Status.Tier >= 2 ? Purpose.PartnerTierChange : Purpose.Weaken);
+            Status.Tier >= 2 ? Purpose.PartnerCode : Purpose.Weaken);
     }
 
     private IntentReply? SilenceRefusal(Intent.SetSilenceAlert silence)
@@ -1333,13 +1333,13 @@ public sealed class FakeServiceClient : IServiceClient
                 if (ask.BeforeMs is null && ask.KnownRevision == everything)
                     return new ProtocolBody.ActivityUnchanged(everything);
                 // Paging is strict: a row exactly at BeforeMs belongs to the earlier page. Rows
-                // come newest first, and HasMore is set only when the page size cut rows off.
+                // come newest first, and More is set only when the page size cut rows off.
                 var matching = ActivityRows.Where(
                     row => ask.BeforeMs is not { } before || row.AtMs < before)
                     .OrderByDescending(row => row.AtMs).ToList();
                 var page = ActivityPageSize is { } size ? matching.Take(size).ToList() : matching;
                 return new ProtocolBody.Activity(page, ActivityClearedThroughMs, everything,
-                    HasMore: page.Count < matching.Count);
+                    More: page.Count < matching.Count);
             }
             case ProtocolBody.GetFeedbackHold held:
                 // Only the hold whose id matches is returned.
@@ -1491,7 +1491,7 @@ public sealed class FakeServiceClient : IServiceClient
         else if (way.Main && scopes.IsUnset && !Status.Scopes.IsUnset)
             remembered = Status.Scopes; // switching ways moves the choice, never destroys it
         var mode = way.Main ? DistractionMode.Main
-            : scopes.IsUnset ? DistractionMode.Off : DistractionMode.Selected;
+            : scopes.IsUnset ? DistractionMode.None : DistractionMode.Categories;
         Status = Status with
         {
             Shields = Status.Shields.With(ShieldId.Distraction, way.Main),
@@ -1627,7 +1627,7 @@ public sealed class FakeServiceClient : IServiceClient
         // only reported on blurred replies.
         return new ProtocolBody.ReportPreview(ask.HoldId, Convert.ToBase64String(image),
             300, 169, !ask.Clear,
-            RevealAvailable: PreviewCanReveal && PreviewRevealBlocked is null,
+            CanReveal: PreviewCanReveal && PreviewRevealBlocked is null,
             RevealBlocked: !ask.Clear ? PreviewRevealBlocked : null);
     }
     private int _previewFailures;

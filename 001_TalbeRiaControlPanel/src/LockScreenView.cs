@@ -72,7 +72,7 @@ public sealed record LockScreenView
         // the new password there and then.
         if (status.PasswordResetPending && !status.PasswordSet) return true;
         // Below Practice there is no blocker, even when a password is set.
-        return status is { Tier: >= CommitmentTier.Practice, PasswordSet: true };
+        return status is { Tier: >= 1, PasswordSet: true };
     }
 
     public static LockScreenView From(PanelSnapshot snapshot)
@@ -141,7 +141,7 @@ public sealed record LockScreenView
         // known end, the text names no time.
         if (status.SettingsFreeze || status.Lock == LockState.SettingsFreeze)
         {
-            var ends = ScheduleGuards.Freeze(status, now).Until;
+            var ends = ScheduleGuards.Freeze(status, now).Ends;
             return ends is { } until
                 ? CustomerCopy.UnlockLockExtraFrozen(ScheduleTime.When(until, now, pc))
                 : "Your protection is locked, so changes that lower it stay refused after you open it. Your commitment settings can still be changed.";

@@ -32,7 +32,7 @@ public sealed record LockedRowView
     /// <summary>The saved row itself, so Edit and Turn on can work without another read.</summary>
     public ScheduleDraft Row { get; init; } = new(
         string.Empty, string.Empty, true, [], string.Empty, 0, 0, "UTC", 0, false, true,
-        ScopeFlags.Off, PlatformFlags.Off, false);
+        ScopeFlags.AllOff, PlatformFlags.None, false);
 }
 
 /// <summary>The last shape Settings used for this flow, kept only while Settings is running.</summary>
@@ -154,14 +154,14 @@ public static class LockedHoursRules
         return new ScheduleDraft(
             id,
             name,
-            Enabled: true,
+            Weekly: true,
             Days: Enumerable.Range(0, 7).Where(index => form.Days[index]).ToList(),
             Date: string.Empty,
             (ushort)form.StartMinute,
             (ushort)form.EndMinute,
             pc.Id,
             (int)pc.GetUtcOffset(now).TotalMinutes,
-            EveryDay: false,
+            ForceDistraction: false,
             Strict: true,
             ScopeFlags.All,
             PlatformFlags.All,

@@ -286,7 +286,7 @@ public sealed record WaitingCardView
         ArgumentNullException.ThrowIfNull(clock);
         // No timing means the request was never sent; otherwise it is Ready once the clock reaches
         // it and Running before that.
-        WebWaitState wait = request.Wait is not { } timing ? WebWaitState.NotSent :
+        WebWaitState wait = request.Wait is not { } timing ? WebWaitState.None :
             timing.IsReady(clock.Now) ? WebWaitState.Ready : WebWaitState.Running;
         return new()
         {
@@ -298,7 +298,7 @@ public sealed record WaitingCardView
                     : CustomerCopy.DashWebRequestReadyBody(clock.When(moment.ReadyUntil))
                 : CustomerCopy.DashWebRequestBody(LooseningNames.Day(request.CreatedAt, clock.Zone, clock.Culture)),
             List = LooseningNames.List(request.Loosenings),
-            ApplyBadge = wait == WebWaitState.NotSent || badge is { Frozen: true } ? badge : null,
+            ApplyBadge = wait == WebWaitState.None || badge is { Frozen: true } ? badge : null,
             Wait = wait,
             Note = NoteFor(request),
         };

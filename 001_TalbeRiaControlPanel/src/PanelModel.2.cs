@@ -2,8 +2,6 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Security;
 using System.Security.Principal;
-using TalbeRia.Protocol;
-using Reason = TalbeRia.Protocol.Reason;
 
 namespace TalbeRia.ControlPanel;
 
@@ -249,7 +247,7 @@ public sealed partial class PanelModel
         Zone = Zone,
         ShellNotice = _shellNotice is { } notice && _clock() < _shellNoticeKeepsUntil ? notice.Text : "",
         ShellNoticeSeverity = _shellNotice?.Severity ?? NoticeSeverity.None,
-        ShellNoticeInWaitBar = _shellNotice is { Action: true } action && _clock() < _shellNoticeKeepsUntil,
+        ShellNoticeInWaitBar = _shellNotice is { Kept: true } && _clock() < _shellNoticeKeepsUntil,
         SetupJustFinished = _setupJustFinished,
         FirstRunDismissed = [.. _firstRunDismissed], FirstRunVisited = [.. _firstRunVisited],
         WizardDraft = _draft with { WasFirstRun = _wizardFirstRun }, WizardStep = _wizardStep,
@@ -372,6 +370,21 @@ public sealed partial class PanelModel
             return CommitmentResult.Nothing;
         // The chosen end goes on as Unix milliseconds.
         return await ArmUlyssesAsync(end.ToUnixTimeMilliseconds(), cancellationToken);
+    }
+
+    /// <summary>Seals or extends the Ulysses Contract to the given end; reported as the master
+    /// password save is.</summary>
+    public async Task<CommitmentResult> ArmUlyssesAsync(long endUnixMs, CancellationToken cancellationToken)
+    {
+        await _session.ExchangeAsync(new ProtocolBody.ArmUlysses(endUnixMs), cancellationToken);
+        var refusal = _session.Refusal;
+        _commitmentNotice = !_session.PipeUp
+            ? Outcome("The Ulysses Contract did not change.", new SaveResult(SaveResultKind.Down))
+            : refusal is { } reason
+                ? "The Ulysses Contract did not change. " + CustomerCopy.ReasonText(reason, Reported)
+                : "Your Ulysses Contract is sealed.";
+        Publish();
+        return new CommitmentResult(_session.PipeUp && refusal is null, refusal, false);
     }
 
     /// <summary>

@@ -225,7 +225,7 @@ public sealed partial class PanelModel
     /// <summary>The words of an excluded-app refusal, or null for any
     /// other refusal.</summary>
     public string? ExcludedRefusalText() =>
-        _session.Refusal is Reason.OcrPolicyNeedsRedactAllClosed or Reason.WallExcludedAppLimit or >= Reason.SupportUnavailable and <= Reason.ClickPassFinishedUnexpectedly
+        _session.Refusal is >= Reason.ExcludedBrowser and <= Reason.ExcludedNotFound
             ? CustomerCopy.ReasonText(_session.Refusal!.Value, _session.Status)
             : null;
 
@@ -587,7 +587,7 @@ public sealed partial class PanelModel
             default:
                 // A Frozen refusal with a known status becomes a guard refusal, so it shows the
                 // same way a guard would show it.
-                if (_session.Refusal == Reason.Frozen && _session.Status is { } status)
+                if (_session.Refusal == Reason.SettingsFreeze && _session.Status is { } status)
                 {
                     return new ScheduleOutcome { Kind = ScheduleOutcomeKind.Refused, Refusal = ScheduleGuards.Frozen(status, name, Zone, _clock()) };
                 }
@@ -650,7 +650,7 @@ public sealed partial class PanelModel
 
     private static bool OpensPanel(UnlockResult result) =>
         result.Kind == UnlockResultKind.Opened
-        || result.Kind == UnlockResultKind.Failed && result.Reason is Reason.Frozen or Reason.SessionAlreadyOpen or Reason.SessionNotNeeded;
+        || result.Kind == UnlockResultKind.Failed && result.Reason is Reason.SettingsFreeze or Reason.SessionInUse or Reason.SessionNotRequired;
 
     private string LockErrorFor(UnlockResult result)
     {

@@ -103,7 +103,7 @@ public sealed partial class PanelModel
         if (double.IsNaN(seconds) || seconds < 0 || seconds > 60)
         {
             _grace.Cancel();
-            Publish(phrases: false);
+            Publish(recompute: false);
             return new SaveResult(SaveResultKind.Unchanged);
         }
         // Rounds half away from zero before the unsigned cast: 2.5 becomes 3 and then 3000 ms, 0.4
@@ -113,7 +113,7 @@ public sealed partial class PanelModel
         // The draft is dropped whatever the save's outcome, so the box then shows the kept value,
         // not the typed one.
         _grace.Cancel();
-        Publish(phrases: true);
+        Publish(recompute: true);
         return result;
     }
 
@@ -136,7 +136,7 @@ public sealed partial class PanelModel
         // Publishes only when the draft reports a change.
         if (LineOf(shield).Edit(percent))
         {
-            Publish(phrases: false);
+            Publish(recompute: false);
         }
     }
 
@@ -155,7 +155,7 @@ public sealed partial class PanelModel
         {
             line.Cancel();
         }
-        Publish(phrases: true);
+        Publish(recompute: true);
         return CustomerCopy.Outcome("Sensitivity did not change.", result, _session.Refusal, Reported);
     }
 
@@ -176,7 +176,7 @@ public sealed partial class PanelModel
         // The draft moves to the recommended value before the save, so the slider shows it while
         // the request runs. It is cancelled below if the save does not apply.
         line.Edit(Sensitivity.Recommended(shield, recommended));
-        Publish(phrases: false);
+        Publish(recompute: false);
         var result = await TrackShieldsAsync(() => _session.SaveAsync(new Intent.SetFollowRecommended(shield, true), SettingSection.Shields, SaveDisposition.RetryAfterUnlock, cancellationToken));
         if (result.Kind is SaveResultKind.Applied or SaveResultKind.Retried)
         {
@@ -186,7 +186,7 @@ public sealed partial class PanelModel
         {
             line.Cancel();
         }
-        Publish(phrases: true);
+        Publish(recompute: true);
         return CustomerCopy.Outcome("Sensitivity did not change.", result, _session.Refusal, Reported);
     }
 
@@ -208,7 +208,7 @@ public sealed partial class PanelModel
     {
         if (_grace.Edit(seconds))
         {
-            Publish(phrases: false);
+            Publish(recompute: false);
         }
     }
 
@@ -249,7 +249,7 @@ public sealed partial class PanelModel
         }
         // A decline, or any result other than Confirmed, publishes and returns false. The caller
         // then returns Abandoned without sending.
-        Publish(phrases: true);
+        Publish(recompute: true);
         return false;
     }
 
@@ -267,7 +267,7 @@ public sealed partial class PanelModel
     {
         // Every shield write uses RetryAfterUnlock, so a locked service prompts once and resends.
         var result = await TrackShieldsAsync(() => _session.SaveAsync(intent, SettingSection.Shields, SaveDisposition.RetryAfterUnlock, cancellationToken));
-        Publish(phrases: true);
+        Publish(recompute: true);
         return result;
     }
 
@@ -325,7 +325,7 @@ public sealed partial class PanelModel
         _panelOpen = false;
         _lockError = string.Empty;
         _trackedStatus = null;
-        Publish(phrases: true);
+        Publish(recompute: true);
     }
 
     public static PanelModel ForShots(IServiceClient client, IUnlockPrompt prompt, ShotsFeed feed, string buildVersion = "", Func<bool>? ocrEngineProbe = null)
@@ -405,7 +405,7 @@ public sealed partial class PanelModel
         {
             _signIn = _signIn with { Sending = false, Error = SignInErrorOf(reply) };
         }
-        Publish(phrases: true);
+        Publish(recompute: true);
     }
 
     /// <summary>
@@ -432,7 +432,7 @@ public sealed partial class PanelModel
         // re-pasting the same code does not resend it.
         if (ProtocolCodec.IsSignInCode(field) && field != _signIn.Submitted)
         {
-            await SubmitSignInCodeAsync(cancellationToken).ConfigureAwait(true);
+            await SubmitAsync(cancellationToken).ConfigureAwait(true);
         }
     }
 
@@ -461,7 +461,7 @@ public sealed partial class PanelModel
         {
             _signIn = _signIn with { Sending = false, Error = SignInErrorOf(reply) };
         }
-        Publish(phrases: true);
+        Publish(recompute: true);
     }
 
     private Task<ProtocolBody> SendSignInBodyAsync(ProtocolBody body, CancellationToken cancellationToken)
@@ -542,7 +542,7 @@ public sealed partial class PanelModel
             Error = string.Empty,
             Choice = RestoreChoiceState.Idle,
         };
-        Publish(phrases: true);
+        Publish(recompute: true);
     }
 
     // ---- The half-finished sign-in: a keep or a start fresh ----------------------
@@ -571,7 +571,7 @@ public sealed partial class PanelModel
             SetSignIn(_signIn with { Choice = choice with { Stage = RestoreChoiceStage.Confirm, Ack = false, Error = RestoreChoiceError.None } });
             return Task.CompletedTask;
         }
-        return ResolveSignInAsync(resolved, cancellationToken);
+        return MoveAsync(resolved, cancellationToken);
     }
 
     /// <summary>The start-fresh confirmation's acknowledgement tick.</summary>
@@ -601,14 +601,14 @@ public sealed partial class PanelModel
         {
             return Task.CompletedTask;
         }
-        return ResolveSignInAsync(SignInResolution.StartFresh, cancellationToken);
+        return MoveAsync(SignInResolution.StartFresh, cancellationToken);
     }
 
     /// <summary>The panel's reload button: a fresh read, shown as it settles.</summary>
     public async Task ReloadAccountAsync(CancellationToken cancellationToken)
     {
         await LoadAccountAsync(cancellationToken).ConfigureAwait(true);
-        Publish(phrases: true);
+        Publish(recompute: true);
     }
 
     /// <summary>Starts renaming this computer: the card fills with its current name.</summary>
@@ -663,7 +663,7 @@ public sealed partial class PanelModel
             _signIn = _signIn with { Renaming = false, RenameText = string.Empty };
         }
         await LoadAccountAsync(cancellationToken).ConfigureAwait(true);
-        Publish(phrases: true);
+        Publish(recompute: true);
     }
 
     /// <summary>
@@ -685,7 +685,7 @@ public sealed partial class PanelModel
         {
             await LoadAccountAsync(cancellationToken).ConfigureAwait(true);
         }
-        Publish(phrases: true);
+        Publish(recompute: true);
     }
 
     /// <summary>
@@ -704,7 +704,7 @@ public sealed partial class PanelModel
             // signed out.
             _signIn = SignInDraft.Idle with { Email = _signIn.Email, Load = AccountLoad.SignedOut };
         }
-        Publish(phrases: true);
+        Publish(recompute: true);
     }
 
     /// <summary>The bar's own door to a code: only while there is a paired account to mint it from.</summary>
@@ -712,14 +712,14 @@ public sealed partial class PanelModel
     {
         if (Views.SignIn.Account.AddDeviceEnabled)
         {
-            await MakePairingCodeAsync(cancellationToken).ConfigureAwait(true);
+            await AddDeviceAsync(cancellationToken).ConfigureAwait(true);
         }
     }
 
     /// <summary>MAKE NEW CODE: replaces the minted code in place while one is showing.</summary>
     public Task MakeNewPairingCodeAsync(CancellationToken cancellationToken)
         => _signIn.AddDevice is { Making: false }
-            ? MakePairingCodeAsync(cancellationToken)
+            ? AddDeviceAsync(cancellationToken)
             : Task.CompletedTask;
 
     /// <summary>The minted code's LEAVE: back to the plain list, the code dropped.</summary>
@@ -754,7 +754,7 @@ public sealed partial class PanelModel
         // Any reply other than a settings file becomes the customer's reason sentence, and null is
         // returned.
         _settingsFile = _settingsFile with { Busy = false, Error = copy is null ? CustomerCopy.ReasonText(ReasonOf(reply)) : string.Empty };
-        Publish(phrases: true);
+        Publish(recompute: true);
         return copy;
     }
 
@@ -786,7 +786,7 @@ public sealed partial class PanelModel
         // The outcome is read from the session's last reply, not from the exchange's return value.
         var reply = _session.LastReply;
         _settingsFile = _settingsFile with { Busy = false };
-        Publish(phrases: true);
+        Publish(recompute: true);
         if (reply is ProtocolBody.IntentResult { Result: IntentOutcome.Applied } result)
         {
             return new SettingsImportResult.Imported(result.Imported ?? 0, result.Skipped ?? Array.Empty<SkippedSetting>());

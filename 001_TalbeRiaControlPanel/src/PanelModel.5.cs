@@ -124,14 +124,14 @@ public sealed partial class PanelModel
         }
 
         await _session.CheckForUpdatesAsync(cancellationToken);
-        Publish(refresh: true);
+        Publish(recompute: true);
         // Poll until the service leaves the Checking phase or the deadline passes, whichever comes
         // first.
         while (StillChecking() && _clock() - started < UpdateCheckDeadline)
         {
             await Delay(UpdateCheckPoll, cancellationToken);
             await _session.RefreshAsync(cancellationToken);
-            Publish(refresh: true);
+            Publish(recompute: true);
         }
 
         if (StillChecking())
@@ -144,7 +144,7 @@ public sealed partial class PanelModel
                 _checkingSince = _checkingSince is { } since && since < started ? since : started;
             }
 
-            Publish(refresh: true);
+            Publish(recompute: true);
         }
     }
 
@@ -233,7 +233,7 @@ public sealed partial class PanelModel
                 break;
         }
 
-        Publish(refresh: true);
+        Publish(recompute: true);
     }
 
     private void TrackUpdateCheck(ServiceStatus? status)
@@ -425,7 +425,7 @@ public sealed partial class PanelModel
 
         // A changed answer shifts the Saving row's place in the dashboard, so it is re-read by full
         // replacement like every other status change.
-        Publish(refresh: true);
+        Publish(recompute: true);
         return result;
     }
 
@@ -689,7 +689,7 @@ public sealed partial class PanelModel
     {
         // The categories row is shown while a delayed change is pending or categories are the
         // chosen way.
-        var shown = _draft.Pending != DelayedChange.None || _draft.Way.Mode == DistractionMode.Categories;
+        var shown = _draft.Pending != DistractionPending.None || _draft.Way.Mode == DistractionMode.Categories;
         if (shown == _draft.CategoriesShown)
         {
             return;
@@ -869,7 +869,7 @@ public sealed partial class PanelModel
         _wizardPasswordAgain = string.Empty;
         // Set only on a successful apply.
         _setupJustFinished = true;
-        Publish(refresh: true);
+        Publish(recompute: true);
     }
 
     /// <summary>
@@ -899,9 +899,9 @@ public sealed partial class PanelModel
     public async Task SetPasswordAsync(string password, CancellationToken cancellationToken)
     {
         // The reply is discarded; the refresh that follows shows whether the password took.
-        _ = await _session.ExchangeAsync(new ProtocolBody.SetPassword(password), cancellationToken)
+        await _session.ExchangeAsync(new ProtocolBody.SetPassword(password), cancellationToken)
             .ConfigureAwait(true);
-        Publish(refresh: true);
+        Publish(recompute: true);
     }
 
     private bool HowInvalid(int tier)

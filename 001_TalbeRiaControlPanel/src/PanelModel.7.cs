@@ -1,7 +1,4 @@
 using System.Text.Json;
-using TalbeRia.ControlPanel.Build;
-using TalbeRia.ControlPanel.Build.I18n;
-using TalbeRia.ControlPanel.Protocol;
 
 namespace TalbeRia.ControlPanel;
 
@@ -62,7 +59,7 @@ public sealed partial class PanelModel
                 : _signIn.Choice with
                 {
                     Stage = RestoreChoiceStage.Summary,
-                    Error = _session.Refusal is not null ? RestoreChoiceError.NothingChanged : RestoreChoiceError.BuiltInUnavailable,
+                    Error = _session.Refusal is not null ? RestoreChoiceError.Refused : RestoreChoiceError.NotMoved,
                     Refusal = _session.Refusal,
                 },
         };
@@ -205,7 +202,7 @@ public sealed partial class PanelModel
             _signIn = _signIn with { Words = [], EmailMasked = "", SentAt = null, Seen = false, Code = "", Submitted = "" };
         }
         // The clipboard copy is kept only while a code or partner is awaited.
-        if (status is not { State: SignInState.WaitingForCode or SignInState.WaitingForPartner } && _signIn.Clipboard.Length > 0)
+        if (status is not { State: SignInState.Waiting } && _signIn.Clipboard.Length > 0)
         {
             _signIn = _signIn with { Clipboard = "" };
         }

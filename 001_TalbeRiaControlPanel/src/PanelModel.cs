@@ -179,7 +179,7 @@ public sealed partial class PanelModel
         SaveResult result = await TrackShieldsAsync(
             () => _session.SaveAsync(new Intent.SetAbout(items), SettingSection.Shields,
                 SaveDisposition.RetryAfterUnlock, cancellationToken));
-        Publish(mutating: true);
+        Publish(recompute: true);
         // Only Applied and Retried count as done, and only a preset save has a message. All
         // waiting kinds collapse into Waiting with no text. Any other kind is a refusal, and two
         // refusal reasons get their own wording.
@@ -213,7 +213,7 @@ public sealed partial class PanelModel
         if (Reported is { } current && current.Tier == tier && (tier < 2 || current.PartnerMode == mode))
         {
             _commitmentNotice = string.Empty;
-            Publish(mutating: true);
+            Publish(recompute: true);
             return CommitmentResult.Nothing;
         }
         // At Tier 2 and above, an unset mode while already at Tier 2 or higher skips the partner
@@ -225,7 +225,7 @@ public sealed partial class PanelModel
         if (tier >= 2 && !alreadyPartnered && Reported is { PartnerSaved: false, PartnerPending: null })
         {
             _commitmentNotice = "Tier 2 needs an accountability partner email, and none is saved on this PC yet.";
-            Publish(mutating: true);
+            Publish(recompute: true);
             return CommitmentResult.Nothing;
         }
         // A password is required only when raising. For example, a PC at Tier 2 with no password
@@ -233,7 +233,7 @@ public sealed partial class PanelModel
         if (tier >= 1 && Reported is { PasswordSet: false } unguarded && unguarded.Tier < tier)
         {
             _commitmentNotice = "Tier 1 and Tier 2 need a master password. Save one under Master password below, then choose the tier.";
-            Publish(mutating: true);
+            Publish(recompute: true);
             return CommitmentResult.Nothing;
         }
         // The partner mode means nothing below Tier 2 and is sent unset there.
@@ -242,7 +242,7 @@ public sealed partial class PanelModel
             SettingSection.Preferences, SaveDisposition.ApplyWhenConfirmed, cancellationToken);
         NoteOutcome("The tier did not change.", result);
         NoteCancelledWait(result);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return Of(result);
     }
 
@@ -292,11 +292,11 @@ public sealed partial class PanelModel
             string message = Reported is { PartnerPending: { } invited } && Reported.Tier < tier
                 ? CustomerCopy.CmTierQueued(invited.Name, Math.Clamp(Reported.Tier, 0, 2))
                 : CustomerCopy.CmTierDone(
-                    tier, tier == 2 ? Reported?.PartnerName : null, about: null, ended: false);
+                    tier, tier == 2 ? Reported?.PartnerName : null, oldPartner: null, sessionEnded: false);
             _commitmentNotice = message;
             // This is set after the text, because assigning the notice clears it.
             _noticeWaiting = Reported is { PartnerPending: not null } && Reported.Tier < tier;
-            Publish(mutating: true);
+            Publish(recompute: true);
         }
         return result;
     }
@@ -312,8 +312,8 @@ public sealed partial class PanelModel
         {
             // The partner is named only if one was saved while at Tier 2 or above.
             string? about = before is { Tier: >= 2, PartnerSaved: true } ? before.PartnerName : null;
-            _commitmentNotice = CustomerCopy.CmTierDone(tier, null, about: about, ended: SessionEnded(before));
-            Publish(mutating: true);
+            _commitmentNotice = CustomerCopy.CmTierDone(tier, null, oldPartner: about, sessionEnded: SessionEnded(before));
+            Publish(recompute: true);
         }
         return result;
     }
@@ -344,7 +344,7 @@ public sealed partial class PanelModel
         // This is set after the text. It is true both for "press again" and for an unlock that
         // started a wait.
         _noticeWaiting = _session.PipeUp && (waits || _session.LastUnlock == UnlockResultKind.Waiting);
-        Publish(mutating: true);
+        Publish(recompute: true);
         // Applied is always false here, because this call changes no setting. The third value
         // tells the caller whether the next press applies.
         return new CommitmentResult(false, _session.Refusal, waits);
@@ -362,7 +362,7 @@ public sealed partial class PanelModel
                 : CustomerCopy.SessionOpened(Reported);
         // Waiting is marked only on success, after the text.
         _noticeWaiting = _session.PipeUp && _session.Refusal is null;
-        Publish(mutating: true);
+        Publish(recompute: true);
     }
 
     // Taking it off leaves what was changed unsaved and nothing touched.
@@ -379,8 +379,8 @@ public sealed partial class PanelModel
         Say(_session.PipeUp && _session.Refusal is null
                 ? "Unlock request cancelled. Settings stay locked, and a new request starts the full wait again."
                 : _commitmentNotice,
-            _session.Refusal is null ? NoticeSeverity.Info : NoticeSeverity.Problem, keep: false);
-        Publish(mutating: true);
+            _session.Refusal is null ? NoticeSeverity.Info : NoticeSeverity.Problem, waitBarSaysIt: false);
+        Publish(recompute: true);
     }
 
     public async Task<CommitmentResult> ChangePasswordAsync(
@@ -390,13 +390,13 @@ public sealed partial class PanelModel
         if (next != confirm)
         {
             _commitmentNotice = "The two passwords do not match.";
-            Publish(mutating: true);
+            Publish(recompute: true);
             return CommitmentResult.Nothing;
         }
         ServiceStatus? before = Reported;
         await _session.ExchangeAsync(new ProtocolBody.ChangePassword(current, next), cancellationToken);
         CommitmentResult result = NoteContact("The master password was not changed.", "Master password changed.", before);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return result;
     }
 
@@ -417,10 +417,10 @@ public sealed partial class PanelModel
             : Reported?.PartnerPending is { } invited
             ? CustomerCopy.CmPartnerInvited(invited.Name, invited.Masked, was)
             : before is { PartnerSaved: true } oldPartner
-            ? CustomerCopy.CmPartnerChanged(newName: name, was: oldPartner.PartnerName)
+            ? CustomerCopy.CmPartnerChanged(newPartner: name, oldPartner: oldPartner.PartnerName)
             : CustomerCopy.PartnerSaved(Reported);
         CommitmentResult result = NoteContact("The partner was not saved.", message, before);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return result;
     }
 
@@ -434,13 +434,13 @@ public sealed partial class PanelModel
         if (!_session.PipeUp)
         {
             _commitmentNotice = Outcome("The link was not sent.", new SaveResult(SaveResultKind.Down));
-            Publish(mutating: true);
+            Publish(recompute: true);
             return CommitmentResult.Nothing;
         }
         if (_session.LastReply is ProtocolBody.MailResult { Sent: true })
         {
             _commitmentNotice = CustomerCopy.CmInviteResent(Reported?.PartnerPending?.Masked ?? masked);
-            Publish(mutating: true);
+            Publish(recompute: true);
             return new CommitmentResult(true, null);
         }
         // The reason comes from the mail result if it names one, then from the session refusal,
@@ -449,7 +449,7 @@ public sealed partial class PanelModel
             ? named
             : _session.Refusal ?? Reason.MailNotSent;
         _commitmentNotice = "The link was not sent. " + CustomerCopy.CmInviteReason(code, Reported);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return new CommitmentResult(false, code);
     }
 
@@ -461,7 +461,7 @@ public sealed partial class PanelModel
         if (!_session.PipeUp)
         {
             _commitmentNotice = Outcome("The invite was not cancelled.", new SaveResult(SaveResultKind.Down));
-            Publish(mutating: true);
+            Publish(recompute: true);
             return CommitmentResult.Nothing;
         }
         // The pending invite is taken from before the cancel, since a cancel that worked leaves
@@ -481,7 +481,7 @@ public sealed partial class PanelModel
             // The notice waits when the change already landed, or when the refusal says a change
             // is still in progress.
             _noticeWaiting = landed || refused == Reason.PartnerChangeInProgress;
-            Publish(mutating: true);
+            Publish(recompute: true);
             return new CommitmentResult(false, refused);
         }
         _commitmentNotice = replacing
@@ -489,7 +489,7 @@ public sealed partial class PanelModel
             : CustomerCopy.CmInviteCancelled(
                 held?.Name, Math.Clamp(Reported?.Tier ?? 0, 0, 2),
                 before?.PartnerSaved == true ? before.PartnerName : null);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return new CommitmentResult(true, null);
     }
 
@@ -502,7 +502,7 @@ public sealed partial class PanelModel
         {
             _commitmentNotice = "The silence alert was not changed. "
                 + CustomerCopy.ReasonText(Reason.SilenceOutOfBounds, Reported);
-            Publish(mutating: true);
+            Publish(recompute: true);
             return new CommitmentResult(false, Reason.SilenceOutOfBounds);
         }
         var intent = new Intent.SetSilenceAlert(days);
@@ -512,7 +512,7 @@ public sealed partial class PanelModel
         NoteCancelledWait(result);
         if (result.Kind is SaveResultKind.Applied or SaveResultKind.Retried)
             _commitmentNotice = CustomerCopy.CmSilenceSaved(Reported?.PartnerName, days);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return Of(result);
     }
 
@@ -539,7 +539,7 @@ public sealed partial class PanelModel
                 : (before?.On ?? false)
                     ? CustomerCopy.CmAlertsDetailsSaved(intent.Details)
                     : CustomerCopy.CmAlertsAsked(Reported?.PartnerName);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return Of(result);
     }
 
@@ -548,7 +548,7 @@ public sealed partial class PanelModel
         ServiceStatus? before = Reported;
         await _session.ExchangeAsync(new ProtocolBody.RemovePartner(password), cancellationToken);
         CommitmentResult result = NoteContact("The partner was not removed.", "The partner was removed and told by email.", before);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return result;
     }
 
@@ -560,7 +560,7 @@ public sealed partial class PanelModel
         CommitmentResult result = NoteContact(
             "Reset codes still go to the old address.",
             "Reset codes now go to your account email.", before);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return result;
     }
 
@@ -576,7 +576,7 @@ public sealed partial class PanelModel
                 ? Outcome("The reset code was not sent.", new SaveResult(SaveResultKind.Down))
                 : "The reset code was not sent. " + CustomerCopy.ReasonText(_session.Refusal ?? Reason.MailNotSent, Reported);
         _noticeWaiting = sent;
-        Publish(mutating: true);
+        Publish(recompute: true);
         return sent;
     }
 
@@ -586,7 +586,7 @@ public sealed partial class PanelModel
         if (next != confirm)
         {
             _commitmentNotice = "The two passwords do not match.";
-            Publish(mutating: true);
+            Publish(recompute: true);
             return CommitmentResult.Nothing;
         }
         await _session.ExchangeAsync(
@@ -597,7 +597,7 @@ public sealed partial class PanelModel
                 ? "The master password was not changed. " + CustomerCopy.ReasonText(named, Reported)
                 : "Master password reset. Your tier, your delay and every lock are unchanged."
             : Outcome("The master password was not changed.", new SaveResult(SaveResultKind.Down));
-        Publish(mutating: true);
+        Publish(recompute: true);
         // Applied only when the pipe was up and no reason came back.
         return new CommitmentResult(_session.PipeUp && reason is null, reason);
     }
@@ -605,7 +605,7 @@ public sealed partial class PanelModel
     /// <summary>
     /// Publish runs only when Edit reports a change.
     /// </summary>
-    public void EditDelay(ulong minutes) { if (_delay.Edit(minutes)) Publish(mutating: false); }
+    public void EditDelay(ulong minutes) { if (_delay.Edit(minutes)) Publish(recompute: false); }
     // Saves the delay the panel last showed, which is what pressing Save means.
     public async Task SaveDelayAsync(CancellationToken cancellationToken)
     {
@@ -629,7 +629,7 @@ public sealed partial class PanelModel
         if (result.Kind is SaveResultKind.Applied or SaveResultKind.Retried) _delay.Saved();
         NoteOutcome("The commitment delay did not change.", result);
         NoteCancelledWait(result);
-        Publish(mutating: true);
+        Publish(recompute: true);
         return Of(result);
     }
 
@@ -640,7 +640,7 @@ public sealed partial class PanelModel
         NoteOutcome("System Lockdown did not change.", result);
         if (result.Kind is SaveResultKind.Applied or SaveResultKind.Retried)
             _commitmentNotice = enabled ? "System Lockdown is on." : "System Lockdown is off.";
-        Publish(mutating: true);
+        Publish(recompute: true);
         return Of(result);
     }
 
@@ -653,7 +653,7 @@ public sealed partial class PanelModel
             new Intent.SetCoolOff(enabled, triggerCount, windowMs, blockMs), SettingSection.Preferences,
             SaveDisposition.RetryAfterUnlock, cancellationToken);
         NoteOutcome("Cool Off did not change.", result);
-        Publish(mutating: true);
+        Publish(recompute: true);
     }
 
     // Shows a message about what was just done on the commitment screen.
@@ -661,7 +661,7 @@ public sealed partial class PanelModel
     {
         // Null becomes an empty notice.
         _commitmentNotice = text ?? string.Empty;
-        Publish(mutating: false);
+        Publish(recompute: false);
     }
 
     // A device action's result, same as NoteCommitment but marked as coming from the device.
@@ -669,7 +669,7 @@ public sealed partial class PanelModel
     {
         _commitmentNotice = text ?? string.Empty;
         _noticeOnDevice = true;
-        Publish(mutating: false);
+        Publish(recompute: false);
     }
 
     // Resets setup, which takes this PC back to Tier 0. Never applied without confirmation.
@@ -685,7 +685,7 @@ public sealed partial class PanelModel
         // This is set after any text NoteOutcome or the success branch assigned, because assigning
         // the notice clears it. It is marked whatever the result.
         _noticeOnDevice = true;
-        Publish(mutating: true);
+        Publish(recompute: true);
         return Of(result);
     }
 }

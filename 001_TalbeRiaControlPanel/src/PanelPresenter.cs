@@ -91,12 +91,12 @@ public sealed record LockRowView {
         var session = status.Session;
         // Only an UnlockAll session makes the row Unlocked; a YouthOnly session falls through to
         // Locked with its own sub-line.
-        if (session?.Scope == SessionScope.UnlockAll)
+        if (session?.Scope == SessionScope.General)
             return new LockRowView { Kind = LockRowKind.Unlocked, Glyph = UnlockGlyph.Unlock, Live = true,
                 Title = CustomerCopy.LockRowTitle(tier, "Unlocked"),
                 Sub = CustomerCopy.LockUnlockedSub(session.RemainingMs), RemainingMs = session.RemainingMs };
         var wait = status.UnlockWait;
-        if (wait?.Phase == UnlockPhase.Waiting)
+        if (wait?.Phase == WaitPhase.Waiting)
             return new LockRowView { Kind = LockRowKind.Waiting, Glyph = UnlockGlyph.Clock, Live = true,
                 Title = CustomerCopy.LockRowTitle(tier, "Unlock requested"),
                 Sub = CustomerCopy.LockWaitingSub(wait.RemainingMs), RemainingMs = wait.RemainingMs };

@@ -12,6 +12,9 @@ public sealed record PlatformFlags(
 {
     public static PlatformFlags None { get; } = new(false, false, false, false, false, false, false);
 
+    /// <summary>Every platform on, as locked hours block everything.</summary>
+    public static PlatformFlags All { get; } = new(true, true, true, true, true, true, true);
+
     /// <summary>
     /// True only when all seven flags are false. Because records compare by value, this matches
     /// equality with None.

@@ -294,7 +294,7 @@ public sealed record PreferencesView : PageView
         }
 
         // The Offline tier never locks. Any other tier is locked until a general session is open.
-        return status.Tier != Tier.Offline && !status.GeneralSessionOpen
+        return status.Tier != 0 && !status.GeneralSessionOpen
             ? PreferencesLock.Locked
             : PreferencesLock.None;
     }

@@ -131,7 +131,7 @@ public static class ProtectedChanges
             return null;
 
         // First throws InvalidOperationException if ScopeNames has no entry for this scope.
-        var name = SchedulesView.ScopeNames.First(scope => scope.Scope == change.Scope).Text;
+        var name = SchedulesView.ScopeNames.First(scope => scope.Scope == change.Scope).Name;
         return new ChangeNote(
             CustomerCopy.ShieldsCategoryOffLabel(name),
             CustomerCopy.ShieldsCategoryOffShieldOff(name));
@@ -283,7 +283,7 @@ public static class ProtectedChanges
     private static ChangeNote Platform(PlatformId platform)
     {
         // First throws InvalidOperationException if PlatformNames has no entry for this platform.
-        var name = SchedulesView.PlatformNames.First(item => item.Platform == platform).Text;
+        var name = SchedulesView.PlatformNames.First(item => item.Platform == platform).Name;
         return new ChangeNote(
             CustomerCopy.ShieldsPlatformRemoveLabel(name),
             CustomerCopy.ShieldsPlatformRemoveConsequence(name));

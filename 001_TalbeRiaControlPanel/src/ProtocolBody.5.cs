@@ -12,11 +12,11 @@ public abstract partial record ProtocolBody
     public sealed partial record UninstallAuthorizationResult;
 
     /// <summary>Погашение кода поддержки; переносит код-секрет.</summary>
-    public sealed record RedeemSupportCode(string Code)
+    public sealed record RedeemSupportCode(string Code) : ProtocolBody
     {
         // WHY: параметрическая запись печатает сам код через <c>PrintMembers</c>, поэтому он переопределяется
         // без него, чтобы секрет не попал в отчёт или журнал.
-        private bool PrintMembers(System.Text.StringBuilder builder) { builder.Append("redacted"); return true; }
+        protected override bool PrintMembers(System.Text.StringBuilder builder) { builder.Append("redacted"); return true; }
 
         /// <summary>
         /// WHY: ToString returns fixed text and never calls PrintMembers, so the code stays hidden
@@ -26,7 +26,7 @@ public abstract partial record ProtocolBody
     }
 
     /// <summary>Результат погашения кода поддержки.</summary>
-    public sealed record SupportCodeResult(SupportOutcome Result);
+    public sealed record SupportCodeResult(SupportOutcome Result) : ProtocolBody;
 
     /// <summary>Подготовка обновления: пакет, преобразования, патчи, папка установки и базовые адреса служб.</summary>
     public sealed record PrepareUpdate(
@@ -36,26 +36,26 @@ public abstract partial record ProtocolBody
         string? PatchRemove,
         string? InstallFolder,
         string? AuthBaseUrl,
-        string? InferenceBaseUrl);
+        string? InferenceBaseUrl) : ProtocolBody;
 
     /// <summary>Подтверждение обновления; тело - код продукта.</summary>
-    public sealed record ConfirmUpgrade(string ProductCode);
+    public sealed record ConfirmUpgrade(string ProductCode) : ProtocolBody;
 
     /// <summary>Принудительное завершение процесса браузера: <paramref name="Pid"/> и <paramref name="ProcessStart"/>
     /// определяют процесс, <paramref name="Reason"/> - причину.</summary>
-    public sealed record ForceQuitBrowser(uint Pid, ulong ProcessStart, QuitReason Reason);
+    public sealed record ForceQuitBrowser(uint Pid, ulong ProcessStart, QuitReason Reason) : ProtocolBody;
 
     /// <summary>
     /// Request for a feedback hold by its id; the id is hidden when the record is printed.
     /// </summary>
-    public sealed record GetFeedbackHold(string HoldId)
+    public sealed record GetFeedbackHold(string HoldId) : ProtocolBody
     {
         /// <summary>
         /// WHY: returning false tells the generated ToString that nothing was written, so it prints
         /// "GetFeedbackHold { }" with no stray space and the hold id never appears, as in
         /// SubmitReport.
         /// </summary>
-        private bool PrintMembers(System.Text.StringBuilder builder) => false;
+        protected override bool PrintMembers(System.Text.StringBuilder builder) => false;
     }
 
     /// <summary>Отправка обратной связи по удержанию.</summary>

@@ -7,6 +7,7 @@ namespace TalbeRia.ControlPanel;
 /// </summary>
 public abstract partial record ProtocolBody
 {
+#if false // Built once, from ProtocolBody.6.cs; this copy stays out of the build.
     /// <summary>Body for the hold prompt.</summary>
     public sealed record FeedbackHoldView(
         string HoldId,
@@ -28,6 +29,7 @@ public abstract partial record ProtocolBody
         IReadOnlyList<string> AlsoShields,
         bool? RetiredSecondLook
     ) : ProtocolBody;
+#endif
 
     /// <summary>Body for action replies.</summary>
     public sealed record ReportSent(string Code) : ProtocolBody;
@@ -97,7 +99,7 @@ public abstract partial record ProtocolBody
         : ProtocolBody;
 
     /// <summary>Body for the platform app reply.</summary>
-    public sealed record PlatformApps(
+    public sealed partial record PlatformApps(
         IReadOnlyList<PlatformId?> Platforms
     ) : ProtocolBody;
 }

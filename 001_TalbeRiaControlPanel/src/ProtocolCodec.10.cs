@@ -338,6 +338,8 @@ public static partial class ProtocolCodec
         "settings_file_invalid" => Reason.SettingsFileInvalid,
         "signed_in_elsewhere" => Reason.SignedInElsewhere,
         "terms_needed" => Reason.TermsNeeded,
+        "code_invalid" => Reason.CodeInvalid,
+        "sign_in_code_wrong" => Reason.SignInCodeWrong,
         "unknown" => Reason.Unknown,
         _ => null };
     /// <summary>

@@ -327,7 +327,7 @@ public static partial class ProtocolCodec
             foreach (YouthProfile profile in status.Youth)
             {
                 // Profiles in this list include their second-look data.
-                WriteYouth(writer, profile, withSecondLook: true);
+                WriteYouth(writer, profile, status: true);
             }
             writer.WriteEndArray();
         }

@@ -487,7 +487,7 @@ public static partial class ProtocolCodec
             retired = CompactJson(retiredElement);
         // The helper returns an error string on failure and null on success, so any non-null
         // result rejects the whole enforced block.
-        if (TryExcludedAppList(element, "excluded_apps", required: false,
+        if (TryExcludedAppList(element, "excluded_apps", standingAllowed: false,
             out IReadOnlyList<ExcludedApp> excludedApps) is not null)
             return false;
         enforced = new Enforced

@@ -48,19 +48,23 @@ public static partial class ProtocolCodec
 
     private static readonly string[] EnvelopeFields = ["v", "id", "body"];
     private static readonly string[] YouthUpsertFields =
-        ["include_pickers", "include_saved_desktop_apps", "forbidden_reference_apps", "apps"];
-    private static readonly string[] YouthStatusFields =
-        ["schema", "include_pickers", "include_saved_desktop_apps", "forbidden_reference_apps", "apps"];
-    private static readonly string[] SummaryFields = ["slot", "name", "platforms"];
+        ["id", "accounts", "armed", "threshold_milli", "grace_ms", "platforms", "name", "allowed", "forbidden",
+            "second_look", "safe_reveal"];
+    private static readonly string[] YouthStatusFields = [.. YouthUpsertFields, "checked"];
+    private static readonly string[] SummaryFields =
+        ["tier", "delay_minutes", "partner", "youth_armed", "recovery_masked", "silence_alert_days", "frozen"];
     private static readonly string[] SettingsFields =
-        ["screenshots", "browser_shield", "updates", "screenshot_quality", "alert_sound", "patronage_code"];
-    private static readonly string[] DeviceFields = ["save_settings", "legacy_patronage_code_one_self_report_only", "settings"];
+        ["early_intent", "distraction", "platforms", "trip_lines", "follow_recommended", "grace_ms",
+            "early_intent_grace", "cool_off", "safe_reveal", "ocr", "channel", "second_look"];
+    private static readonly string[] DeviceFields =
+        ["device_id", "name", "platform", "last_seen", "protected", "this_device", "removable"];
     private static readonly string[] AccountFields =
-        ["account_id", "masked_email", "pending_email", "email_change_expires_unix_ms", "two_factor_enabled", "passkeys", "recovery_one_time_codes_remaining", "recovery_one_time_code_minimum", "devices", "web_unlock_requests"];
-    private static readonly string[] SignInFields = ["browser_url", "account_id", "poll_interval_ms", "expires_unix_ms"];
+        ["type", "email_masked", "plan", "places", "used", "over_by", "settle_by", "ended_at", "manage_url", "devices"];
+    private static readonly string[] SignInFields =
+        ["state", "words", "email_masked", "attempts_left", "plan", "places", "devices", "choice", "code"];
     private static readonly string[] RequestKinds =
     [
-        "hello", "get_status", "get_policy", "get_activity", "record_activity",
+        "hello", "get_status", "get_policy", "intent", "get_activity", "record_activity",
         "attach_activity_reason", "relock", "activate_unlock_wait", "report_permissions", "agent_event",
         "set_password", "change_password", "reset_password", "request_recovery_code", "set_partner",
         "switch_recovery_to_account", "remove_partner", "request_partner_code", "resend_partner_invite", "cancel_partner_invite", "arm_ulysses",
@@ -75,21 +79,11 @@ public static partial class ProtocolCodec
     ];
     private static readonly string[] ResponseKinds =
     [
-        "hello", "get_status", "get_policy", "usage_report", "intent", "get_activity",
-        "record_activity", "attach_activity_reason", "relock", "activate_unlock_wait", "report_permissions",
-        "report_early_intent_strict", "agent_event", "open_session",
-        "set_password", "change_password", "reset_password", "request_recovery_code", "set_partner",
-        "switch_recovery_to_account", "remove_partner", "request_partner_code", "resend_partner_invite",
-        "cancel_partner_invite", "arm_ulysses",
-        "start_unlock_wait", "cancel_unlock_wait", "prepare_update", "confirm_upgrade", "get_session",
-        "redeem_support_code", "check_youth_wording",
-        "uninstall_authorization",
-        "tidy_about_item",
-        "force_quit_browser",
-        "get_account", "sign_in_start", "sign_in_pair", "export_settings",
-        "create_pairing_code", "capture_fed",
-        "submit_report", "get_feedback_hold", "get_report_preview",
-        "put_report_preview", "cancel_report", "get_platform_apps",
+        "welcome", "status", "policy", "ack", "intent_result", "session", "unlock_wait",
+        "session_result", "mail_result", "uninstall_authorization", "support_code_result",
+        "youth_wording_result", "about_tidy_result", "feedback_hold_view", "report_sent",
+        "report_preview", "activity", "activity_unchanged",
+        "account", "settings_file", "sign_in_started", "pairing_code", "platform_apps",
         "error",
     ];
 

@@ -206,7 +206,7 @@ public sealed record ReportSuggestion
             Closed = closed,
             Set = set,
             Tradeoff = CustomerCopy.SuggestTradeoff(shield, floor),
-            Target = youth ? SuggestionTarget.Youth : SuggestionTarget.ShieldSlider,
+            Target = youth ? SuggestionTarget.Youth : SuggestionTarget.Shields,
             ButtonEnabled = enabled,
             Need = need,
             Badge = badge,
@@ -277,7 +277,7 @@ public sealed record ReportSuggestion
         // Youth edits depend on the session scope, not on the tier.
         if (youth)
         {
-            return status.Session?.Scope is SessionScope.Youth or SessionScope.Both
+            return status.Session?.Scope is SessionScope.YouthOnly
                 ? ("Youth edits are unlocked, so the change applies at once.",
                     string.Empty,
                     true)

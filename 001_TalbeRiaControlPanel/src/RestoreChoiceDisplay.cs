@@ -154,7 +154,7 @@ public sealed record RestoreChoiceDisplay
                         "Restore these settings",
                         CustomerCopy.MoveRestoreHelp(place),
                         SignInResolution.Restore,
-                        Default: true),
+                        Accent: true),
                     new(
                         "lm-fresh",
                         "Start fresh",

@@ -28,7 +28,7 @@ public readonly record struct SaveOutcome(bool Applied, string? Reason = null, b
     public static SaveOutcome Refused(Reason? refusal, ServiceStatus status) => refusal switch
     {
         null => Failure(),
-        Reason.Frozen => Quieted,
-        var value => Failure(CustomerCopy.ReasonText(value, status)),
+        TalbeRia.ControlPanel.Reason.SettingsFreeze => Quieted,
+        { } value => Failure(CustomerCopy.ReasonText(value, status)),
     };
 }

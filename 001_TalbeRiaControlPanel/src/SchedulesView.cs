@@ -19,7 +19,7 @@ public sealed record SchedulesView : PageView
     public ServiceStatus? Status { get; init; }
 
     /// <summary>The categories a clock can add, with the names the cards show.</summary>
-    public static IReadOnlyList<(ScopeId ScopeId, string Name)> ScopeNames { get; } =
+    public static IReadOnlyList<(ScopeId Scope, string Name)> ScopeNames { get; } =
     [
         (ScopeId.News, "News"),
         (ScopeId.Shopping, "Shopping"),
@@ -31,7 +31,7 @@ public sealed record SchedulesView : PageView
     ];
 
     /// <summary>The platforms a clock can block, with the names the cards show.</summary>
-    public static IReadOnlyList<(PlatformId Id, string Name)> PlatformNames { get; } =
+    public static IReadOnlyList<(PlatformId Platform, string Name)> PlatformNames { get; } =
     [
         (PlatformId.X, "X"),
         (PlatformId.Facebook, "Facebook"),

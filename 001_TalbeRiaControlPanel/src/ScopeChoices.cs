@@ -5,6 +5,9 @@ public sealed record ScopeFlags(
 {
     public static ScopeFlags AllOff { get; } = new(false, false, false, false, false, false, false);
 
+    /// <summary>Every scope on, as locked hours block everything.</summary>
+    public static ScopeFlags All { get; } = new(true, true, true, true, true, true, true);
+
     /// <summary>
     /// Non-empty "overlapping enabled flags" relation: two choices clash only
     /// when they block TOGETHER — an unset choice (no flags) never clashes.

@@ -1,4 +1,3 @@
-using TalbeRia.Protocol;
 
 namespace TalbeRia.ControlPanel;
 
@@ -66,7 +65,7 @@ public sealed class SettingsSession
     /// callers and tests name the same set instead of restating it per case.
     /// </summary>
     public static bool IsDedicated(Purpose purpose) =>
-        purpose is Purpose.SetupReset or Purpose.PartnerRelease or Purpose.PartnerChange or Purpose.PartnerCode
+        purpose is Purpose.SetupReset or Purpose.PartnerCode
             or Purpose.Uninstall;
 
     /// <summary>
@@ -352,9 +351,9 @@ public sealed class SettingsSession
         // report the lockout while open.
         var script = await _prompt.CollectAsync(new UnlockPrompt(
             Purpose.FullDetailExport, Status, RetryWouldApply: true,
-            ActionLabel: (change ?? ProtectedChanges.For(export, Status))?.Label ?? string.Empty,
-            ResendPartnerCode: null,
-            TryUnlockAsync: (script, token) => TryUnlockAsync(script, export, token),
+            Change: (change ?? ProtectedChanges.For(export, Status))?.Label ?? string.Empty,
+            SendCode: null,
+            Attempt: (script, token) => TryUnlockAsync(script, export, token),
             Consequence: (change ?? ProtectedChanges.For(export, Status))?.Consequence ?? string.Empty,
             export), cancellationToken)
             .ConfigureAwait(false);
@@ -411,9 +410,9 @@ public sealed class SettingsSession
     {
         var script = await _prompt.CollectAsync(new UnlockPrompt(
             purpose, Status, retryWouldApply,
-            ActionLabel: change?.Label ?? string.Empty,
-            ResendPartnerCode: SendPartnerCodeAsync,
-            TryUnlockAsync: (script, token) => new UnlockFlow(_client).FinishAsync(purpose, Status, script, token),
+            Change: change?.Label ?? string.Empty,
+            SendCode: SendPartnerCodeAsync,
+            Attempt: (script, token) => new UnlockFlow(_client).FinishAsync(purpose, Status, script, token),
             Consequence: change?.Consequence ?? string.Empty), cancellationToken).ConfigureAwait(false);
         if (script is null || script.Abandon)
         {
@@ -491,16 +490,16 @@ public sealed class SettingsSession
             case IntentReply.Applied applied_:
                 return new UnlockResult(UnlockResultKind.Applied, null, applied_.Path);
             // Only these two refusals fetch the status, to report the lockout time; when the
-            // status read returns null, LockoutMs is null.
+            // status read returns null, LockoutRemainingMs is null.
             case IntentReply.Refused { Reason: Reason.PasswordRejected or Reason.TooManyAttempts } refused:
                 var lockoutStatus = await _client.GetStatusAsync(token).ConfigureAwait(false);
-                return new UnlockResult(UnlockResultKind.Rejected, refused.Reason, string.Empty,
-                    null, LockoutMs: lockoutStatus?.PasswordLockoutRemainingMs);
+                return new UnlockResult(UnlockResultKind.Failed, refused.Reason, string.Empty,
+                    null, LockoutRemainingMs: lockoutStatus?.PasswordLockoutRemainingMs);
             case IntentReply.Refused refused:
-                return new UnlockResult(UnlockResultKind.Rejected, refused.Reason, string.Empty);
+                return new UnlockResult(UnlockResultKind.Failed, refused.Reason, string.Empty);
             // Any other reply, including another NeedsUnlock, counts as rejected with no reason.
             default:
-                return new UnlockResult(UnlockResultKind.Rejected, null, string.Empty);
+                return new UnlockResult(UnlockResultKind.Failed, null, string.Empty);
         }
     }
 

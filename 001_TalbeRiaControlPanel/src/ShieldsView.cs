@@ -145,7 +145,7 @@ public sealed record ShieldsView : PageView
          ShowFirstRun = snapshot.ShowPages && snapshot.ShowsFirstRun(PanelPage.Shields),
          Pornography = status?.Shields.Pornography ?? false,
          EarlyIntent = status?.Shields.EarlyIntent ?? false,
-         EarlyIntentLine = SensitivityView.From(ShieldId.EarlyIntent, snapshot.EarlyIntentSensitivity, status?.RecommendedLines, settings.FollowRecommended.EarlyIntent, explainsCategories: false),
+         EarlyIntentLine = SensitivityView.From(ShieldId.EarlyIntent, snapshot.EarlyIntentSensitivity, status?.RecommendedLines, settings.FollowRecommended.EarlyIntent, categories: false),
          EarlyIntentGrace = settings.EarlyIntentGrace,
          EarlyIntentStrictMinutes = StrictMinutesOf(status, settings),
          EarlyIntentSensitivity = snapshot.EarlyIntentSensitivity,

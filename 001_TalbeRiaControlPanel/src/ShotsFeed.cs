@@ -78,7 +78,7 @@ public sealed class ShotsFeed
     }
 
     /// <summary>Gives each made-up row one of three accounts in turn.</summary>
-    internal static ShieldActionView WithAccount(ShieldActionView row, int index) => index % 3 switch
+    internal static ShieldActionView WithAccount(ShieldActionView row, int index) => (index % 3) switch
     {
         0 => row with
         {

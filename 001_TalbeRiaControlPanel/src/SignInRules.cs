@@ -114,7 +114,7 @@ public static class SignInRules
         AccountDevice? thisDevice = account?.Devices.FirstOrDefault(device => device.ThisDevice);
         // A null status passes none of these tests, which leaves only the account's own flag.
         return (status is { Tier: > 0 } or { YouthArmed: true } or { SettingsFreeze: true } or { TamperLock: true })
-               || (status is not null && status.Lock != PairingLockState.None)
+               || (status is not null && status.Lock != LockState.None)
                || thisDevice?.Protected == true;
     }
 }

@@ -186,7 +186,6 @@ public sealed record SignInView
             // been read all fall to the check card rather than to a page with nothing to draw yet.
             return live.State switch
             {
-                SignInState.CheckEmail => SignInCard.CheckEmail,
                 SignInState.PlanFull => SignInCard.PlanFull,
                 SignInState.Choice when live.Choice is not null => SignInCard.Choice,
                 SignInState.Waiting when draft.Choice.Kept => SignInCard.Choice,
@@ -274,7 +273,7 @@ public sealed record SignInView
     /// <param name="live">The service's word, or null.</param>
     /// <param name="draft">The draft.</param>
     private static bool Awaits(SignInStatus? live, SignInDraft? draft) =>
-        live?.State is SignInState.CheckEmail or SignInState.CodeWrong
+        live?.State is SignInState.Waiting or SignInState.CodeWrong
         || (live is null && draft is { Words.Count: 2, Seen: false });
 
     /// <summary>

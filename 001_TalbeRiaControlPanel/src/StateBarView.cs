@@ -78,7 +78,7 @@ public sealed record StateBarView
         if (status.UnlockWait is { CanActivate: true })
             return new Items<StateBarView>([new StateBarView { Kind = StateBarKind.Ready, Title = "Your wait is over", Body = "Activate to open protected settings for 15 minutes.", Action = StateBarAction.Activate, ActionText = "Activate" }]);
         // No wait, or a wait in any other phase, draws no bar.
-        if (status.UnlockWait is not { Phase: UnlockWaitPhase.Wait } wait) return Items<StateBarView>.None;
+        if (status.UnlockWait is not { Phase: WaitPhase.Waiting } wait) return Items<StateBarView>.None;
         // Progress is the share of the delay already spent. With a delay of 600000 and 150000
         // remaining it is 0.75. A zero delay reads as full rather than dividing by zero.
         var delay = status.DelayMs;

@@ -14,8 +14,8 @@ public sealed record RestoreChoiceButton(
     string Id,
     string Label,
     string Help,
-    SignInResolution? Resolution,
-    bool Accent);
+    SignInResolution? Resolution = null,
+    bool Accent = false);
 
 public sealed record RestoreChoiceNotice(
     string Id,

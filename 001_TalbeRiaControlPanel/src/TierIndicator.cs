@@ -231,8 +231,8 @@ public static class CommitmentChanges
             CustomerCopy.CmUlyssesConfirmBody(extending, end, lengthText, now),
             extending ? "Extend contract" : "Start contract",
             detail: UlyssesHolds(status),
-            safeText: "Not now",
-            automationId: extending ? "dlg-ulysses-extend" : "dlg-ulysses-seal");
+            cancelText: "Not now",
+            dialogId: extending ? "dlg-ulysses-extend" : "dlg-ulysses-seal");
 
     /// <summary>What the confirmation says Ulysses holds in place, against the shields and locks actually up right now.</summary>
     public static string UlyssesHolds(ServiceStatus? status)
@@ -290,7 +290,7 @@ public static class CommitmentChanges
             invite.CancelText,
             CustomerCopy.CmInviteCancelDetail(invite.Tier, invite.TierOnConfirm, invite.Current),
             invite.Replacing ? "Keep the change" : "Keep waiting",
-            automationId: "dlg-invite-cancel");
+            dialogId: "dlg-invite-cancel");
     }
 
     public static ConfirmRequest LockdownOffConfirm() => ConfirmRequest.Danger(
@@ -298,8 +298,8 @@ public static class CommitmentChanges
         "Stopping and quitting will follow your tier alone, recent activity can be cleared again, and TalbeRia is no longer guarded against being ended from outside this window.",
         "Turn off",
         detail: null,
-        safeText: "Keep it on",
-        automationId: null);
+        cancelText: "Keep it on",
+        dialogId: null);
 
     /// <summary>What resetting setup clears and what it leaves standing.</summary>
     public static ConfirmRequest ResetConfirm(DeviceCardView card)
@@ -310,8 +310,8 @@ public static class CommitmentChanges
             "Clears your tier, the commitment delay, System Lockdown and any armed Youth profile, then starts setup again. Your password, contacts and schedules are kept, and your shields stay up.",
             "Reset setup",
             detail: card.ResetDetail,
-            safeText: "Keep my setup",
-            automationId: "dlg-reset");
+            cancelText: "Keep my setup",
+            dialogId: "dlg-reset");
     }
 
     public static ConfirmRequest QuitConfirm(DeviceCardView card)
@@ -322,8 +322,8 @@ public static class CommitmentChanges
             "Every shield stops, including the Pornography Shield, and this window closes. Protection starts again when you open TalbeRia or Windows restarts.",
             "Quit",
             detail: card.QuitDetail,
-            safeText: "Keep shields up",
-            automationId: "dlg-quit");
+            cancelText: "Keep shields up",
+            dialogId: "dlg-quit");
     }
 }
 

@@ -1,4 +1,3 @@
-using TalbeRia.Supervision;
 
 namespace TalbeRia.ControlPanel;
 

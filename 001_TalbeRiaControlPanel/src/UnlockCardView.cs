@@ -47,7 +47,7 @@ public sealed record UnlockCardView
 		SessionInfo? session = Open(status, serviceUp);
 		// A youth-only session gives no General card, and Youth rejects an all-settings session,
 		// so a status yields at most one of the two.
-		if (session is null || session.Scope != SessionScope.All) return null;
+		if (session is null || session.Scope != SessionScope.General) return null;
 		return new UnlockCardView
 		{
 			Title = "Unlocked",
@@ -79,7 +79,7 @@ public sealed record UnlockCardView
 	/// freeze is checked both as a flag and as a lock state.
 	/// </summary>
 	private static SessionInfo? Open(ServiceStatus status, bool serviceUp) =>
-		serviceUp && status is not null && status.Tier > FeatureTier.Off
+		serviceUp && status is not null && status.Tier > 0
 		&& !status.SettingsFreeze && status.Lock is not LockState.SettingsFreeze
 			? status.Session : null;
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TalbeRia.Supervision;
 
 namespace TalbeRia.ControlPanel;
 
@@ -112,7 +111,7 @@ public sealed record UnlockDialogView
         var needsPartner = status is not null
             && status.Tier >= 2
             && !youth && !refuseExport
-            && (status.PartnerMode == LockPartnerMode.None
+            && (status.PartnerMode == PartnerMode.None
                 || prompt.Purpose == Purpose.PartnerCode);
 
         // The wait never applies to Youth edits, a Tier 2 partner ask or the export refusal, which

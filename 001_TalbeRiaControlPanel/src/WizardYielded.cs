@@ -23,6 +23,10 @@ public sealed record WizardErrors
     /// <summary>Empty of errors.</summary>
     public static WizardErrors None { get; } = new();
 
+    /// <summary>True when any field carries a message or locked hours are in error.</summary>
+    public bool Any => Password.Length > 0 || PasswordAgain.Length > 0 || PartnerName.Length > 0
+        || PartnerEmail.Length > 0 || DisplayName.Length > 0 || LockedHours;
+
     /// <summary>
     /// Fields without their own property fall back to DisplayName, so reading any of those returns
     /// the display-name message.

@@ -42,10 +42,10 @@ public sealed record YouthChange(
 			ConfirmRequest.Important(
 				CustomerCopy.YouthArmTitle(card.Title),
 				CustomerCopy.YouthArmBody(card.AccountNames),
-				confirm: "Arm profile",
+				verb: "Arm profile",
 				detail: $"While it is armed, stopping, quitting or removing TalbeRia needs an unlock, and so does loosening this profile. {card.AlertsNote}".TrimEnd(),
-				cancel: "Not yet",
-				identifier: "dlg-yo-arm"),
+				cancelText: "Not yet",
+				dialogId: "dlg-yo-arm"),
 			Anchor: $"yo-armed-{card.Id}");
 	}
 
@@ -64,10 +64,10 @@ public sealed record YouthChange(
 			ConfirmRequest.Danger(
 				CustomerCopy.YouthDisarmTitle(card.Title),
 				gone,
-				confirm: "Disarm",
+				verb: "Disarm",
 				detail: null,
-				cancel: "Keep it armed",
-				identifier: "dlg-yo-disarm"),
+				cancelText: "Keep it armed",
+				dialogId: "dlg-yo-disarm"),
 			Anchor: $"yo-armed-{card.Id}");
 	}
 
@@ -234,10 +234,10 @@ public sealed record YouthChange(
 			ConfirmRequest.Danger(
 				CustomerCopy.YouthRemoveTitle(card.Title),
 				body,
-				confirm: "Remove",
+				verb: "Remove",
 				detail: null,
-				cancel: "Keep it",
-				identifier: "dlg-yo-remove"),
+				cancelText: "Keep it",
+				dialogId: "dlg-yo-remove"),
 			Anchor: $"yo-remove-{card.Id}");
 	}
 
@@ -256,7 +256,7 @@ public sealed record YouthChange(
 			Weakens: true,
 			"Turn off the Youth lock on this PC",
 			Body,
-			ConfirmRequest.Danger("Turn off the Youth lock?", Body, confirm: "Turn off", detail: null, cancel: "Keep it"),
+			ConfirmRequest.Danger("Turn off the Youth lock?", Body, verb: "Turn off", detail: null, cancelText: "Keep it"),
 			Anchor: "yo-lost-off");
 	}
 
@@ -269,7 +269,7 @@ public sealed record YouthChange(
 			Weakens: true,
 			"Turn off Youth for this place",
 			Body,
-			ConfirmRequest.Danger("Turn off Youth for this place?", Body, confirm: "Turn off", detail: null, cancel: "Keep it"),
+			ConfirmRequest.Danger("Turn off Youth for this place?", Body, verb: "Turn off", detail: null, cancelText: "Keep it"),
 			Anchor: "yo-offer-off");
 	}
 
@@ -291,11 +291,11 @@ public sealed record YouthChange(
 		return ConfirmRequest.Important(
 			CustomerCopy.YouthPresetReplaceTitle(preset.Label),
 			"Allowed is replaced with the starter text. Never allowed stays as it is.",
-			confirm: "Replace",
+			verb: "Replace",
 			detail: card.IsArmed
 				? "The armed profile keeps its current wording until you check and save."
 				: "Nothing is saved until you choose Save draft.",
-			cancel: "Keep mine",
-			identifier: "dlg-yo-preset");
+			cancelText: "Keep mine",
+			dialogId: "dlg-yo-preset");
 	}
 }

@@ -526,9 +526,9 @@ public sealed record YouthView : PageView
                 Id: $"yo-acct-{profile.Id}-{position}",
                 Sid: account.Sid,
                 Name: account.Name,
-                Included: selected,
+                Picked: selected,
                 Disabled: elsewhere is not null && !selected,
-                Note: note));
+                Tag: note));
         }
         return views;
     }

@@ -5,7 +5,8 @@ namespace TalbeRia.ControlPanel;
 /// </summary>
 internal interface IWizardProgressStore
 {
-  WizardProgress Load();
+  /// <summary>Null when no place is saved.</summary>
+  WizardProgress? Load();
   void Save(WizardProgress progress);
   /// <summary>
   /// Forgets the saved place, so the guide starts over on its next run.

@@ -44,10 +44,9 @@ internal sealed class LockScreenForgot
         this.model = model;
         var service = model.Reported;
         this.form = new FormDialog(root, Id, "\uE715", "Reset your master password");
-        this.form.Text(CustomerCopy.CmForgotWhere(service), body: false);
+        this.form.Text(CustomerCopy.CmForgotWhere(service), help: true);
         this.form.Text(
-            "A reset changes the password only. Every lock, delay and contract stays, and settings stay locked.",
-            body: true);
+            "A reset changes the password only. Every lock, delay and contract stays, and settings stay locked.");
         this.notice = Hidden(this.form.Bar("dlg-forgot-notice", InfoBarSeverity.Error));
         this.send = this.form.Add(
             Link("dlg-forgot-send", CustomerCopy.CmForgotSend(service), AgButtonKind.Secondary));
@@ -84,7 +83,7 @@ internal sealed class LockScreenForgot
             false,
             false,
             true);
-        this.form.Buttons("Reset password", AgButtonKind.Primary, "Cancel", danger: false, null);
+        this.form.Buttons("Reset password", AgButtonKind.Primary, "Cancel", safeIsDefault: false, null);
 
         this.send.Click += async (_, _) => await this.SendAsync();
         this.resend.Click += async (_, _) => await this.SendAsync();
@@ -136,7 +135,7 @@ internal sealed class LockScreenForgot
         // several codes at once.
         this.send.IsEnabled = this.resend.IsEnabled = false;
         Hide(this.notice);
-        var sent = await this.model.RequestResetCodeAsync();
+        var sent = await this.model.RequestResetCodeAsync(CancellationToken.None);
         // Buttons come back whether or not the mail went out, so the parent can try again after a
         // failure.
         this.send.IsEnabled = this.resend.IsEnabled = true;
@@ -183,7 +182,7 @@ internal sealed class LockScreenForgot
         var result = await this.model.ResetPasswordAsync(
             CommitmentForms.Digits(this.code.Text),
             this.password.Text,
-            this.again.Text);
+            this.again.Text, CancellationToken.None);
         if (result.Applied)
         {
             return true;
@@ -191,14 +190,16 @@ internal sealed class LockScreenForgot
 
         switch (result.Reason)
         {
-            case Reason.ResetCodeMismatch:
+            case Reason.CodeMismatch:
+            case Reason.CodeWrong:
                 this.code.SetError("That code is not right. Check the latest email from TalbeRia.");
                 this.code.Focus();
                 return false;
 
-            case Reason.ResetCodeExpired:
-            case Reason.ResetCodeExhausted:
-            case Reason.ResetCodeNotIssued:
+            case Reason.CodeExpired:
+            case Reason.CodeAttemptsUsed:
+            case Reason.CodeInvalidated:
+            case Reason.CodeInvalid:
                 // Spent or expired: go back to asking, so the parent gets
                 // a route to a fresh code.
                 this.mailed = false;
@@ -209,7 +210,7 @@ internal sealed class LockScreenForgot
                 this.Show(Step.Ask);
                 return false;
 
-            case Reason.NewPasswordTooShort:
+            case Reason.TooShort:
                 this.password.SetError("Use at least 4 characters.");
                 this.password.Focus();
                 return false;
@@ -230,7 +231,7 @@ internal sealed class LockScreenForgot
             return false;
         }
 
-        var result = await this.model.RedeemSupportCodeAsync(CommitmentForms.NormalSupportCode(this.supportCode.Text));
+        var result = await this.model.RedeemSupportCodeAsync(CommitmentForms.NormalSupportCode(this.supportCode.Text), CancellationToken.None);
         // A service that is down also ends with true, like an applied code; only a refusal the
         // service gives a reason for keeps the dialog on the support code.
         if (result.Applied || result.Down)

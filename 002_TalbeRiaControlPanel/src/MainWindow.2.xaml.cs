@@ -42,12 +42,12 @@ public sealed partial class MainWindow : Window
         var focus = new ScheduleDraft(
             "focus", "Focus block", true, [0, 1, 2, 3, 4], string.Empty,
             9 * 60, 17 * 60, "UTC",
-            0, false, true, ScopeFlags.AllOff.With(ScopeId.Youtube, true),
+            0, false, true, ScopeFlags.AllOff.With(ScopeId.Video, true),
             PlatformFlags.None with { Youtube = true }, false);
 
         // The feed first, both clocks: absolute in the today list, relative in the
         // Ulysses card below (REDESIGN-PLAN §11 · decision 5).
-        Model.PinFeed(ShotsFeed.Demo(DateTimeOffset.Now, seconds: 7));
+        Model.PinFeed(ShotsFeed.Demo(DateTimeOffset.Now, count: 7));
         await ShotDashboardAsync(fake, directory, "dashboard-feed", saved);
 
         await ShotDashboardAsync(fake, directory, "dashboard-tier0",
@@ -63,12 +63,12 @@ public sealed partial class MainWindow : Window
                 Tier = 1, PartnerSaved = false, PartnerName = null,
                 PartnerMasked = null,
                 PartnerPending = new PartnerPending(
-                    "Sam", "s***@example.com", InviteState.Sent, true, PartnerMode.Independent)
+                    "Sam", "s***@example.com", InviteState.Waiting, true, PartnerMode.Key)
             });
 
         // 872_000 ms is 14 min 32 s left on the unlock session.
         await ShotDashboardAsync(fake, directory, "dashboard-session",
-            saved with { Session = new SessionInfo(SessionScope.Unlock, 872_000) });
+            saved with { Session = new SessionInfo(SessionScope.General, 872_000) });
         // 540_000 ms is a 9-minute wait. The 86_400_000 ms in the ready shot below is 24 hours.
         await ShotDashboardAsync(fake, directory, "dashboard-waiting",
             saved with
@@ -86,7 +86,7 @@ public sealed partial class MainWindow : Window
         await ShotDashboardAsync(fake, directory, "dashboard-frozen-ulysses",
             partner with
             {
-                Lock = LockState.Frozen, SettingsFreeze = true,
+                Lock = LockState.SettingsFreeze, SettingsFreeze = true,
                 UlyssesRemainingMs = 196_200_000,
             });
         // YouTube is enforced on top of the baseline platforms, matching the focus rule's own
@@ -94,7 +94,7 @@ public sealed partial class MainWindow : Window
         await ShotDashboardAsync(fake, directory, "dashboard-frozen-schedule",
             saved with
             {
-                Lock = LockState.Frozen, SettingsFreeze = true,
+                Lock = LockState.SettingsFreeze, SettingsFreeze = true,
                 Schedules = [focus],
                 Enforced = new Enforced { Platforms = saved.Platforms with { Youtube = true } },
             });
@@ -103,7 +103,7 @@ public sealed partial class MainWindow : Window
         // minimum-size shots.
         var contract = saved with
         {
-            Lock = LockState.Frozen, SettingsFreeze = true,
+            Lock = LockState.SettingsFreeze, SettingsFreeze = true,
             UlyssesRemainingMs = 196_200_000,
         };
 
@@ -143,9 +143,9 @@ public sealed partial class MainWindow : Window
         // the cool-off and a reset kept back when removal was ended — each its own
         // card, each with its verb.
         var webRequest = new WebRequestStatus(
-            RequestId: "srq_0123456789abcdef0123456789abcdef",
-            ReachDateTime: "2026-12-01T10:00:00.000Z",
-            Groups: ["distraction.main", "schedules[0].ulysses", "platforms.youtube"],
+            Id: "srq_0123456789abcdef0123456789abcdef",
+            CreatedAt: "2026-12-01T10:00:00.000Z",
+            Loosenings: ["distraction.main", "schedules[0].ulysses", "platforms.youtube"],
             Wait: null);
         var keptBack = new RestorePending(
         [
@@ -178,7 +178,7 @@ public sealed partial class MainWindow : Window
         // walkthrough shows next.
         Model.MarkSetupFinished(false);
         // This longer feed stays pinned until the size shots pin the short one again.
-        Model.PinFeed(ShotsFeed.Demo(DateTimeOffset.Now, seconds: 40));
+        Model.PinFeed(ShotsFeed.Demo(DateTimeOffset.Now, count: 40));
 
         // The feed, full: a week of days, overall and per-case sticky dates,
         // the count footer — and searched: an instant narrowing over the same
@@ -198,7 +198,7 @@ public sealed partial class MainWindow : Window
         }
 
         // Narrower, minimum, target height (REDESIGN-PLAN §12 · decision 6).
-        Model.PinFeed(ShotsFeed.Demo(DateTimeOffset.Now, seconds: 7));
+        Model.PinFeed(ShotsFeed.Demo(DateTimeOffset.Now, count: 7));
         // Both smaller sizes are taken in proportion to the current client area, multiplying
         // before dividing so integer division truncates only once. A 1100 × 720 client becomes 920
         // × 720, then 900 × 600.
@@ -233,7 +233,7 @@ public sealed partial class MainWindow : Window
         // Tier 2's dialog names the other lock directly (REDESIGN-PLAN §11 ·
         // decision 8) — the same deactivate, the partner's words.
         await ShotPressAsync(fake, directory, "dashboard-confirm-deactivate-tier2",
-            partner with { Session = new SessionInfo(SessionScope.Unlock, 600_000) },
+            partner with { Session = new SessionInfo(SessionScope.General, 600_000) },
             "dash-deactivate", null);
         await ShotPressAsync(fake, directory, "dashboard-confirm-clear", tier0, "dash-clear", null);
 
@@ -242,15 +242,15 @@ public sealed partial class MainWindow : Window
         // wholesale deactivation and the wholesale clear.
         var frozen = saved with
         {
-            Lock = LockState.Frozen, SettingsFreeze = true,
+            Lock = LockState.SettingsFreeze, SettingsFreeze = true,
             UlyssesRemainingMs = 7_200_000,
         };
         // Each refusal is scripted as the reply to the press, so the frame shows the service's
-        // wording for LockActive. The frozen state above has 7_200_000 ms (2 hours) left.
+        // wording for SettingsFreeze. The frozen state above has 7_200_000 ms (2 hours) left.
         await ShotPressAsync(fake, directory, "dashboard-refused-deactivate",
-            frozen, "dash-deactivate", new IntentReply.Refused(Reason.LockActive, null));
+            frozen, "dash-deactivate", new IntentReply.Refused(Reason.SettingsFreeze, null));
         await ShotPressAsync(fake, directory, "dashboard-refused-clear",
-            frozen, "dash-clear", new IntentReply.Refused(Reason.LockActive, null));
+            frozen, "dash-clear", new IntentReply.Refused(Reason.SettingsFreeze, null));
         // The web request's apply on a frozen panel, then the same apply when
         // an unlock is asked for first.
         var gone = locked with { WebRequests = [webRequest] };
@@ -258,7 +258,7 @@ public sealed partial class MainWindow : Window
         await ShotPressAsync(fake, directory, "dashboard-refused-web-apply",
             locked with
             {
-                Lock = LockState.Frozen, SettingsFreeze = true,
+                Lock = LockState.SettingsFreeze, SettingsFreeze = true,
                 UlyssesRemainingMs = 7_200_000,
                 WebRequests = [webRequest],
             },
@@ -272,11 +272,11 @@ public sealed partial class MainWindow : Window
 
         // Review and the three reconnecting states (demoted to text).
         await ShotDashboardAsync(fake, directory, "dashboard-review-down",
-            saved with { Health = Health.Review }, settle: true);
+            saved with { Health = Health.ReviewDown }, settle: true);
         await ShotDashboardAsync(fake, directory, "dashboard-reconnecting",
-            saved with { Health = Health.Reconnecting }, settle: true);
+            saved with { Health = Health.Degraded }, settle: true);
         await ShotDashboardAsync(fake, directory, "dashboard-signed-out",
-            saved with { Health = Health.SignedOut }, settle: true);
+            saved with { Health = Health.LicenseGap }, settle: true);
 
         // Leave the instance as the model built it.
         Model.PinFeed(null);
@@ -403,7 +403,7 @@ public sealed partial class MainWindow : Window
         var secret = fake.MasterPassword;
         var tier1 = saved with
         {
-            Monitoring = true, Health = Health.Serving,
+            Monitoring = true, Health = Health.Ok,
             Tier = 1, DelayMs = 0, PasswordSet = true, PasswordResetPending = false,
             Recovery = new RecoveryStatus("m***@example.com", true),
             Session = null, UnlockWait = null,
@@ -420,7 +420,7 @@ public sealed partial class MainWindow : Window
             await LockShotAsync(directory, fake, "lock-tier2", tier2, both: true);
             // 259_200_000 ms is 72 hours left on the contract.
             await LockShotAsync(directory, fake, "lock-frozen",
-                tier2 with { SettingsFreeze = true, Lock = LockState.Frozen, UlyssesRemainingMs = 259_200_000 });
+                tier2 with { SettingsFreeze = true, Lock = LockState.SettingsFreeze, UlyssesRemainingMs = 259_200_000 });
             await LockShotAsync(directory, fake, "lock-waiting",
                 delay with { UnlockWait = new UnlockWait(540_000, WaitPhase.Waiting, false, null) });
             await LockShotAsync(directory, fake, "lock-ready",
@@ -531,8 +531,8 @@ public sealed partial class MainWindow : Window
         (string File, ServiceStatus Status, bool Language)[] states =
         [
             ("preferences-tier0", demo with { Tier = 0 }, true),
-            ("preferences-session", demo with { Session = new SessionInfo(SessionScope.Unlock, 872_000) }, true),
-            ("preferences-frozen", demo with { Lock = LockState.Frozen, SettingsFreeze = true }, true),
+            ("preferences-session", demo with { Session = new SessionInfo(SessionScope.General, 872_000) }, true),
+            ("preferences-frozen", demo with { Lock = LockState.SettingsFreeze, SettingsFreeze = true }, true),
             ("preferences-nolang-off", saved with { Settings = saved.Settings with { Ocr = false } }, false),
             ("preferences-nolang-on", demo, false),
         ];
@@ -554,7 +554,7 @@ public sealed partial class MainWindow : Window
         fake.Status = demo with { Tier = 0 };
         await Run(Model.RefreshAsync(CancellationToken.None));
         // Runs before ShowPreferencesAsync so the page it opens shows the finished export.
-        await Run(Model.ExportSupportAsync(save: false, CancellationToken.None));
+        await Run(Model.ExportSupportAsync(full: false, CancellationToken.None));
         await ShowPreferencesAsync(directory, "preferences-bundle-done");
 
         // The one consequence word before screening picture text drops out
@@ -620,7 +620,7 @@ public sealed partial class MainWindow : Window
         await ShotAsync(directory, "sch-week", page, fake, State(Status(2, week, 30), ScheduleMoment, false));
         await ShotAsync(directory, "sch-locked-tier1", page, fake, State(Status(1, week, 0), ScheduleMoment, false));
         await ShotAsync(directory, "sch-session", page, fake,
-            State(Status(2, week, 30) with { Session = new SessionInfo(SessionScope.Unlock, 872_000) },
+            State(Status(2, week, 30) with { Session = new SessionInfo(SessionScope.General, 872_000) },
                 ScheduleMoment, false));
         await ShotAsync(directory, "sch-tier0", page, fake, State(Status(0, week, 30), ScheduleMoment, false));
         await ShotAsync(directory, "sch-empty", page, fake,

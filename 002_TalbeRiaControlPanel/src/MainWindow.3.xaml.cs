@@ -110,7 +110,7 @@ public sealed partial class MainWindow : Window
         ArgumentNullException.ThrowIfNull(fake);
         var saved = fake.Status;
         await Run(Model.RefreshAsync(CancellationToken.None));
-        Model.Select(PanelPage.Updates);
+        Model.OpenUpdates();
         PageScroll.ChangeView(null, 0, null, true);
         Root.UpdateLayout();
         await Task.Delay(400);
@@ -468,7 +468,7 @@ public sealed partial class MainWindow : Window
             // Every activation except a deactivation.
             if (args.WindowActivationState != WindowActivationState.Deactivated)
             {
-                _ = Run(OfferClipboardAsync());
+                _ = Run(OfferClipboardCodeAsync());
             }
         };
     }

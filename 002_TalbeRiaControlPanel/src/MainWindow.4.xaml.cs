@@ -101,14 +101,14 @@ public sealed partial class MainWindow : Window
 
             // The first read completes before the timer is created, so the first tick comes about
             // two seconds after it.
-            await Run(Model.RefreshAsync());
+            await Run(Model.RefreshAsync(CancellationToken.None));
 
             // A capture neither polls nor watches.
             if (!CaptureMode)
             {
                 refreshTimer = DispatcherQueue.CreateTimer();
                 refreshTimer.Interval = TimeSpan.FromSeconds(2);
-                refreshTimer.Tick += async (_, _) => await Run(Model.RefreshAsync());
+                refreshTimer.Tick += async (_, _) => await Run(Model.RefreshAsync(CancellationToken.None));
                 refreshTimer.Start();
                 WatchFeed();
             }
@@ -233,7 +233,8 @@ public sealed partial class MainWindow : Window
 
         PageScroll.IsTabStop = false;
 
-        var pageType = PageTypes[view.Page];
+        // Closed and FirstRun have no screen of their own; the dashboard stands in.
+        var pageType = PageTypes.GetValueOrDefault(view.Page, typeof(Pages.DashboardPage));
         // Pages are navigated to only when the type changes, so the two-second refresh does not
         // rebuild the page.
         if (PageFrame.CurrentSourcePageType != pageType)
@@ -395,7 +396,7 @@ public sealed partial class MainWindow : Window
             {
                 NoticeSeverity.Error => InfoBarSeverity.Error,
                 NoticeSeverity.Success => InfoBarSeverity.Success,
-                NoticeSeverity.Attention => InfoBarSeverity.Warning,
+                NoticeSeverity.Warning => InfoBarSeverity.Warning,
                 _ => InfoBarSeverity.Informational,
             };
             NoticeBar.Title = notice.Title;
@@ -492,12 +493,12 @@ public sealed partial class MainWindow : Window
             Model.Select(page);
     }
 
-    private void OnLockRow(object sender, RoutedEventArgs e) => _ = Run(Model.OpenUnlockAsync());
+    private void OnLockRow(object sender, RoutedEventArgs e) => _ = Run(Model.OpenUnlockAsync(CancellationToken.None));
     private void OnServiceRetry(object sender, RoutedEventArgs e) => _ = RetryAsync();
 
     private async Task RetryAsync()
     {
-        await Run(Model.RefreshAsync());
+        await Run(Model.RefreshAsync(CancellationToken.None));
         // The message is set only when the service is still down after a fresh read. A success
         // leaves the previous Render in place.
         if (!Model.Views.Shell.ShowServiceBar) return;

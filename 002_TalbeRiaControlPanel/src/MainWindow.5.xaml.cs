@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using TalbeRia.ControlPanel.Controls;
-using TalbeRia.ControlPanel.Navigation;
 using TalbeRia.ControlPanel.Pages;
 using Microsoft.UI.Xaml;
 

@@ -18,9 +18,6 @@ using System.Threading.Tasks;
 using WinRT.Interop;
 using TalbeRia.ControlPanel.Pages;
 using TalbeRia.ControlPanel.Controls;
-using TalbeRia.ControlPanel.Service;
-using PillTone = TalbeRia.ControlPanel.Controls.Tone;
-using TagTone = TalbeRia.ControlPanel.Controls.Tone;
 
 namespace TalbeRia.ControlPanel;
 
@@ -141,8 +138,8 @@ public sealed partial class MainWindow : Window
                 Children =
                 {
                     new Tag("Active now", TagTone.Ok, null, "gal-tag-ok"),
-                    new Tag("Locked while it runs", TagTone.Caution, "\uE72E", "gal-tag-gold"),
-                    new Tag("Draft", TagTone.Neutral, null, "gal-tag-plain"),
+                    new Tag("Locked while it runs", TagTone.Gold, "\uE72E", "gal-tag-gold"),
+                    new Tag("Draft", TagTone.Plain, null, "gal-tag-plain"),
                     new Tag("Not running", TagTone.Danger, null, "gal-tag-danger"),
                 },
             },
@@ -188,7 +185,7 @@ public sealed partial class MainWindow : Window
             {
                 new Pill("gal-pill-ok") { Text = "Active & defending", Tone = PillTone.Ok },
                 new Pill("gal-pill-caution") { Text = "Reconnecting", Tone = PillTone.Caution },
-                new Pill("gal-pill-down") { Text = "Shields down", Tone = PillTone.Danger },
+                new Pill("gal-pill-down") { Text = "Shields down", Tone = PillTone.Down },
                 new Pill("gal-pill-neutral") { Text = "Not running", Tone = PillTone.Neutral },
             },
         });

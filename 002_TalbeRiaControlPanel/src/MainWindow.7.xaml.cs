@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using TalbeRia.ControlPanel.Core;
 using Microsoft.UI.Xaml;
 
 namespace TalbeRia.ControlPanel;

@@ -15,7 +15,7 @@ public sealed partial class MainWindow : Window
     {
         var signIn = Model.Views.SignIn;
         // The clipboard is read only while the code card is showing and accepting input.
-        if (signIn.Card != SignInCard.Code || !signIn.CodeEnabled)
+        if (signIn.Card != SignInCard.CheckEmail || !signIn.CodeEnabled)
             return;
 
         string? text = null;

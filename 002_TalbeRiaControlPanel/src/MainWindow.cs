@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using TalbeRia.ControlPanel.Core;
 using TalbeRia.ControlPanel.Pages;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation.Peers;

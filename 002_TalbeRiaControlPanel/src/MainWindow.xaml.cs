@@ -214,7 +214,7 @@ namespace TalbeRia.ControlPanel
             };
 
             // The finding's suggestion, surfaced as a button: a shield's
-            // sensitivity is proposed, the emergency interrupt opens its page.
+            // sensitivity is proposed, a youth one opens the Youth page.
             ReportFace.ChangeSensitivityRequested += (_, suggestion) =>
             {
                 DropReport();
@@ -223,15 +223,15 @@ namespace TalbeRia.ControlPanel
                 {
                     // Taken only when both the shield and the proposed days are present; a
                     // suggestion missing either does nothing.
-                    case SuggestionTarget.ShieldSensitivity when suggestion is
+                    case SuggestionTarget.Shields when suggestion is
                     {
                         Shield: { } id,
                         Proposed: { } days,
                     }:
                         Model.Propose(id, days);
                         break;
-                    case SuggestionTarget.EmergencyInterrupt:
-                        Model.Select(PanelPage.Shields);
+                    case SuggestionTarget.Youth:
+                        Model.Select(PanelPage.Youth);
                         break;
                 }
             };

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using TalbeRia.ControlPanel.Core;
 using Windows.Globalization;
 using Windows.Media.Ocr;
 

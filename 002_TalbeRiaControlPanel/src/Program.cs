@@ -1,11 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Text.Json;
 using System.Threading;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using WinRT;
-using TalbeRia.ControlPanel.Core;
 using Microsoft.Windows.AppLifecycle;
 
 namespace TalbeRia.ControlPanel;
@@ -66,7 +64,7 @@ public static partial class Program
             SynchronizationContext.SetSynchronizationContext(new DispatcherQueueSynchronizationContext(
                 DispatcherQueue.GetForCurrentThread()));
             // Constructing App makes it Application.Current, so the reference need not be kept.
-            _ = new App();
+            new App();
         });
     }
 

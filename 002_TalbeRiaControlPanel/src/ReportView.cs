@@ -657,7 +657,7 @@ public sealed partial class ReportView : UserControl
         try
         {
             var outcome = await m.RevealAsync(previewPrompt, CancellationToken.None);
-            if (outcome == ReportPreviewOutcome.Wrong && m.PreviewError.Length > 0)
+            if (outcome == ReportPreviewOutcome.NotShown && m.PreviewError.Length > 0)
                 Announce(m.PreviewError);
         }
         catch (Exception ex) when (ex is InvalidOperationException or COMException)
@@ -811,12 +811,12 @@ public sealed partial class ReportView : UserControl
         painting = true;
         try
         {
-            // Composing counts with Sending, so the form stays up while a send is in flight.
-            bool sending = m.Phase is ReportPhase.Composing or ReportPhase.Sending;
+            // Ready counts with Sending, so the form stays up while a send is in flight.
+            bool sending = m.Phase is ReportPhase.Ready or ReportPhase.Sending;
             bool sentNow = m.Phase == ReportPhase.Sent;
 
             loading.Visibility = Show(m.Phase == ReportPhase.Loading);
-            down.Visibility = Show(m.Phase == ReportPhase.Down);
+            down.Visibility = Show(m.Phase == ReportPhase.ServiceDown);
             gone.Visibility = Show(m.Phase == ReportPhase.Gone);
             // A failed load reuses the down bar with the model's error in place of its usual
             // message.
@@ -848,6 +848,29 @@ public sealed partial class ReportView : UserControl
     }
 
     private static Visibility Show(bool on) => on ? Visibility.Visible : Visibility.Collapsed;
+
+    private void PaintClose(ReportModel m)
+    {
+        closeCard.Title = m.CloseTitle;
+
+        // The facts grid is rebuilt only when the facts change, so ticks do not redraw it.
+        var list = m.Facts();
+        string key = string.Join('|', list);
+        if (key != factsKey)
+        {
+            factsKey = key;
+            PaintFacts(list);
+        }
+
+        // A local close has no score to place on the meter; its help line says why.
+        meter.Visibility = Show(m.Score is not null && m.Line is not null);
+        if (m.Score is { } score && m.Line is { } line)
+            meter.Set(score, line, m.MeterLineCaption, m.MeterPass);
+        localHelp.Visibility = Show(m.IsLocal);
+
+        reasonText.Text = m.CloseReason ?? string.Empty;
+        reasonBox.Visibility = Show(m.CloseReason is not null);
+    }
 
     private void PaintFacts(IReadOnlyList<(string Label, string Value)> list)
     {
@@ -1226,9 +1249,9 @@ public sealed partial class ReportView : UserControl
             // The id follows the kind, so each case of note can be found by its own id.
             Ids.Name(note, suggestion.Kind switch
             {
-                SuggestionKind.Allowed => "sug-none",
+                SuggestionKind.NoneAllowed => "sug-none",
                 SuggestionKind.Fixed => "sug-fixed",
-                SuggestionKind.AlreadyAllowed => "sug-already",
+                SuggestionKind.AlreadyAbove => "sug-already",
                 _ => "sug-local",
             });
             suggestBody.Children.Add(note);

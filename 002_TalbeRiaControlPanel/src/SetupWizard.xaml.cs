@@ -186,7 +186,7 @@ public sealed partial class SetupWizard : UserControl
                     // scroll by itself, so the field layout must settle first. A ratio of 0.8
                     // places the message near the bottom of the viewport, which keeps its field
                     // above it visible.
-                    DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
+                    DispatcherQueue.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low, () =>
                     {
                         Scroll.UpdateLayout();
                         ErrorOf(first).StartBringIntoView(new BringIntoViewOptions
@@ -520,18 +520,18 @@ public sealed partial class SetupWizard : UserControl
 
     /// <summary>
     /// Mode cards use the values "informed" and "key". Any value other than "informed" maps back to
-    /// Terminal.
+    /// Key.
     /// </summary>
     private void BuildCommitmentChoices()
     {
         wizardModes = new TalbeRia.ControlPanel.Controls.SegmentedChoice(
             "wz-tier2-mode",
             "How your partner is involved",
-            ModeView.CardsFor(PartnerMode.Terminal)
+            ModeView.CardsFor(PartnerMode.Key)
                 .Select(card => (card.Mode == PartnerMode.Informed ? "informed" : "key", card.Title, card.Line))
                 .ToArray());
         wizardModes.Chosen += (_, value) => model?.ChooseWizardMode(
-            value == "informed" ? PartnerMode.Informed : PartnerMode.Terminal);
+            value == "informed" ? PartnerMode.Informed : PartnerMode.Key);
         ModeHost.Content = wizardModes;
 
         howTitle = new TextBlock { Style = AgResources.Style("AgLabel"), FontSize = 16, LineHeight = 22 };
@@ -666,9 +666,9 @@ public sealed partial class SetupWizard : UserControl
         }
 
         howTitle.Text = next.HowTitle;
-        // The cards are rebuilt only when the list of card styles changes. For example, "a|b" to
+        // The cards are rebuilt only when the list of card ids changes. For example, "a|b" to
         // "a|b|c" replaces the control, while a change of title or text alone keeps it.
-        var styleKey = string.Join('|', next.HowCards.Select(card => card.Style));
+        var styleKey = string.Join('|', next.HowCards.Select(card => card.Label));
         if (styleKey != shownHowCards)
         {
             shownHowCards = styleKey;
@@ -679,16 +679,16 @@ public sealed partial class SetupWizard : UserControl
             howCards = new TalbeRia.ControlPanel.Controls.SegmentedChoice(
                 "wz-how",
                 "How you stay committed",
-                next.HowCards.Select(card => (Value(card.How), card.Title, card.Description)).ToArray());
+                next.HowCards.Select(card => (Value(card.How), card.Plain, card.Series)).ToArray());
             // Card values are lower-case WizardHow names, so they are parsed back ignoring case.
             howCards.Chosen += (_, value) => model?.ChooseWizardHow(Enum.Parse<WizardHow>(value, ignoreCase: true));
             HowBlock.Children.Insert(1, howCards);
         }
 
         howCards!.Value = Value(next.How);
-        delayBox.Visibility = next.How == WizardHow.Delay ? Visibility.Visible : Visibility.Collapsed;
+        delayBox.Visibility = next.How == WizardHow.Wait ? Visibility.Visible : Visibility.Collapsed;
         lockedBoxes.Visibility = next.How == WizardHow.Locked ? Visibility.Visible : Visibility.Collapsed;
-        if (next.How == WizardHow.Delay)
+        if (next.How == WizardHow.Wait)
         {
             // If no option matches DelayMinutes, option is null and the selection is cleared.
             var option = delayBox.Items.OfType<ComboBoxItem>().FirstOrDefault(option => (ulong?)option.Tag == next.DelayMinutes);
@@ -738,7 +738,7 @@ public sealed partial class SetupWizard : UserControl
         coolCard.Glyph = "\uE916";
         coolCard.Title = "Cool Off";
         coolCard.Description = "Blocks a site or app for a while after repeated Pornography or Early Intent closes on it.";
-        coolCard.Tags = new TalbeRia.ControlPanel.Controls.Tag("Recommended", TagTone.Neutral, null, "wz-cool-tag");
+        coolCard.Tags = new TalbeRia.ControlPanel.Controls.Tag("Recommended", TagTone.Plain, null, "wz-cool-tag");
         coolSwitch.MinWidth = 0;
         coolSwitch.VerticalAlignment = VerticalAlignment.Center;
         coolSwitch.OnContent = "On";

@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using TalbeRia.ControlPanel.Controls;
-using TalbeRia.ControlPanel.Themes;
 
 namespace TalbeRia.ControlPanel;
 
@@ -43,36 +42,36 @@ public sealed class UnlockPromptView : IUnlockPrompt
         {
             case UnlockDialogKind.Waiting:
                 return await WaitingAsync(dialog, prompt, cancellationToken).ConfigureAwait(true);
-            case UnlockDialogKind.PasswordReady:
+            case UnlockDialogKind.Ready:
                 return await DialogGate.ShowAsync(dialog, cancellationToken).ConfigureAwait(true) == ContentDialogResult.Primary
                     ? new UnlockScript { PressedActivate = true }
                     : new UnlockScript { Abandon = true };
-            case UnlockDialogKind.PartnerConfirm:
+            case UnlockDialogKind.Partner:
                 return await PartnerAsync(dialog, view, prompt, cancellationToken).ConfigureAwait(true);
-            case UnlockDialogKind.Unavailable:
-            case UnlockDialogKind.Blocked:
+            case UnlockDialogKind.NoPassword:
+            case UnlockDialogKind.NoPartner:
                 // These dialogs only inform, so the result is Abandon whichever button closes
                 // them.
                 await DialogGate.ShowAsync(dialog, cancellationToken).ConfigureAwait(true);
                 return new UnlockScript { Abandon = true };
             default:
-                // Every remaining kind, including PasswordRequest and ScheduledException, goes
+                // Every remaining kind, including Request and Youth, goes
                 // through the password form.
                 return await PasswordAsync(dialog, view, prompt, cancellationToken).ConfigureAwait(true);
         }
     }
 
     /// <summary>
-    /// The stem becomes the dialog's automation id, such as "dlg-waiting". Unavailable, Blocked and
+    /// The stem becomes the dialog's automation id, such as "dlg-waiting". NoPassword, NoPartner and
     /// any other kind share "unlock".
     /// </summary>
     private static string IdStem(UnlockDialogKind kind) => kind switch
     {
-        UnlockDialogKind.PasswordRequest => "request",
+        UnlockDialogKind.Request => "request",
         UnlockDialogKind.Waiting => "waiting",
-        UnlockDialogKind.PasswordReady => "ready",
-        UnlockDialogKind.PartnerConfirm => "partner",
-        UnlockDialogKind.ScheduledException => "youth",
+        UnlockDialogKind.Ready => "ready",
+        UnlockDialogKind.Partner => "partner",
+        UnlockDialogKind.Youth => "youth",
         _ => "unlock",
     };
 
@@ -126,14 +125,14 @@ public sealed class UnlockPromptView : IUnlockPrompt
                     }, CancellationToken.None);
                     switch (UnlockAttempt.Judge(result))
                     {
-                        case UnlockAttemptStep.Retype:
+                        case UnlockAttemptStep.WrongPassword:
                             Message("That master password is not right.");
                             password.Focus(FocusState.Programmatic);
                             // The wrong text is selected so that the next keystrokes replace it.
                             password.SelectAll();
                             args.Cancel = true;
                             break;
-                        case UnlockAttemptStep.Locked:
+                        case UnlockAttemptStep.LockedOut:
                             Message(null);
                             password.Password = string.Empty;
                             // When the result gives no remaining time, the lockout runs for 30,000
@@ -308,13 +307,13 @@ public sealed class UnlockPromptView : IUnlockPrompt
                     var step = UnlockAttempt.Judge(result);
                     switch (step)
                     {
-                        case UnlockAttemptStep.TryTheCodeAgain:
+                        case UnlockAttemptStep.WrongCode:
                             codeError.Text = UnlockAttempt.CodeMessage(step)!;
                             codeError.Visibility = Visibility.Visible;
                             code.Focus(FocusState.Programmatic);
                             args.Cancel = true;
                             break;
-                        case UnlockAttemptStep.AskForYourCodeAgain:
+                        case UnlockAttemptStep.CodeCancelled:
                             // Resetting both flags brings back the send controls and hides the
                             // code box, so a new code has to be requested.
                             mailed = haveCode = false;

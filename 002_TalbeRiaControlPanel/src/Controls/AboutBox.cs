@@ -44,7 +44,7 @@ public sealed class AboutBox : UserControl
     private readonly TextBlock rowTitle = new() { Style = AgResources.Style("AgLabel"), VerticalAlignment = VerticalAlignment.Center };
     private readonly TextBlock rowLine = new() { Style = AgResources.Style("AgHelp"), TextWrapping = TextWrapping.NoWrap, TextTrimming = TextTrimming.CharacterEllipsis, MaxLines = 1 };
     private readonly TextBlock rowCount = new() { FontFamily = (FontFamily)Application.Current.Resources["AgFontMono"], FontSize = 12, Foreground = (Brush)Brushes.Get("AgMutedBrush"), VerticalAlignment = VerticalAlignment.Center };
-    private readonly Tag review = new(string.Empty, TagTone.Careful);
+    private readonly Tag review = new(string.Empty, TagTone.Gold);
     private readonly FontIcon chevron = AgResources.Icon(GlyphChevronRight, 16, "AgMutedBrush");
 
     private readonly StackPanel panel = new() { Spacing = 12, Visibility = Visibility.Collapsed, Padding = new Thickness(66, 4, 20, 18) };
@@ -100,8 +100,8 @@ public sealed class AboutBox : UserControl
     {
         this.id = id;
         // The badge ids derive from this control's id, so two boxes on one page get distinct ids.
-        RowBadge = new LockBadge(string.Empty, string.Empty, sized: false, id: id + "-badge");
-        NewBadge = new LockBadge(string.Empty, string.Empty, sized: false, id: id + "-new-badge");
+        RowBadge = new LockBadge(string.Empty, string.Empty, plain: false, id: id + "-badge");
+        NewBadge = new LockBadge(string.Empty, string.Empty, plain: false, id: id + "-new-badge");
         Content = root;
         Build();
     }
@@ -405,7 +405,7 @@ public sealed class AboutBox : UserControl
         mine.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
         // Automation ids follow position, so they shift when an earlier item is removed.
-        var tag = new Tag(chip.Text, TagTone.Neutral, null, $"{id}-item-{index}");
+        var tag = new Tag(chip.Text, TagTone.Plain, null, $"{id}-item-{index}");
         tag.SetValue(AutomationProperties.NameProperty, CustomerCopy.ShieldsAboutItemName(chip.Text, index + 1, count));
         mine.Children.Add(tag);
 
@@ -437,7 +437,7 @@ public sealed class AboutBox : UserControl
                 daylight = $"{id}-broad-{index}";
             }
             var note = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
-            note.Children.Add(new Tag(tone, TagTone.Careful, null, daylight) { VerticalAlignment = VerticalAlignment.Top });
+            note.Children.Add(new Tag(tone, TagTone.Gold, null, daylight) { VerticalAlignment = VerticalAlignment.Top });
             note.Children.Add(new TextBlock { Text = text, Style = AgResources.Style("AgHelp"), TextWrapping = TextWrapping.Wrap, MaxWidth = 460, VerticalAlignment = VerticalAlignment.Center });
             line.Children.Add(note);
 
@@ -462,9 +462,10 @@ public sealed class AboutBox : UserControl
 
     private void Say(AboutOutcome outcome)
     {
-        // Only these four kinds are painted as errors with the warning icon. Every other outcome
-        // is shown in the muted colour.
-        Say(outcome.Message, outcome.Kind is AboutOutcomeKind.Incomplete or AboutOutcomeKind.Overlong or AboutOutcomeKind.FailedToSave or AboutOutcomeKind.Conflict);
+        // Only refusals are painted as errors with the warning icon. Every other outcome is shown
+        // in the muted colour.
+        Say(outcome.Message, outcome.Kind is AboutOutcomeKind.Duplicate or AboutOutcomeKind.TooLong or AboutOutcomeKind.Full
+            or AboutOutcomeKind.TimeRefused or AboutOutcomeKind.NotAllowed or AboutOutcomeKind.Refused);
     }
 
     private void OfferSuggestion(string text)
@@ -556,10 +557,10 @@ public sealed class AboutBox : UserControl
             // Recorded before the call and with the same normalization that OnBoxChanged compares
             // against, so the answer is tied to the text it was asked about.
             typedForSuggestion = AboutView.Normalize(box.Text);
-            var outcome = await current.AddAboutItemAsync(box.Text);
+            var outcome = await current.AddAboutItemAsync(box.Text, CancellationToken.None);
             // An offer returns before Finish, so the box keeps the customer's own text for "Keep
             // mine".
-            if (outcome.Kind == AboutOutcomeKind.HasSuggestion) { OfferSuggestion(outcome.Suggestion); return; }
+            if (outcome.Kind == AboutOutcomeKind.Suggest) { OfferSuggestion(outcome.Suggestion); return; }
             Finish(outcome);
         });
     }
@@ -568,7 +569,7 @@ public sealed class AboutBox : UserControl
     {
         await Do(async (current) =>
         {
-            var outcome = await current.AddAboutChosenItemAsync(item);
+            var outcome = await current.AddAboutChosenItemAsync(item, CancellationToken.None);
             // The offer is cleared only when the choice is applied. If it fails, both choices
             // remain for another try.
             if (outcome.Applied) { ClearSuggestion(); }
@@ -597,7 +598,7 @@ public sealed class AboutBox : UserControl
             var position = view.Items.ToList().FindIndex(chip => AboutView.Same(chip.Text, item));
             await Do(async (current) =>
             {
-                var outcome = await current.RemoveAboutItemAsync(item);
+                var outcome = await current.RemoveFromAboutAsync(item, CancellationToken.None);
                 Say(outcome);
                 if (outcome.Applied) { FocusAfterRemove(System.Math.Max(position, 0)); }
             });
@@ -636,7 +637,7 @@ public sealed class AboutBox : UserControl
                 // A preset replaces any pending offer, since that offer belongs to the typed text
                 // and not to the preset.
                 ClearSuggestion();
-                var outcome = await current.AddAboutPresetAsync(preset);
+                var outcome = await current.AddAboutPresetAsync(preset, CancellationToken.None);
                 Say(outcome);
             });
         }

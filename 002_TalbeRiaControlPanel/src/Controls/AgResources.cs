@@ -43,9 +43,9 @@ internal static class AgResources
     /// <summary>The status glyph <see cref="Icon"/> draws for a value (lock / unlocked / recently / pending).</summary>
     public static string GlyphFor(UnlockGlyph glyph) => glyph switch
     {
-        UnlockGlyph.Unlocked => GlyphUnlock,
-        UnlockGlyph.Recently => GlyphClock,
-        UnlockGlyph.Pending => GlyphMail,
+        UnlockGlyph.Unlock => GlyphUnlock,
+        UnlockGlyph.Clock => GlyphClock,
+        UnlockGlyph.Mail => GlyphMail,
         _ => GlyphLock,
     };
 

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using TalbeRia.ControlPanel.Themes;
 using Brushes = TalbeRia.ControlPanel.Themes.Brushes;
 
 namespace TalbeRia.ControlPanel.Controls;
@@ -114,7 +113,7 @@ public sealed class ConfirmDialog : IConfirmPrompt
             PrimaryButtonStyle = AgResources.ButtonStyle(
                 request.IsDanger ? AgButtonKind.Danger
                 : request.IsUnlock ? AgButtonKind.Gold
-                : AgButtonKind.Accent),
+                : AgButtonKind.Primary),
             CloseButtonText = request.CancelText,
             // Focus the safe answer, not the destructive one.
             DefaultButton = ContentDialogButton.Close,

@@ -35,9 +35,9 @@ internal sealed class CoolOffSentence : UserControl
         }
 
         Content = flow;
-        count.ValueChanged += (_, args) => Raise(CoolOffNumber.CloseCount, args.NewValue);
-        window.ValueChanged += (_, args) => Raise(CoolOffNumber.WindowMinutes, args.NewValue);
-        block.ValueChanged += (_, args) => Raise(CoolOffNumber.BlockMinutes, args.NewValue);
+        count.ValueChanged += (_, args) => Raise(CoolOffNumber.Count, args.NewValue);
+        window.ValueChanged += (_, args) => Raise(CoolOffNumber.Window, args.NewValue);
+        block.ValueChanged += (_, args) => Raise(CoolOffNumber.Block, args.NewValue);
     }
 
     public event EventHandler<(CoolOffNumber Which, int Value)>? Changed;

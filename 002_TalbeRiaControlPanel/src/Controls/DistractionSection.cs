@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TalbeRia.ControlPanel.Themes;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
@@ -111,7 +110,7 @@ internal sealed class DistractionSection : UserControl
                 ("off", "Off"),
             },
             SegmentedLook.Ways,
-            new[] { KeyOf(DistractionMode.Off) });
+            new[] { KeyOf(DistractionMode.None) });
 
         pendingNote = Note("Turn a category on to switch. Keep me productive stays on until then.",
             ids.PendingNote);
@@ -367,7 +366,7 @@ internal sealed class DistractionSection : UserControl
         // Tiles are built once, from a default view, only to get the set and order of categories.
         // Their content comes from each later paint.
         var shape = DistractionView.ForSetup(new PanelSnapshot(), DistractionChoice.Nothing,
-            DistractionPending.Quiet, categoriesOpen: false);
+            DistractionPending.None, categoriesOpen: false);
         foreach (var entry in shape.Tiles)
         {
             var tile = new CategoryTile(entry, ids);
@@ -452,8 +451,8 @@ internal sealed class DistractionSection : UserControl
     /// </summary>
     private static string KeyOf(DistractionMode way) => way switch
     {
-        DistractionMode.MainWindowClose => "main",
-        DistractionMode.CategoryBlocklist => "cat",
+        DistractionMode.Main => "main",
+        DistractionMode.Categories => "cat",
         _ => "off",
     };
 
@@ -462,9 +461,9 @@ internal sealed class DistractionSection : UserControl
     /// </summary>
     private static DistractionMode WayOf(string key) => key switch
     {
-        "main" => DistractionMode.MainWindowClose,
-        "cat" => DistractionMode.CategoryBlocklist,
-        _ => DistractionMode.Off,
+        "main" => DistractionMode.Main,
+        "cat" => DistractionMode.Categories,
+        _ => DistractionMode.None,
     };
 
     /// <summary>

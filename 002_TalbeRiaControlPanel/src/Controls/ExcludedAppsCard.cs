@@ -45,7 +45,7 @@ public sealed class ExcludedAppsCard : StackPanel
     };
 
     private readonly Button add = new() { Style = AgResources.ButtonStyle(AgButtonKind.Secondary), MinHeight = 40 };
-    private readonly LockBadge lockBadge = new(automationIdPrefix: "excl-add-lock");
+    private readonly LockBadge lockBadge = new(id: "excl-add-lock");
 
     private readonly TextBlock full = new()
     {
@@ -208,7 +208,7 @@ public sealed class ExcludedAppsCard : StackPanel
             };
             // The tag carries only the glyph. The warning text beside it holds the words and its
             // own automation id.
-            warningRow.Children.Add(new Tag(string.Empty, TagTone.Status, "\uE7BA"));
+            warningRow.Children.Add(new Tag(string.Empty, TagTone.Gold, "\uE7BA"));
             TextBlock warningText = new()
             {
                 Text = warning,

@@ -91,9 +91,9 @@ public sealed class Pill : UserControl
         // Any tone not listed, Neutral included, uses the muted brush.
         string key = tone switch
         {
-            PillTone.Accent => "AgAccentInkBrush",
-            PillTone.Gold => "AgGoldInkBrush",
-            PillTone.Danger => "AgDangerInkBrush",
+            PillTone.Ok => "AgAccentInkBrush",
+            PillTone.Caution => "AgGoldInkBrush",
+            PillTone.Down => "AgDangerInkBrush",
             _ => "AgMutedBrush",
         };
         // Outline, dot, label and chevron share one brush so they always match.

@@ -198,7 +198,7 @@ public sealed class RestoreChoiceView : UserControl
             var button = new Button
             {
                 Content = pair, MinWidth = 170, VerticalAlignment = VerticalAlignment.Center,
-                IsEnabled = !display.Moving, Style = AgResources.ButtonStyle(choice.Accent ? AgButtonKind.Accent : AgButtonKind.Primary),
+                IsEnabled = !display.Moving, Style = AgResources.ButtonStyle(choice.Accent ? AgButtonKind.Primary : AgButtonKind.Secondary),
             };
             AutomationProperties.SetAutomationId(button, choice.Id);
             AutomationProperties.SetName(button, choice.Label);
@@ -241,8 +241,8 @@ public sealed class RestoreChoiceView : UserControl
             Severity = notice.Severity switch
             {
                 NoticeSeverity.Problem => InfoBarSeverity.Error,
-                NoticeSeverity.Caution => InfoBarSeverity.Warning,
-                NoticeSeverity.Positive => InfoBarSeverity.Success,
+                NoticeSeverity.Warning => InfoBarSeverity.Warning,
+                NoticeSeverity.Success => InfoBarSeverity.Success,
                 _ => InfoBarSeverity.Informational,
             },
             IsOpen = true,

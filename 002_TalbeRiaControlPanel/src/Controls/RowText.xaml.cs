@@ -1,4 +1,3 @@
-using TalbeRia.ControlPanel.Themes;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Automation.Peers;

@@ -28,7 +28,7 @@ public sealed partial class SaveIndicatorControl : UserControl
         Root.OpacityTransition = fadeTransition;
 
         fade = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
-        // The timer only hands the current UTC time to the model; leaving Recent is the model's
+        // The timer only hands the current UTC time to the model; leaving Saved is the model's
         // call and comes back through Changed.
         fade.Tick += delegate { Model?.Tick(DateTimeOffset.UtcNow); };
 
@@ -70,7 +70,7 @@ public sealed partial class SaveIndicatorControl : UserControl
 
         if (state == SaveIndicator.Idle || model is null)
         {
-            // Hidden by opacity rather than Visibility, so leaving Recent fades out and keeps its
+            // Hidden by opacity rather than Visibility, so leaving Saved fades out and keeps its
             // layout space.
             Root.Opacity = 0;
             fade.Stop();
@@ -81,7 +81,7 @@ public sealed partial class SaveIndicatorControl : UserControl
 
         var (glyph, brushKey) = state switch
         {
-            SaveIndicator.Recent => ("\uE73E", "AgAccentInkBrush"),
+            SaveIndicator.Saved => ("\uE73E", "AgAccentInkBrush"),
             SaveIndicator.Error => ("\uEA39", "AgDangerInkBrush"),
             _ => (string.Empty, "AgMutedBrush"),
         };
@@ -93,8 +93,8 @@ public sealed partial class SaveIndicatorControl : UserControl
 
         Root.Opacity = 1;
 
-        // The timer runs only while Recent.
-        if (state == SaveIndicator.Recent) fade.Start();
+        // The timer runs only while Saved.
+        if (state == SaveIndicator.Saved) fade.Start();
         else fade.Stop();
     }
 }

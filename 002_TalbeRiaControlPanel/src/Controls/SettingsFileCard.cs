@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using TalbeRia.ControlPanel.Themes;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using Windows.Storage.Streams;
@@ -106,9 +105,9 @@ public sealed class SettingsFileCard : UserControl
         try
         {
             await FileIO.WriteTextAsync(file, text, UnicodeEncoding.Utf8);
-            model.SettingsExported(saved: true);
+            model.SettingsExported(written: true);
         }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or COMException) { model.SettingsExported(saved: false); }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or COMException) { model.SettingsExported(written: false); }
     }
 
     private async Task ImportAsync()

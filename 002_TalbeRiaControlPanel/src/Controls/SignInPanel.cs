@@ -1,6 +1,3 @@
-using TalbeRia.ControlPanel.Chrome;
-using TalbeRia.ControlPanel.Core.Support;
-using TalbeRia.ControlPanel.Core.SignIn;
 using TalbeRia.ControlPanel.Themes;
 using Microsoft.UI;
 using Microsoft.UI.Text;
@@ -150,9 +147,9 @@ public sealed class SignInPanel : UserControl
 			choice.Show(next.Choice, card == SignInCard.Choice);
 			// In the setup step the Account and Devices cards stay hidden, so the short signed-in
 			// line stands in for the account card.
-			Visible(signedIn, card == SignInCard.SignedInDone || (setup && card == SignInCard.SignedInAccount));
-			Visible(accountCard, !setup && card == SignInCard.SignedInAccount);
-			Visible(devicesCard, !setup && (card == SignInCard.SignedInDevices || card == SignInCard.SignedInAccount));
+			Visible(signedIn, card == SignInCard.SignedIn || (setup && card == SignInCard.Account));
+			Visible(accountCard, !setup && card == SignInCard.Account);
+			Visible(devicesCard, !setup && card == SignInCard.Account);
 			PaintSignIn(next, previous);
 			PaintCheck(next, previous);
 			PaintPlanFull(next);
@@ -290,8 +287,8 @@ public sealed class SignInPanel : UserControl
 		Label(codeBox, "ce-code", "6-digit code");
 		// Each edit goes to the model as its own async command, not only on submit.
 		codeBox.TextChanged += (_, _) => { if (!painting) Send(model?.SetSignInCodeAsync(codeBox.Text, CancellationToken.None)); };
-		codeBox.KeyDown += (_, e) => OnEnter(e, () => Send(model?.SubmitSignInCodeAsync(CancellationToken.None)));
-		Primary(submitButton, "Sign in", "ce-submit", () => Send(model?.SubmitSignInCodeAsync(CancellationToken.None)));
+		codeBox.KeyDown += (_, e) => OnEnter(e, () => Send(model?.SetSignInCodeAsync(codeBox.Text, CancellationToken.None)));
+		Primary(submitButton, "Sign in", "ce-submit", () => Send(model?.SetSignInCodeAsync(codeBox.Text, CancellationToken.None)));
 		var entry = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12, VerticalAlignment = VerticalAlignment.Bottom };
 		entry.Children.Add(codeBox);
 		submitButton.VerticalAlignment = VerticalAlignment.Bottom;
@@ -519,8 +516,8 @@ public sealed class SignInPanel : UserControl
 	{
 		signedInText.Text = next.SignedInText;
 		// The mark is animated and the text announced only when the view has just moved to
-		// SignedInDone. Other repaints only refresh the text.
-		if (!cardChanged || next.Card != SignInCard.SignedInDone) return;
+		// SignedIn. Other repaints only refresh the text.
+		if (!cardChanged || next.Card != SignInCard.SignedIn) return;
 		Announce(signedInText);
 		var scale = (ScaleTransform)signedInMark.RenderTransform;
 		// With motion off, the mark is set straight to full size and opacity so it never stays at
@@ -617,7 +614,7 @@ public sealed class SignInPanel : UserControl
 		// Any platform other than Mac or Android gets the Windows glyph.
 		var icon = AgResources.Icon(row.Platform switch
 		{
-			DevicePlatform.Mac => GlyphMac,
+			DevicePlatform.Macos => GlyphMac,
 			DevicePlatform.Android => GlyphPhone,
 			_ => GlyphWindows,
 		}, 20, "AgMutedBrush");

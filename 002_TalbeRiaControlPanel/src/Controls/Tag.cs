@@ -1,6 +1,7 @@
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 
@@ -20,7 +21,7 @@ public sealed class Tag : UserControl
 	/// </summary>
 	private string? glyph;
 
-	public Tag(string text = "", TagTone tone = TagTone.Neutral, string? glyph = null, string? id = null)
+	public Tag(string text = "", TagTone tone = TagTone.Plain, string? glyph = null, string? id = null)
 	{
 		label = new TextBlock
 		{
@@ -97,14 +98,14 @@ public sealed class Tag : UserControl
 
 	private void Paint()
 	{
-		// Any tone not listed, Neutral included, takes the raised surface, plain line and body
+		// Any tone not listed, Plain included, takes the raised surface, plain line and body
 		// text.
 		string wash, line, ink;
 		(wash, line, ink) = tone switch
 		{
 			TagTone.Ok => ("AgAccentWashBrush", "AgAccentLineBrush", "AgAccentInkBrush"),
-			TagTone.Warn => ("AgGoldWashBrush", "AgGoldLineBrush", "AgGoldInkBrush"),
-			TagTone.Bad => ("AgDangerWashBrush", "AgDangerLineBrush", "AgDangerInkBrush"),
+			TagTone.Gold => ("AgGoldWashBrush", "AgGoldLineBrush", "AgGoldInkBrush"),
+			TagTone.Danger => ("AgDangerWashBrush", "AgDangerLineBrush", "AgDangerInkBrush"),
 			TagTone.Info => ("AgInfoWashBrush", "AgInfoLineBrush", "AgInfoInkBrush"),
 			_ => ("AgRaisedBrush", "AgLineBrush", "AgTextBrush"),
 		};

@@ -95,7 +95,7 @@ public sealed partial class CommitmentPage : PanelPageBase
             send.Visibility = codeStep ? Visibility.Collapsed : Visibility.Visible;
             have.Visibility = codeStep ? Visibility.Collapsed : Visibility.Visible;
             sent.Visibility = codeStep ? Visibility.Visible : Visibility.Collapsed;
-            code.Visibility = codeStep ? Visibility.Visible : Visibility.Collapsed;
+            code.Host.Visibility = codeStep ? Visibility.Visible : Visibility.Collapsed;
             pw.Host.Visibility = codeStep ? Visibility.Visible : Visibility.Collapsed;
             pw2.Host.Visibility = codeStep ? Visibility.Visible : Visibility.Collapsed;
             support.Visibility = codeStep ? Visibility.Visible : Visibility.Collapsed;
@@ -112,24 +112,17 @@ public sealed partial class CommitmentPage : PanelPageBase
             send.IsEnabled = false;
             try
             {
-                var pick = await model.RequestMasterResetAsync(CancellationToken.None);
-                // GoBasics moves the dialog to the code step. Any other action keeps the first
-                // step and reports the status in the notice.
-                if (pick.Action == MasterResetAction.GoBasics)
+                // A code that went out moves the dialog to the code step. Otherwise the first step
+                // stays and the notice says why, in the model's words.
+                if (await model.RequestResetCodeAsync(CancellationToken.None))
                 {
                     codeStep = true;
                     ShowStep();
                 }
                 else
                 {
-                    notice.Message = CustomerCopy.CmForgotSent(pick.Status);
-                    // The severity follows the status: Applied is Success, Scheduled is
-                    // Informational, and anything else is Error.
-                    notice.Severity = pick.Status == LockOutcome.Applied
-                        ? InfoBarSeverity.Success
-                        : pick.Status == LockOutcome.Scheduled
-                            ? InfoBarSeverity.Informational
-                            : InfoBarSeverity.Error;
+                    notice.Message = model.Views.Commitment.Notice;
+                    notice.Severity = InfoBarSeverity.Error;
                     notice.Visibility = Visibility.Visible;
                     notice.IsOpen = true;
                 }
@@ -145,14 +138,9 @@ public sealed partial class CommitmentPage : PanelPageBase
             support.IsEnabled = false;
             try
             {
-                // This form is popped before the support dialog opens only when the status reports
-                // self-reset and no emailed request is pending. In every other case the support
-                // dialog opens without popping it.
-                if (status?.HasSelfReset == true
-                    && status.EmailRequest != EmailReset.Pending)
-                {
-                    form.Pop();
-                }
+                // This form closes before the support dialog opens: the gate shows one dialog at a
+                // time, so the support dialog would otherwise wait for this one.
+                form.Close();
 
                 // This is awaited, so the support button stays disabled until the support dialog
                 // has closed.
@@ -179,8 +167,7 @@ public sealed partial class CommitmentPage : PanelPageBase
             notice.Visibility = Visibility.Collapsed;
             try
             {
-                var pick = await model.RequestMasterResetAsync(CancellationToken.None);
-                if (pick.Action == MasterResetAction.GoBasics)
+                if (await model.RequestResetCodeAsync(CancellationToken.None))
                 {
                     codeStep = true;
                     ShowStep();
@@ -190,12 +177,8 @@ public sealed partial class CommitmentPage : PanelPageBase
                 }
                 else
                 {
-                    notice.Message = CustomerCopy.CmForgotSent(pick.Status);
-                    notice.Severity = pick.Status == LockOutcome.Applied
-                        ? InfoBarSeverity.Success
-                        : pick.Status == LockOutcome.Scheduled
-                            ? InfoBarSeverity.Informational
-                            : InfoBarSeverity.Error;
+                    notice.Message = model.Views.Commitment.Notice;
+                    notice.Severity = InfoBarSeverity.Error;
                     notice.Visibility = Visibility.Visible;
                     notice.IsOpen = true;
                 }
@@ -214,15 +197,14 @@ public sealed partial class CommitmentPage : PanelPageBase
             {
                 // Still on the first step: the primary button sends a code rather
                 // than trying to set a password.
-                var pick = await model.RequestMasterResetAsync(CancellationToken.None);
-                if (pick.Action == MasterResetAction.GoBasics)
+                if (await model.RequestResetCodeAsync(CancellationToken.None))
                 {
                     codeStep = true;
                     ShowStep();
                 }
                 else
                 {
-                    notice.Message = CustomerCopy.CmForgotSent(pick.Status);
+                    notice.Message = model.Views.Commitment.Notice;
                     notice.Severity = InfoBarSeverity.Informational;
                     notice.Visibility = Visibility.Visible;
                     notice.IsOpen = true;
@@ -232,21 +214,18 @@ public sealed partial class CommitmentPage : PanelPageBase
 
             // This returns true only when the password changed. Every other outcome leaves the
             // dialog open with its error.
-            var result = await model.ResetMasterPasswordAsync(code.Text, pw.Text, CancellationToken.None);
-            switch (result.Outcome)
+            var result = await ActAsync(m => m.ResetPasswordAsync(
+                CommitmentForms.Digits(code.Text), pw.Text, pw2.Text, CancellationToken.None));
+            if (result.Applied)
             {
-                case MasterResetOutcome.Changed:
-                    ShowPanelSnackbar("password", CustomerCopy.ChangeDone("password"));
-                    return true;
-                default:
-                    // Wrong code and crossing the two new passwords both belong on the
-                    // dialog that asked, so the user fixes them without losing either.
-                    form.Error = MasterResetMessages.For(result.Outcome);
-                    // Mismatch is set for a Mismatch outcome and cleared for any other, so an
-                    // earlier flag doesn't linger.
-                    form.Mismatch = result.Outcome == MasterResetOutcome.Mismatch;
-                    return false;
+                return true;
             }
+            // Wrong code and crossing the two new passwords both belong on the dialog that asked,
+            // so the user fixes them without losing either. Each attempt replaces the last error.
+            var mismatch = pw.Text != pw2.Text;
+            pw2.SetError(mismatch ? model.Views.Commitment.Notice : null);
+            code.SetError(mismatch ? null : model.Views.Commitment.Notice);
+            return false;
         };
 
         // This runs before the dialog shows, so the code-step controls start collapsed and the
@@ -326,7 +305,12 @@ public sealed partial class CommitmentPage : PanelPageBase
                 VerticalAlignment = VerticalAlignment.Center,
             };
             AutomationProperties.SetAutomationId(copy, "dlg-support-copy");
-            copy.Click += (s, e) => CopyToClipboard(support.Id);
+            copy.Click += (s, e) =>
+            {
+                var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+                package.SetText(support.Id);
+                Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
+            };
 
             var idRow = new Grid();
             idRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -515,16 +499,22 @@ public sealed partial class CommitmentPage : PanelPageBase
 
             if (step == "code")
             {
-                // No format check is made here. The model alone decides whether the code is
+                // No format check is made here. The service alone decides whether the code is
                 // accepted.
-                var checking = await model.CheckSupportCodeAsync(code.Text, CancellationToken.None);
-                if (!checking.Accepted)
+                var checking = await model.RedeemSupportCodeAsync(CommitmentForms.NormalSupportCode(code.Text), CancellationToken.None);
+                if (checking.Kind is null)
                 {
-                    // The model's own message is used when there is one. The fixed rejection text
-                    // is used only when Error is null.
-                    codeError.Text = checking.Error ?? Support.CodeErrorWhenRejected;
+                    // The service's reason is used when there is one; a missing one reads as an
+                    // invalid code.
+                    codeError.Text = CustomerCopy.ReasonText(checking.Reason ?? Reason.SupportCodeInvalid, model.Reported);
                     codeError.Visibility = Visibility.Visible;
                     return false;
+                }
+
+                // A stop code is done once applied; only a reset code asks for a new password.
+                if (checking.Kind == SupportKind.Stop)
+                {
+                    return true;
                 }
 
                 ShowStep("password");
@@ -534,13 +524,9 @@ public sealed partial class CommitmentPage : PanelPageBase
                 return false;
             }
 
-            var saved = await model.FinishSupportedResetAsync(pw.Text, pw2.Text, CancellationToken.None);
-            if (saved.Outcome == MasterResetOutcome.Changed)
-            {
-                ShowPanelSnackbar("password", CustomerCopy.ChangeDone("password"));
-            }
-            // The dialog closes only when the password changed.
-            return saved.Outcome == MasterResetOutcome.Changed;
+            var saved = await ActAsync(m => m.FinishSupportResetAsync(pw.Text, pw2.Text, CancellationToken.None));
+            // The dialog closes only when the password changed; the page notice says so.
+            return saved.Applied;
         };
 
         ShowStep("intro");
@@ -575,12 +561,11 @@ public sealed partial class CommitmentPage : PanelPageBase
 
         change.Submit = async () =>
         {
-            var outcome = await Model.ChangePartner(partnerName.Text, partnerEmail.Text, CancellationToken.None);
-            // Mismatch and Error are both set from the same refusal, so the state left from the
-            // last attempt is replaced each time.
-            change.Mismatch = outcome.Refusal is null;
-            change.Error = outcome.Refusal;
-            return outcome.Refusal is null;
+            var outcome = await ActAsync(m => m.SavePartnerAsync(
+                partnerName.Text, partnerEmail.Text, string.Empty, CancellationToken.None));
+            // A refusal that belongs to a field keeps the dialog open with the words under it;
+            // anything else closes it and the page notice says what happened.
+            return outcome.Applied || !KeepOpen(outcome.Reason, null, partnerEmail, partnerName);
         };
 
         // Once the dialog is shown, focus goes to the name box.
@@ -609,12 +594,10 @@ public sealed partial class CommitmentPage : PanelPageBase
 
         identify.Submit = async () =>
         {
-            var known = await Model.KeepCurrentPartner(hintName.Text, hintEmail.Text, CancellationToken.None);
-            // This uses the same pattern as the change dialog. A null refusal closes the dialog,
-            // and otherwise the refusal stays on screen.
-            identify.Mismatch = known.Refusal is null;
-            identify.Error = known.Refusal;
-            return known.Refusal is null;
+            var known = await ActAsync(m => m.SavePartnerAsync(
+                hintName.Text, hintEmail.Text, string.Empty, CancellationToken.None));
+            // This uses the same pattern as the change dialog.
+            return known.Applied || !KeepOpen(known.Reason, null, hintEmail, hintName);
         };
 
         await identify.ShowAsync(() => hintName.Box.Focus(FocusState.Programmatic));

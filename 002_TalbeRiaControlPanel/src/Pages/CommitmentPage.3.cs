@@ -19,6 +19,7 @@ public sealed partial class CommitmentPage : PanelPageBase
     public CommitmentPage()
     {
         this.InitializeComponent();
+        this.BindCopy();
 
         // The invite and contract rows wrap their buttons on a narrow page.
         WrapRows.Wrap(this.InviteButtons, 8);
@@ -130,7 +131,7 @@ public sealed partial class CommitmentPage : PanelPageBase
     private string shownLockedRows = string.Empty;
 
     // The People card's tag, naming the active mode.
-    private readonly Tag modeTag = new(string.Empty, TagTone.Muted, automationId: "cm-people-mode-tag");
+    private readonly Tag modeTag = new(string.Empty, TagTone.Plain, id: "cm-people-mode-tag");
 
     private static Visibility Visible(bool visible) => visible ? Visibility.Visible : Visibility.Collapsed;
 
@@ -140,32 +141,32 @@ public sealed partial class CommitmentPage : PanelPageBase
     // ===== Lockdown ==============================================
 
     private readonly ToggleSwitch lockdownSwitch = new() { MinWidth = 0, VerticalAlignment = VerticalAlignment.Center };
-    private readonly Tag lockdownTag = new("Needs Tier 1 or higher", TagTone.Muted, automationId: "cm-lockdown-tag");
+    private readonly Tag lockdownTag = new("Needs Tier 1 or higher", TagTone.Plain, id: "cm-lockdown-tag");
 
     // ===== Password ==============================================
 
-    private readonly Tag passwordTagSaved = new("Saved", TagTone.Good, "\uE73E", "cm-pw-tag");
-    private readonly Tag passwordTagNone = new("Not set", TagTone.Muted, automationId: "cm-pw-tag");
-    private readonly Tag ulyssesTagSealed = new("Sealed", TagTone.Accent, "\uE72E", "cm-ulysses-tag");
-    private readonly Tag ulyssesTagOpen = new("Not sealed", TagTone.Muted, automationId: "cm-ulysses-tag");
+    private readonly Tag passwordTagSaved = new("Saved", TagTone.Ok, "\uE73E", "cm-pw-tag");
+    private readonly Tag passwordTagNone = new("Not set", TagTone.Plain, id: "cm-pw-tag");
+    private readonly Tag ulyssesTagSealed = new("Sealed", TagTone.Ok, "\uE72E", "cm-ulysses-tag");
+    private readonly Tag ulyssesTagOpen = new("Not sealed", TagTone.Plain, id: "cm-ulysses-tag");
     private readonly Button sealButton = new() { VerticalAlignment = VerticalAlignment.Center };
-    private readonly CountdownChip lockoutChip = new(leadingClock: true, automationId: "cm-pw-lockout-chip");
-    private readonly CountdownChip sealedChip = new(leadingClock: true, glyph: "\uE72E", automationId: "cm-ulysses-left");
+    private readonly CountdownChip lockoutChip = new(true, id: "cm-pw-lockout-chip");
+    private readonly CountdownChip sealedChip = new(true, "\uE72E", "cm-ulysses-left");
 
     // ===== Tier 2 =================================================
 
-    private readonly Tag tier2Tag = new("Not used with this mode", TagTone.Muted, automationId: "cm-delay-tag");
-    private readonly Tag inviteTag = new(string.Empty, TagTone.Accent, automationId: "cm-invite-tag");
-    private readonly Tag silenceTag = new("Used at Tier 2", TagTone.Muted, automationId: "cm-silence-tag");
+    private readonly Tag tier2Tag = new("Not used with this mode", TagTone.Plain, id: "cm-delay-tag");
+    private readonly Tag inviteTag = new(string.Empty, TagTone.Ok, id: "cm-invite-tag");
+    private readonly Tag silenceTag = new("Used at Tier 2", TagTone.Plain, id: "cm-silence-tag");
     private readonly ToggleSwitch alertsSwitch = new() { MinWidth = 0, VerticalAlignment = VerticalAlignment.Center };
     private readonly ToggleSwitch alertsDetailsSwitch = new() { MinWidth = 0, VerticalAlignment = VerticalAlignment.Center };
 
     // The alerts row's waiting tag, filled in on render.
     private readonly Tag alertsWaitingTag = new(
         string.Empty,
-        TagTone.Accent,
+        TagTone.Ok,
         glyph: "\uE121",
-        automationId: "cm-alerts-waiting");
+        id: "cm-alerts-waiting");
 
     // The view last rendered.
     private CommitmentView view = new();
@@ -259,7 +260,7 @@ public sealed partial class CommitmentPage : PanelPageBase
         this.ShowLockedOutcome(outcome, anchor, "Locked hours removed.");
     }
 
-    private async Task ShowLockedHoursDialogAsync(LockedHoursForm start, string? error)
+    private async Task ShowLockedHoursDialogAsync(LockedHoursForm start, string? error = null)
     {
         var form = start;
         var dialog = this.NewDialog("dlg-locked", "\uE72E", form.EditingId is null ? "Add locked hours" : "Edit locked hours");
@@ -269,7 +270,7 @@ public sealed partial class CommitmentPage : PanelPageBase
             return;
         }
 
-        dialog.Text("Nothing that lowers protection is accepted during these hours, every week. Raising protection always works.", muted: false);
+        dialog.Text("Nothing that lowers protection is accepted during these hours, every week. Raising protection always works.");
 
         // Seven toggle buttons: one per day.
         var days = new ToggleButton[7];
@@ -310,7 +311,7 @@ public sealed partial class CommitmentPage : PanelPageBase
         dialog.Add(times);
 
         // The time zone the hours are read in.
-        dialog.Text(CustomerCopy.CmLockedZone(ScheduleTime.ZoneName(TimeZoneInfo.Local)), muted: true);
+        dialog.Text(CustomerCopy.CmLockedZone(ScheduleTime.ZoneName(TimeZoneInfo.Local)), help: true);
 
         var errors = new TextBlock
         {
@@ -332,10 +333,10 @@ public sealed partial class CommitmentPage : PanelPageBase
 
         // With a wait in force, a new range gets the note on how a wait and
         // locked hours combine.
-        if (this.view.Delay is { Minutes: > 0, Mode: DelayMode.Password } && form.EditingId is null)
+        if (this.view.Delay is { Minutes: > 0, Mode: DelayMode.Choose } && form.EditingId is null)
         {
             AutomationProperties.SetAutomationId(
-                dialog.Text("With a wait and locked hours together, a change to your protection can only be made when your wait ends outside your locked hours. Most people choose one.", muted: true),
+                dialog.Text("With a wait and locked hours together, a change to your protection can only be made when your wait ends outside your locked hours. Most people choose one.", help: true),
                 "cm-both-note");
         }
 
@@ -344,16 +345,14 @@ public sealed partial class CommitmentPage : PanelPageBase
         void ReadForm()
         {
             // The toggles are read back in the same order, so day N of the form always matches
-            // toggle N.
-            for (var day = 0; day < 7; day++)
+            // toggle N. The pickers step in whole minutes, so the cast drops nothing. For example,
+            // 21:30 gives 1290 and 06:00 gives 360.
+            form = form with
             {
-                form.Days[day] = days[day].IsChecked == true;
-            }
-
-            // The pickers step in whole minutes, so the cast drops nothing. For example, 21:30
-            // gives 1290 and 06:00 gives 360.
-            form.StartMinute = (int)from.Time.TotalMinutes;
-            form.EndMinute = (int)to.Time.TotalMinutes;
+                Days = days.Select(day => day.IsChecked == true).ToArray(),
+                StartMinute = (int)from.Time.TotalMinutes,
+                EndMinute = (int)to.Time.TotalMinutes,
+            };
         }
 
         LockedHoursForm? chosen = null;
@@ -375,14 +374,14 @@ public sealed partial class CommitmentPage : PanelPageBase
         ScheduleOutcome? outcome = null;
         try
         {
-            outcome = await model.SubmitLockedHoursAsync(chosen, ConfirmDialog.For(this), CancellationToken.None);
+            outcome = await model.SaveScheduleAsync(chosen, ConfirmDialog.For(this), null, CancellationToken.None);
         }
         catch (Exception caught) when (caught is not OutOfMemoryException)
         {
         }
 
         // A re-check that still rejects the hours reopens this dialog in place.
-        if (outcome is { Kind: ScheduleOutcomeKind.Rejected } rejected)
+        if (outcome is { Kind: ScheduleOutcomeKind.Invalid } rejected)
         {
             // The same form object goes back in, so the dialog reopens with the person's last days
             // and times, and the joined errors show under them. Each rejection opens one more
@@ -395,7 +394,7 @@ public sealed partial class CommitmentPage : PanelPageBase
     }
 
     /// <summary>
-    /// Only three results show anything: Wrote, Refused with a refusal, and Failed with a notice.
+    /// Only three results show anything: Saved, Refused with a refusal, and NotSaved with a notice.
     /// Any other kind or combination leaves the page as it is.
     /// </summary>
     private void ShowLockedOutcome(ScheduleOutcome? outcome, FrameworkElement anchor, string done)
@@ -408,13 +407,13 @@ public sealed partial class CommitmentPage : PanelPageBase
 
         switch (outcome.Kind)
         {
-            case ScheduleOutcomeKind.Wrote:
+            case ScheduleOutcomeKind.Saved:
                 this.ShowLockedNotice(done, InfoBarSeverity.Success);
                 break;
             case ScheduleOutcomeKind.Refused when outcome.Refusal is { } warning:
                 this.RefuseLocked(anchor, warning);
                 break;
-            case ScheduleOutcomeKind.Failed when !string.IsNullOrEmpty(outcome.Notice):
+            case ScheduleOutcomeKind.NotSaved when !string.IsNullOrEmpty(outcome.Notice):
                 this.ShowLockedNotice(outcome.Notice, InfoBarSeverity.Error);
                 break;
         }

@@ -1,9 +1,7 @@
-using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using TalbeRia.ControlPanel.Nav;
 
 namespace TalbeRia.ControlPanel.Pages;
 
@@ -44,9 +42,9 @@ public sealed partial class CommitmentPage
                 Style = Controls.AgResources.Style("AgLabel"),
                 VerticalAlignment = VerticalAlignment.Center,
             };
-            var yourTier = new Controls.Tag("Your tier", Controls.TagTone.Accent, "\uE73E",
+            var yourTier = new Controls.Tag("Your tier", TagTone.Ok, "\uE73E",
                 $"cm-tier-{index}-tag");
-            var queued = new Controls.Tag("Queued", Controls.TagTone.Warn, "\uE121",
+            var queued = new Controls.Tag("Queued", TagTone.Gold, "\uE121",
                 $"cm-tier-{index}-queued");
             var what = new TextBlock
             {
@@ -148,13 +146,13 @@ public sealed partial class CommitmentPage
                 && parts.Action.Tag as string != row.ActionText)
             {
                 parts.Action.Tag = row.ActionText;
-                // Active gets the danger style; every other visible action gets ghost.
+                // Lowering gets the danger style; every other visible action gets quiet.
                 CommitmentParts.Style(
                     parts.Action,
                     row.ActionText,
-                    row.Action == TierRowAction.Active
+                    row.Action == TierRowAction.Lower
                         ? Controls.AgButtonKind.Danger
-                        : Controls.AgButtonKind.Ghost);
+                        : Controls.AgButtonKind.Quiet);
             }
             parts.Badge.Content = Badge($"cm-tier-{row.Tier}", row.Badge);
             // A null badge hides the presenter.
@@ -169,8 +167,8 @@ public sealed partial class CommitmentPage
         var delay = view.Delay;
         DelayText.Show("Commitment delay", delay.Help, Badge("cm-delay", delay.Badge), "cm-delay");
         // A locked delay shows the tag in place of the picker.
-        DelayBox.Visibility = Visible(delay.Mode != DelayMode.Locked);
-        DelayTag.Visibility = Visible(delay.Mode == DelayMode.Locked);
+        DelayBox.Visibility = Visible(delay.Mode != DelayMode.NotUsed);
+        DelayTag.Visibility = Visible(delay.Mode == DelayMode.NotUsed);
         DelayBox.IsEnabled = delay.Enabled;
 
         // The offered minutes joined by commas decide when to rebuild: options of 5, 15 and 60
@@ -210,7 +208,7 @@ public sealed partial class CommitmentPage
             return;
         }
         // The model takes milliseconds: 15 minutes becomes 15 × 60,000 = 900,000.
-        Run(ActAsync(model => model.SetDelayAsync(minutes * 60_000UL), unlocking: true));
+        Run(ActAsync(model => model.SetDelayAsync(minutes * 60_000UL, CancellationToken.None), track: true));
     }
 
     /// <summary>Lowering a tier, or any tier change while the session is
@@ -219,7 +217,7 @@ public sealed partial class CommitmentPage
     {
         // view.TierRows is indexed by position here but by row.Tier in RenderTiers; the two agree
         // only while the list is in tier order 0 to 2.
-        if (view.TierRows[tier].Action == TierRowAction.LowerIntent)
+        if (view.TierRows[tier].Action == TierRowAction.Lower)
         {
             Run(ShowTierDialogAsync(tier));
             return;
@@ -230,7 +228,7 @@ public sealed partial class CommitmentPage
             return;
         }
         // Any other tier change outside an unlocked session is applied at once, without a dialog.
-        Run(ActAsync(model => model.SetTierAsync(tier), unlocking: false));
+        Run(ActAsync(model => model.SetTierAsync(tier, CancellationToken.None), track: false));
     }
 
     /// <summary>The password card: its state, the set and change actions,
@@ -253,7 +251,7 @@ public sealed partial class CommitmentPage
             CommitmentParts.Style(
                 SetPasswordButton,
                 pw.SetText,
-                pw.SetIsPrimary ? Controls.AgButtonKind.Primary : Controls.AgButtonKind.Ghost,
+                pw.SetIsPrimary ? Controls.AgButtonKind.Primary : Controls.AgButtonKind.Quiet,
                 "\uE192");
         }
 
@@ -313,7 +311,7 @@ public sealed partial class CommitmentPage
         Run(ActAsync(
             model => model.UnlockForCredentialChangeAsync(
                 CancellationToken.None, CommitmentChanges.UnlockNote(change)),
-            unlocking: false));
+            track: false));
     }
 
     /// <summary>The People card owns the recovery email, the partner and
@@ -323,11 +321,11 @@ public sealed partial class CommitmentPage
         var people = view.People;
         PeopleCard.Title = people.Title;
         PeopleCard.Glyph = "\uE716";
-        PeopleCard.IconMuted = people.Mode == PeopleMode.Alerts;
+        PeopleCard.IconMuted = people.Mode == PeopleMode.None;
         RenderModeTag();
 
         PeopleLine.Text = people.Line;
-        PeopleLine.Visibility = Visible(people.Mode == PeopleMode.Alerts);
+        PeopleLine.Visibility = Visible(people.Mode == PeopleMode.None);
 
         RecoveryRow.Visibility = Visible(people.Mode == PeopleMode.Recovery);
         PartnerRow.Visibility = Visible(people.Mode == PeopleMode.Partner);
@@ -404,9 +402,9 @@ public sealed partial class CommitmentPage
     private void OnRecoverySwitch(object sender, RoutedEventArgs e) =>
         ChangeAfterUnlock(
             () => ActAsync(
-                model => model.SwitchRecoveryToAccountAsync(string.Empty),
-                unlocking: false),
-            CredentialChange.Recovery);
+                model => model.SwitchRecoveryToAccountAsync(string.Empty, CancellationToken.None),
+                track: false),
+            CredentialChange.RecoveryEmail);
 
     private void OnPartnerChange(object sender, RoutedEventArgs e)
     {
@@ -444,18 +442,18 @@ public sealed partial class CommitmentPage
             // Any state not listed here falls to Warn.
             inviteTag.Tone = invite.State switch
             {
-                InviteState.Sent => Controls.TagTone.Neutral,
-                InviteState.Active => invite.Checking
-                    ? Controls.TagTone.Neutral
-                    : Controls.TagTone.Accent,
-                InviteState.Terminal => Controls.TagTone.Muted,
-                _ => Controls.TagTone.Warn,
+                InviteState.Waiting => TagTone.Plain,
+                InviteState.Replacing => invite.Checking
+                    ? TagTone.Plain
+                    : TagTone.Ok,
+                InviteState.Sending => TagTone.Plain,
+                _ => TagTone.Gold,
             };
             inviteTag.Glyph = invite.State switch
             {
-                InviteState.Sent => "\uE121",
-                InviteState.Active => invite.Checking ? "\uE121" : "\uE73E",
-                InviteState.Terminal => null,
+                InviteState.Waiting => "\uE121",
+                InviteState.Replacing => invite.Checking ? "\uE121" : "\uE73E",
+                InviteState.Sending => null,
                 _ => "\uE715",
             };
         }
@@ -468,7 +466,7 @@ public sealed partial class CommitmentPage
         }
         var resendKind = invite.ResendIsPrimary
             ? Controls.AgButtonKind.Primary
-            : Controls.AgButtonKind.Ghost;
+            : Controls.AgButtonKind.Quiet;
         // Unlike the other buttons, this Tag caches the applied kind rather than text; it starts
         // null, so the first render always styles the button.
         if (InviteResend.Tag as Controls.AgButtonKind? != resendKind)
@@ -479,7 +477,7 @@ public sealed partial class CommitmentPage
     }
 
     private void OnInviteResend(object sender, RoutedEventArgs e) =>
-        Run(ActAsync(model => model.ResendPartnerInviteAsync(), unlocking: false));
+        Run(ActAsync(model => model.ResendPartnerInviteAsync(CancellationToken.None), track: false));
 
     private void OnInviteCancel(object sender, RoutedEventArgs e) =>
         Run(CancelInviteAfterConfirmAsync());
@@ -495,7 +493,7 @@ public sealed partial class CommitmentPage
         {
             return;
         }
-        await ActAsync(model => model.CancelPartnerInviteAsync(), unlocking: false);
+        await ActAsync(model => model.CancelPartnerInviteAsync(CancellationToken.None), track: false);
     }
 
     /// <summary>The alerts block: the switch, the waiting tag, the declined
@@ -548,7 +546,7 @@ public sealed partial class CommitmentPage
     /// cannot be stomped by acks that landed before it.</summary>
     private async Task SetAlertsAsync(bool on, bool details)
     {
-        await ActAsync(model => model.SetPartnerAlertsAsync(on, details), unlocking: true);
+        await ActAsync(model => model.SetPartnerAlertsAsync(on, details, CancellationToken.None), track: true);
         // After the reply the switches show what the model holds, so a refused toggle is put back;
         // the guard stops that write from sending again.
         painting = true;
@@ -602,7 +600,7 @@ public sealed partial class CommitmentPage
     /// so a refused pick is put back.</summary>
     private async Task SetSilenceAsync(byte days)
     {
-        await ActAsync(model => model.SetSilenceAlertAsync(days), unlocking: true);
+        await ActAsync(model => model.SetSilenceAlertAsync(days, CancellationToken.None), track: true);
         ShowSilence(view.People.Silence.Days);
     }
 

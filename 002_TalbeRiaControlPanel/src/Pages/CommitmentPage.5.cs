@@ -42,12 +42,12 @@ public sealed partial class CommitmentPage : PanelPageBase
 
 		// The lockout bar, its lead line and the support link are filled together as the route to
 		// support when locked out.
-		UnlockLockoutBar.Title = CustomerCopy.UnlockLockoutTitle;
+		PasswordLockout.Title = CustomerCopy.UnlockLockoutTitle;
 		NoCodeLead.Text = CustomerCopy.CmNoCodeLead;
 		SupportLink.Content = CustomerCopy.CmSupportLink;
 
-		DisplayNameBox.Header = CustomerCopy.CmDisplayNameLabel;
-		DisplayNameSave.Content = CustomerCopy.CmDisplayNameSave;
+		NameBox.Header = CustomerCopy.CmDisplayNameLabel;
+		NameSave.Content = CustomerCopy.CmDisplayNameSave;
 
 		PartnerRowLabel.Text = CustomerCopy.CmPartnerRowLabel;
 		PartnerHintEnter.Content = CustomerCopy.CmPartnerHintEnter;

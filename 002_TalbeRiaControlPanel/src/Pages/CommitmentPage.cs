@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using TalbeRia.ControlPanel.Controls;
-using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
@@ -28,8 +27,6 @@ public sealed partial class CommitmentPage : PanelPageBase
     private bool noticeApplied;
     /// <summary>What the console is showing right now, for the "changed from the dashboard" notice.</summary>
     private string? shownName;
-
-    private CommitmentView view = null!;
 
     /// <summary>
     /// Null while the page has no XamlRoot, and every caller then returns without showing anything.
@@ -56,9 +53,9 @@ public sealed partial class CommitmentPage : PanelPageBase
     private static string? Inline(Reason? reason) => reason switch
     {
         Reason.MasterPasswordWrong => "That master password is not right.",
-        Reason.MasterPasswordPolicy => "Use at least 4 characters.",
-        Reason.PartnerEmailInvalid => "That email address does not look right.",
-        Reason.PartnerNameInvalid => "Use 1 to 40 letters, numbers, or spaces for the name.",
+        Reason.TooShort => "Use at least 4 characters.",
+        Reason.InvalidEmail => "That email address does not look right.",
+        Reason.InvalidName => "Use 1 to 40 letters, numbers, or spaces for the name.",
         _ => null,
     };
 
@@ -76,62 +73,63 @@ public sealed partial class CommitmentPage : PanelPageBase
         foreach (var line in data.Lines) form.Text(line);
 
         DialogField? pw = null, pw2 = null, name = null, email = null;
-        // Stays at Disabled unless the mode cards are shown, which replace it with their live
+        // Stays at Off unless the mode cards are shown, which replace it with their live
         // selection.
-        var pickedMode = () => PartnerMode.Disabled;
+        var pickedMode = () => PartnerMode.Off;
 
         if (data.AsksMode)
         {
-            form.Text("How your partner is involved", margin: true);
+            form.Text("How your partner is involved");
             form.Add(ModeChoice(out pickedMode));
         }
         if (data.AsksPassword)
         {
-            form.Text(data.PasswordWhy, margin: true);
+            form.Text(data.PasswordWhy);
             pw = form.Password("dlg-tier-new", "New master password", "At least 4 characters. Pick one you will remember: TalbeRia can't show it to you later.");
-            pw2 = form.Password("dlg-tier-new2", "Type it again", last: !data.AsksPartner);
+            pw2 = form.Password("dlg-tier-new2", "Type it again", enterSubmits: !data.AsksPartner);
         }
         if (data.AsksPartner)
         {
             name = form.TextBox("dlg-tier-pname", "Partner's first name", maxLength: 40);
-            email = form.TextBox("dlg-tier-pemail", "Partner's email", "partner@example.com", "We email them a link to confirm, with what a partner does. Once they confirm: a code each time you ask to unlock, your settings after each unlock session, and an alert if TalbeRia is tampered with or this PC goes quiet.", last: true);
+            email = form.TextBox("dlg-tier-pemail", "Partner's email", "partner@example.com", "We email them a link to confirm, with what a partner does. Once they confirm: a code each time you ask to unlock, your settings after each unlock session, and an alert if TalbeRia is tampered with or this PC goes quiet.", enterSubmits: true);
         }
-        form.Buttons(data.GoText, data.GoIsDanger ? AgButtonKind.Danger : AgButtonKind.Primary, data.SafeText, focusSafe: true);
+        form.Buttons(data.GoText, data.GoIsDanger ? AgButtonKind.Danger : AgButtonKind.Primary, data.SafeText, safeIsDefault: true);
 
         form.Submit = async () =>
         {
-            var typed = CommitmentForms.TierRisePassword(pw?.Text ?? "", pw2?.Text ?? "");
-            pw?.SetError(typed);
+            var entry = new TierEntry { Password = pw?.Text ?? "", PasswordAgain = pw2?.Text ?? "", PartnerName = name?.Text ?? "", PartnerEmail = email?.Text ?? "", Mode = data.AsksMode ? pickedMode() : PartnerMode.Off };
             // Only one password error shows at a time: the mismatch check on the second field runs
             // only when the first field has nothing to say.
-            pw2?.SetError(pw is not null && typed is not null ? null : CommitmentForms.NewPasswordAgain(pw?.Text ?? "", pw2?.Text ?? ""));
-            if (pw?.HasError is true || pw2?.HasError is true)
+            var typed = data.Check(entry);
+            pw?.SetError(typed.Password);
+            pw2?.SetError(typed.PasswordAgain);
+            name?.SetError(typed.PartnerName);
+            email?.SetError(typed.PartnerEmail);
+            if (!typed.None)
             {
-                (pw?.HasError is true ? pw : pw2)!.Focus();
+                new[] { pw, pw2, name, email }.FirstOrDefault(f => f?.HasError is true)?.Focus();
                 return false;
             }
-            var mode = data.AsksMode ? pickedMode() : PartnerMode.Disabled;
-            // With a partner, the name and email are sent too; without one, only the passwords go,
-            // and the rest stay at their defaults.
-            var result = data.AsksPartner
-                ? await ActAsync(m => m.SetTierAsync(to, mode, nameof(Panel), name?.Text ?? "", email?.Text ?? "", pw?.Text ?? "", pw2?.Text ?? "", CancellationToken.None), confirmText: data.Done)
-                : await ActAsync(m => m.SetTierAsync(to, mode, nameof(Panel), password: pw?.Text ?? "", passwordAgain: pw2?.Text ?? "", cancellationToken: CancellationToken.None), confirmText: data.Done);
+            // A raise saves the password and the partner first; a lowering names what it leaves.
+            var result = data.Raising
+                ? await ActAsync(m => m.RaiseTierAsync(to, entry, CancellationToken.None))
+                : await ActAsync(m => m.LowerTierAsync(to, CancellationToken.None));
             // Only a policy refusal can keep the dialog open, and only when KeepOpen puts the
             // words on a field; every other outcome, applied or not, lets it close.
-            return result.Applied || result.Reason != Reason.MasterPasswordPolicy
-                || !KeepOpen(result.Reason, pw!, email, name);
+            return result.Applied || result.Reason != Reason.TooShort
+                || !KeepOpen(result.Reason, pw, email, name);
         };
-        await form.ShowAsync(focus: () => form.Buttons(default)!.Focus(FocusState.Programmatic));
+        await form.ShowAsync();
     }
 
     /// <summary>The three ways the tier dialog sends someone back to a field.</summary>
-    private static bool KeepOpen(Reason? reason, DialogField password, DialogField? email, DialogField? name)
+    private static bool KeepOpen(Reason? reason, DialogField? password, DialogField? email, DialogField? name)
     {
         var field = reason switch
         {
-            Reason.MasterPasswordPolicy => password,
-            Reason.PartnerEmailInvalid => email,
-            Reason.PartnerNameInvalid => name,
+            Reason.TooShort => password,
+            Reason.InvalidEmail => email,
+            Reason.InvalidName => name,
             _ => null,
         };
         // False means there is no field to point at, so the caller lets the dialog close instead
@@ -155,7 +153,7 @@ public sealed partial class CommitmentPage : PanelPageBase
             : "Tier 0 never asks for it. You need it to raise your tier.");
         var current = replacing ? form.Password("dlg-setpw-cur", "Current master password") : null;
         var pw = form.Password("dlg-setpw-new", "New master password", "At least 4 characters. Pick one you will remember: TalbeRia can't show it to you later.");
-        var pw2 = form.Password("dlg-setpw-new2", "Type it again", last: true);
+        var pw2 = form.Password("dlg-setpw-new2", "Type it again", enterSubmits: true);
         form.Buttons("Save password", AgButtonKind.Primary, "Cancel");
 
         form.Submit = async () =>
@@ -188,9 +186,9 @@ public sealed partial class CommitmentPage : PanelPageBase
                 current.Focus();
                 return false;
             }
-            return result.Reason != Reason.MasterPasswordPolicy || !KeepOpen(result.Reason, pw, null, null);
+            return result.Reason != Reason.TooShort || !KeepOpen(result.Reason, pw, null, null);
         };
-        await form.ShowAsync(focus: () => (current ?? pw).Focus());
+        await form.ShowAsync(() => (current ?? pw).Focus());
     }
 
     private async Task ShowChangePasswordDialogAsync()
@@ -199,12 +197,12 @@ public sealed partial class CommitmentPage : PanelPageBase
         if (form is null) return;
         var current = form.Password("dlg-changepw-cur", "Current master password");
         var pw = form.Password("dlg-changepw-new", "New master password", "At least 4 characters. Pick one you will remember: TalbeRia can't show it to you later.");
-        var pw2 = form.Password("dlg-changepw-new2", "Type it again", last: true);
-        form.Text("Changing it ends this unlock session.", margin: true);
+        var pw2 = form.Password("dlg-changepw-new2", "Type it again", enterSubmits: true);
+        form.Text("Changing it ends this unlock session.");
         form.Buttons("Change password", AgButtonKind.Primary, "Cancel");
 
         // Nothing is sent while it is being held, and the fourth disables what would send.
-        var guard = Lockout(form, "dlg-changepw-lockout", locked => form.Buttons(default)!.IsEnabled = !locked);
+        var guard = Lockout(form, "dlg-changepw-lockout", locked => form.PrimaryEnabled = !locked);
 
         form.Submit = async () =>
         {
@@ -213,7 +211,7 @@ public sealed partial class CommitmentPage : PanelPageBase
             var result = await ActAsync(m => m.ChangePasswordAsync(current.Text, pw.Text, pw2.Text, CancellationToken.None), false);
             // Every answer carries the lockout state, including refusals, so a lockout started by
             // this very attempt is shown and disables the button at once.
-            guard.Set(result.PasswordLockoutRemainingMs);
+            guard.Set(LockoutNow());
             if (!result.Applied)
             {
                 if (result.Reason == Reason.MasterPasswordWrong)
@@ -223,11 +221,11 @@ public sealed partial class CommitmentPage : PanelPageBase
                     return false;
                 }
             }
-            return result.Reason != Reason.MasterPasswordPolicy || !KeepOpen(result.Reason, pw, null, null);
+            return result.Reason != Reason.TooShort || !KeepOpen(result.Reason, pw, null, null);
         };
         // Set before showing, so a lockout already running when the dialog opens disables the
         // button from the start.
         guard.Set(LockoutNow());
-        await form.ShowAsync(focus: () => current.Focus());
+        await form.ShowAsync(() => current.Focus());
     }
 }

@@ -191,7 +191,7 @@ public sealed partial class CommitmentPage : PanelPageBase
     /// </summary>
     private async Task<bool> Confirm(ConfirmRequest request)
     {
-        return await ConfirmDialog.For(this).ConfirmAsync(request) == ConfirmResult.Primary;
+        return await ConfirmDialog.For(this).ConfirmAsync(request) == ConfirmResult.Confirmed;
     }
 
     /// <summary>
@@ -288,17 +288,4 @@ public sealed partial class CommitmentPage : PanelPageBase
         RefusalTip.IsOpen = true;
     }
     #endregion
-
-    /// <summary>The controls that make up one tier row.</summary>
-    private sealed partial record TierRowParts(
-        Border Row,
-        Border Numeral,
-        TextBlock NumeralText,
-        TextBlock Name,
-        Tag YourTier,
-        Tag Queued,
-        TextBlock What,
-        TextBlock Takes,
-        Button Action,
-        ContentPresenter Badge);
 }

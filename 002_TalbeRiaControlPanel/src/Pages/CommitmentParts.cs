@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using TalbeRia.ControlPanel.Controls;
-using TalbeRia.ControlPanel.Navigation;
 using TalbeRia.ControlPanel.Themes;
 
 namespace TalbeRia.ControlPanel.Pages;

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using TalbeRia.ControlPanel.Controls;
-using TalbeRia.ControlPanel.Services;
-using TalbeRia.ControlPanel.Views;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
@@ -142,9 +140,9 @@ public sealed partial class DashboardPage : PanelPageBase
         // A tone outside the three named ones shows muted.
         mark.BrushKey = view.HeroTone switch
         {
-            HeroTone.Calm => "AgBrandBrush",
-            HeroTone.Warn => "AgGoldInkBrush",
-            HeroTone.Alert => "AgDangerInkBrush",
+            HeroTone.Emerald => "AgBrandBrush",
+            HeroTone.Gold => "AgGoldInkBrush",
+            HeroTone.Danger => "AgDangerInkBrush",
             _ => "AgMutedBrush"
         };
         mark.Check = view.HeroCheck;
@@ -159,19 +157,19 @@ public sealed partial class DashboardPage : PanelPageBase
             FontIcon icon = AttentionIcon;
             switch (attention.Tone)
             {
-                // Any tone but Warn and Alert, Calm included, gets the muted brush here. This
-                // differs from the hero mark, which gives Calm the brand brush.
+                // Any tone but Gold and Danger, Emerald included, gets the muted brush here. This
+                // differs from the hero mark, which gives Emerald the brand brush.
                 default:
                     icon.Foreground =
                         Themes.Brushes.Get("AgMutedBrush");
                     break;
 
-                case HeroTone.Warn:
+                case HeroTone.Gold:
                     icon.Foreground =
                         Themes.Brushes.Get("AgGoldInkBrush");
                     break;
 
-                case HeroTone.Alert:
+                case HeroTone.Danger:
                     icon.Foreground =
                         Themes.Brushes.Get("AgDangerInkBrush");
                     break;
@@ -345,12 +343,12 @@ public sealed partial class DashboardPage : PanelPageBase
             if (tagHost.Content is Tag tag)
             {
                 tag.Text = line.Tag;
-                tag.Tone = line.TagOn ? TagTone.Good : TagTone.Quiet;
+                tag.Tone = line.TagOn ? TagTone.Ok : TagTone.Plain;
             }
             else
             {
                 tagHost.Content = new Tag(
-                    line.Tag, line.TagOn ? TagTone.Good : TagTone.Quiet, null, null);
+                    line.Tag, line.TagOn ? TagTone.Ok : TagTone.Plain, null, null);
             }
 
             var tagControl = (Tag)tagHost.Content;
@@ -446,7 +444,7 @@ public sealed partial class DashboardPage : PanelPageBase
         }
         else if (data.Tag is { } state)
         {
-            trailing = new Tag(state, TagTone.Good, null, data.Id + "-tag");
+            trailing = new Tag(state, TagTone.Ok, null, data.Id + "-tag");
         }
         else if (data.HasButton)
         {

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using TalbeRia.ControlPanel.Controls;
-using TalbeRia.ControlPanel.Services;
 using TalbeRia.ControlPanel.Themes;
-using TalbeRia.ControlPanel.Views;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
@@ -526,7 +524,7 @@ namespace TalbeRia.ControlPanel.Pages
                     && tagsKids[0] is Tag shield && tagsKids[1] is Tag confidence)
                 {
                     shield.Text = row.ShieldTag;
-                    shield.Tone = row.ShieldTagOn ? TagTone.Good : TagTone.Quiet;
+                    shield.Tone = row.ShieldTagOn ? TagTone.Ok : TagTone.Plain;
                     confidence.Text = row.ConfidenceTag;
                     confidence.Visibility = ConfidenceShown(row);
                 }
@@ -534,8 +532,8 @@ namespace TalbeRia.ControlPanel.Pages
                 {
                     trailing.Children.Clear();
                     trailing.Children.Add(Unread(new Tag(row.ShieldTag,
-                        row.ShieldTagOn ? TagTone.Good : TagTone.Quiet, null, "dash-feed-shield-tag")));
-                    Tag confidenceTag = Unread(new Tag(row.ConfidenceTag, TagTone.Quiet, null, "dash-feed-confidence-tag"));
+                        row.ShieldTagOn ? TagTone.Ok : TagTone.Plain, null, "dash-feed-shield-tag")));
+                    Tag confidenceTag = Unread(new Tag(row.ConfidenceTag, TagTone.Plain, null, "dash-feed-confidence-tag"));
                     confidenceTag.Visibility = ConfidenceShown(row);
                     trailing.Children.Add(confidenceTag);
                 }

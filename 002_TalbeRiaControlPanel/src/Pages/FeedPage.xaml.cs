@@ -1,7 +1,4 @@
 using TalbeRia.ControlPanel.Controls;
-using TalbeRia.ControlPanel.Models;
-using TalbeRia.ControlPanel.Navigation;
-using TalbeRia.ControlPanel.Tray;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;

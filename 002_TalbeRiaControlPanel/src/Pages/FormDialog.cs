@@ -142,7 +142,7 @@ internal sealed class FormDialog
         return new DialogField(surface, input, error, errorRow);
     }
 
-    public InfoBar Bar(string barId, InfoBarSeverity severity, string? title, string message, string? glyph = null)
+    public InfoBar Bar(string barId, InfoBarSeverity severity, string? title = null, string message = "", string? glyph = null)
     {
         var bar = new InfoBar
         {
@@ -172,7 +172,7 @@ internal sealed class FormDialog
         return element;
     }
 
-    public void Buttons(string primary, AgButtonKind kind, string close, bool safeIsDefault, string? closeId = null)
+    public void Buttons(string primary, AgButtonKind kind, string close, bool safeIsDefault = false, string? closeId = null)
     {
         dialog.PrimaryButtonText = primary;
         dialog.PrimaryButtonStyle = AgResources.ButtonStyle(kind);

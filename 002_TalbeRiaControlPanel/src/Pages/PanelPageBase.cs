@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using TalbeRia.ControlPanel.Controls;
-using TalbeRia.ControlPanel.Info;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -73,7 +72,7 @@ public class PanelPageBase : Page
     /// </summary>
     protected void ResumeHandOff(PanelPage page, Action<LaunchIntent> start)
     {
-        if (Model is not { } model || model.PendingHandOff(page) == LaunchIntent.Initial)
+        if (Model is not { } model || model.PendingHandOff(page) == LaunchIntent.None)
         {
             return;
         }
@@ -87,7 +86,7 @@ public class PanelPageBase : Page
             var intent = model.TakeHandOff(page);
             // The frame and dialog checks use the state when the callback runs, not when it was
             // queued.
-            if (intent is not LaunchIntent.Initial && Frame is { IsEnabled: true } && !DialogGate.IsOpen)
+            if (intent is not LaunchIntent.None && Frame is { IsEnabled: true } && !DialogGate.IsOpen)
             {
                 start(intent);
             }

@@ -16,7 +16,7 @@ public sealed partial class PreferencesPage : PanelPageBase
     private static readonly TimeSpan CopiedFor = TimeSpan.FromSeconds(3);
 
     private PreferencesView view = new();
-    private readonly Tag recommendedTag = new(string.Empty, TagTone.Neutral, null, "pf-redact-tag");
+    private readonly Tag recommendedTag = new(string.Empty, TagTone.Plain, null, "pf-redact-tag");
     private readonly LockBadge redactLock = new(string.Empty, string.Empty, plain: false, "pf-redact-lock");
     private readonly LockBadge retentionLock = new(string.Empty, string.Empty, plain: false, "pf-retention-lock");
     private readonly LockBadge channelLock = new(string.Empty, string.Empty, plain: false, "pf-channel-lock");
@@ -117,7 +117,7 @@ public sealed partial class PreferencesPage : PanelPageBase
         };
         RedactRow.Toggled += OnRedact;
 
-        Tag bundleKind = new("No unlock needed", TagTone.Neutral, null, "pf-bundle-redacted-tag");
+        Tag bundleKind = new("No unlock needed", TagTone.Plain, null, "pf-bundle-redacted-tag");
         RedactedTagSlot.Content = bundleKind;
         FullBadgeSlot.Content = fullLock;
 
@@ -217,14 +217,14 @@ public sealed partial class PreferencesPage : PanelPageBase
         UpdatesView updates = v.Updates;
 
         Phase.DataContext = updates;
-        bool spinning = updates.PhaseIcon == PhaseIcon.Checking;
+        bool spinning = updates.PhaseIcon == PhaseIcon.Ring;
         PhaseRing.Visibility = spinning ? Visibility.Visible : Visibility.Collapsed;
         PhaseGlyph.Visibility = spinning ? Visibility.Collapsed : Visibility.Visible;
         (string phaseGlyph, string tone) = updates.PhaseIcon switch
         {
-            PhaseIcon.Tick => ("\uE72C", "AgAccentInkBrush"),
+            PhaseIcon.Success => ("\uE72C", "AgAccentInkBrush"),
             PhaseIcon.Info => ("\uE946", "AgInfoInkBrush"),
-            PhaseIcon.Alert => ("\uE783", "AgDangerInkBrush"),
+            PhaseIcon.Error => ("\uE783", "AgDangerInkBrush"),
             _ => ("\uE930", "AgAccentInkBrush"),
         };
         PhaseGlyph.Glyph = phaseGlyph;
@@ -301,7 +301,7 @@ public sealed partial class PreferencesPage : PanelPageBase
             return;
         }
 
-        Run(model.CheckForUpdatesAsync());
+        Run(model.CheckForUpdatesAsync(CancellationToken.None));
     }
 
     private void OnUnlock(object sender, RoutedEventArgs e)
@@ -311,7 +311,7 @@ public sealed partial class PreferencesPage : PanelPageBase
             return;
         }
 
-        Run(view.Updates.Unlock == UnlockAction.Upgrade ? model.PrepareUpgradeAsync() : model.UnlockSettingsAsync());
+        Run(view.Updates.Unlock == UnlockAction.Prepare ? model.PrepareUpgradeAsync(CancellationToken.None) : model.UnlockSettingsAsync(CancellationToken.None));
     }
 
     private void OnDownload(object sender, RoutedEventArgs e)
@@ -373,10 +373,10 @@ public sealed partial class PreferencesPage : PanelPageBase
 
         RedactLine.Text = v.RedactText;
         Show(RedactLine, v.ShowRedactLine);
-        Show(OcrNoneBar, v.OcrBar == PreferencesBar.NoEngine);
-        Show(OcrStuckBar, v.OcrBar == PreferencesBar.Stuck);
+        Show(OcrNoneBar, v.OcrBar == PreferencesBar.Warning);
+        Show(OcrStuckBar, v.OcrBar == PreferencesBar.Error);
 
-        Show(RetentionPart, v.ShowRetention);
+        Show(RetentionPart, v.ShowPages);
         // A null RetentionDays leaves no segment selected.
         retentionChoice.Value = v.RetentionDays?.ToString(CultureInfo.InvariantCulture);
         retentionChoice.IsEnabled = v.ShowPages;
@@ -564,7 +564,7 @@ public sealed partial class PreferencesPage : PanelPageBase
             return;
         }
 
-        Run(DeviceActAsync(model => model.PrepareUninstallAsync()));
+        Run(DeviceActAsync(model => model.PrepareUninstallAsync(CancellationToken.None)));
     }
 
     private void OnReset(object sender, RoutedEventArgs e)
@@ -580,7 +580,7 @@ public sealed partial class PreferencesPage : PanelPageBase
         // Every other case asks first.
         if (device.Tier >= 1 && !device.ChangeOpen)
         {
-            Run(DeviceActAsync(model => model.SetupResetAsync()));
+            Run(DeviceActAsync(model => model.SetupResetAsync(CancellationToken.None)));
             return;
         }
 
@@ -591,7 +591,7 @@ public sealed partial class PreferencesPage : PanelPageBase
     {
         if (await ConfirmDialog.For(this).ConfirmAsync(CommitmentChanges.ResetConfirm(view.Device)) == ConfirmResult.Confirmed)
         {
-            await DeviceActAsync(model => model.SetupResetAsync());
+            await DeviceActAsync(model => model.SetupResetAsync(CancellationToken.None));
         }
     }
 
@@ -612,7 +612,7 @@ public sealed partial class PreferencesPage : PanelPageBase
     {
         if (await ConfirmDialog.For(this).ConfirmAsync(CommitmentChanges.QuitConfirm(view.Device)) == ConfirmResult.Confirmed)
         {
-            await DeviceActAsync(model => model.QuitAsync());
+            await DeviceActAsync(model => model.QuitAsync(CancellationToken.None));
         }
     }
 
@@ -662,7 +662,7 @@ public sealed partial class PreferencesPage : PanelPageBase
     private static string ChannelValue(Channel channel) => channel switch
     {
         Channel.Beta => "beta",
-        Channel.PreRelease => "early",
+        Channel.Early => "early",
         _ => "stable",
     };
 
@@ -676,7 +676,7 @@ public sealed partial class PreferencesPage : PanelPageBase
             return;
         }
 
-        Run(ChangeAsync(PreferencesAnchor.Redact, () => model.SetOcrAsync(on, ConfirmDialog.For(this))));
+        Run(ChangeAsync(PreferencesAnchor.Redact, () => model.SetOcrAsync(on, ConfirmDialog.For(this), CancellationToken.None)));
     }
 
     private void OnRetentionChosen(object? sender, string value)
@@ -693,7 +693,7 @@ public sealed partial class PreferencesPage : PanelPageBase
             return;
         }
 
-        Run(ChangeAsync(PreferencesAnchor.Retention, () => model.SetRetentionAsync(current, days, ConfirmDialog.For(this))));
+        Run(ChangeAsync(PreferencesAnchor.Retention, () => model.SetRetentionAsync(current, days, ConfirmDialog.For(this), CancellationToken.None)));
     }
 
     private void OnChannelChosen(object? sender, string value)
@@ -701,7 +701,7 @@ public sealed partial class PreferencesPage : PanelPageBase
         // Any value other than "early" or "beta" is read as Stable.
         Channel channel = value switch
         {
-            "early" => Channel.PreRelease,
+            "early" => Channel.Early,
             "beta" => Channel.Beta,
             _ => Channel.Stable,
         };
@@ -711,7 +711,7 @@ public sealed partial class PreferencesPage : PanelPageBase
             return;
         }
 
-        Run(ChangeAsync(PreferencesAnchor.Channel, () => model.SetChannelAsync(channel)));
+        Run(ChangeAsync(PreferencesAnchor.Channel, () => model.SetChannelAsync(channel, CancellationToken.None)));
     }
 
     private async Task ChangeAsync(PreferencesAnchor anchor, Func<Task> change)
@@ -768,9 +768,9 @@ public sealed partial class PreferencesPage : PanelPageBase
 
         try
         {
-            SaveResult saved = await model.ExportSupportAsync(kind == BundleKind.Full);
-            // RevealFailed still means the file was written, so it is treated as saved.
-            if (saved.Kind is SaveResultKind.Saved or SaveResultKind.RevealFailed)
+            SaveResult saved = await model.ExportSupportAsync(kind == BundleKind.Full, CancellationToken.None);
+            // Retried means it was written after an unlock, so it is treated as saved too.
+            if (saved.Kind is SaveResultKind.Applied or SaveResultKind.Retried)
             {
                 dismissedPath = string.Empty;
                 return;

@@ -76,13 +76,13 @@ public sealed partial class SchedulesPage : PanelPageBase
             scopeBoxes,
             ScopeKeys,
             "sch-scope-",
-            SchedulesView.ScopeNames.Select(item => item.Label).ToArray());
+            SchedulesView.ScopeNames.Select(item => item.Name).ToArray());
         BuildChecks(
             PlatformGrid,
             platformBoxes,
             PlatformKeys,
             "sch-plat-",
-            SchedulesView.PlatformNames.Select(item => item.Label).ToArray());
+            SchedulesView.PlatformNames.Select(item => item.Name).ToArray());
         BuildStarters();
         BuildRules();
 
@@ -164,7 +164,7 @@ public sealed partial class SchedulesPage : PanelPageBase
         Open(FirstBanner, next.FirstRun);
 
         // A card that turned out off-limits while the editor was open drops back to the list.
-        if (editorOpen && editingId is { } id && (next.CardFor(id) is null || next.GuardFor(id).Kind == ScheduleGuardKind.Off))
+        if (editorOpen && editingId is { } id && (next.CardFor(id) is null || !next.GuardFor(id).Allowed))
         {
             CloseEditor();
         }
@@ -576,12 +576,12 @@ public sealed partial class SchedulesPage : PanelPageBase
         StackPanel tags = new() { Orientation = Orientation.Horizontal, Spacing = 6, VerticalAlignment = VerticalAlignment.Center };
         if (card.Active)
         {
-            tags.Children.Add(new Tag("Active now", TagTone.Accent, null, prefix + "-tag-active"));
+            tags.Children.Add(new Tag("Active now", TagTone.Ok, null, prefix + "-tag-active"));
         }
 
         if (card.Locked)
         {
-            tags.Children.Add(new Tag("Locked while it runs", TagTone.Protected, "\uE72E", prefix + "-tag-locked"));
+            tags.Children.Add(new Tag("Locked while it runs", TagTone.Gold, "\uE72E", prefix + "-tag-locked"));
         }
 
         Countdown? countdown = null;
@@ -649,7 +649,7 @@ public sealed partial class SchedulesPage : PanelPageBase
         {
             adds.Children.Add(new Tag(
                 tag.Text,
-                tag.Shield ? TagTone.Accent : TagTone.Neutral,
+                tag.Shield ? TagTone.Ok : TagTone.Plain,
                 null,
                 $"{prefix}-add-{index}"));
         }
@@ -1030,8 +1030,8 @@ public sealed partial class SchedulesPage : PanelPageBase
             DistractionBox.IsChecked = form.Distraction;
             for (int index = 0; index < 7; index++)
             {
-                scopeBoxes[index].IsChecked = form.Scopes.Has(SchedulesView.ScopeNames[index].Id);
-                platformBoxes[index].IsChecked = form.Platforms.Has(SchedulesView.PlatformNames[index].Id);
+                scopeBoxes[index].IsChecked = form.Scopes.Has(SchedulesView.ScopeNames[index].Scope);
+                platformBoxes[index].IsChecked = form.Platforms.Has(SchedulesView.PlatformNames[index].Platform);
             }
 
             LockBox.IsChecked = form.Locked;
@@ -1058,9 +1058,9 @@ public sealed partial class SchedulesPage : PanelPageBase
             EndMinute = (int)EndBox.Time.TotalMinutes,
             ZoneId = ZoneBox.SelectedValue as string ?? view.Pc.Id,
             Distraction = DistractionBox.IsChecked.GetValueOrDefault(),
-            Scopes = SchedulesView.ScopeNames.Select((item, index) => (item.Id, scopeBoxes[index].IsChecked.GetValueOrDefault()))
+            Scopes = SchedulesView.ScopeNames.Select((item, index) => (Id: item.Scope, scopeBoxes[index].IsChecked.GetValueOrDefault()))
                 .Aggregate(ScopeFlags.AllOff, (flags, item) => flags.With(item.Id, item.Item2)),
-            Platforms = SchedulesView.PlatformNames.Select((item, index) => (item.Id, platformBoxes[index].IsChecked.GetValueOrDefault()))
+            Platforms = SchedulesView.PlatformNames.Select((item, index) => (Id: item.Platform, platformBoxes[index].IsChecked.GetValueOrDefault()))
                 .Aggregate(PlatformFlags.None, (flags, item) => flags.With(item.Id, item.Item2)),
             Locked = LockBox.IsChecked.GetValueOrDefault(),
         };
@@ -1191,7 +1191,7 @@ public sealed partial class SchedulesPage : PanelPageBase
         ScheduleOutcome? outcome = null;
         try
         {
-            outcome = await model.SubmitScheduleAsync(form, confirm, CancellationToken.None, () => { began = true; Save?.Begin(); });
+            outcome = await model.SaveScheduleAsync(form, confirm, () => { began = true; Save?.Begin(); }, CancellationToken.None);
         }
         catch (Exception exception) when (exception is not OutOfMemoryException)
         {
@@ -1210,11 +1210,11 @@ public sealed partial class SchedulesPage : PanelPageBase
             EndSave(began, outcome.ForIndicator);
             switch (outcome.Kind)
             {
-                case ScheduleOutcomeKind.Applied:
+                case ScheduleOutcomeKind.Saved:
                     CloseEditor();
                     Paint(view);
                     break;
-                case ScheduleOutcomeKind.InvalidForm:
+                case ScheduleOutcomeKind.Invalid:
                     ShowErrors(outcome.FieldErrors);
                     break;
                 // A refusal that carries no guard changes nothing on screen beyond the save

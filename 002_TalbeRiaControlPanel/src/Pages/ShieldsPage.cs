@@ -1,5 +1,4 @@
 using TalbeRia.ControlPanel.Controls;
-using TalbeRia.ControlPanel.Services;
 using TalbeRia.ControlPanel.Themes;
 using Microsoft.UI;
 using Microsoft.UI.Text;
@@ -35,7 +34,7 @@ public sealed partial class ShieldsPage : PanelPageBase
     private readonly LockBadge earlyIntentOffBadge = new("", "", false, "ei-on-lock");
     private readonly LockBadge earlyIntentLoosenBadge = new("", "", false, "ei-line-lock");
     private readonly LockBadge earlyIntentGraceBadge = new("", "", false, "ei-grace-lock");
-    private readonly Tag earlyIntentStrictTag = new(string.Empty, TagTone.Neutral, "\uE121", "ei-strict");
+    private readonly Tag earlyIntentStrictTag = new(string.Empty, TagTone.Plain, "\uE121", "ei-strict");
     private readonly LockBadge distractionLoosenBadge = new("", "", false, "di-line-lock");
     private readonly LockBadge graceBadge = new("", "", false, "di-grace-lock");
     private readonly LockBadge coolOffBadge = new("", "", false, "cool-on-lock");
@@ -49,7 +48,7 @@ public sealed partial class ShieldsPage : PanelPageBase
     private readonly ToggleSwitch coolSwitch = new();
     private readonly ToggleSwitch revealSwitch = new();
 
-    private readonly Tag youthTag = new(string.Empty, TagTone.Accent, null, "sh-youth-tag");
+    private readonly Tag youthTag = new(string.Empty, TagTone.Ok, null, "sh-youth-tag");
     private readonly Button youthButton = new();
     private readonly Border youthCard = new();
     private readonly Border youthTile = new()
@@ -403,7 +402,7 @@ public sealed partial class ShieldsPage : PanelPageBase
         var refusal = await model.ApplyProposalAsync(CancellationToken.None);
 
         // A non-empty refusal string means the model refused the change.
-        if (refusal.Length > 0 && view.Lock == ShieldsLock.Hard) ShowRefusal(anchor);
+        if (refusal.Length > 0 && view.Lock == ShieldsLock.Frozen) ShowRefusal(anchor);
     }
 
     private void PaintProposals()
@@ -510,7 +509,7 @@ public sealed partial class ShieldsPage : PanelPageBase
                 CustomerCopy.ShieldsWhen(now.AddMilliseconds(remaining), now))
             : string.Empty;
 
-        return view.Lock == ShieldsLock.Hard ? frozenTip : view.BadgeTip;
+        return view.Lock == ShieldsLock.Frozen ? frozenTip : view.BadgeTip;
     }
 
     private void PaintLocks()
@@ -544,7 +543,7 @@ public sealed partial class ShieldsPage : PanelPageBase
     /// the direction.
     /// </summary>
     private void Lock(LockBadge badge, string direction, string tip, bool show)
-        => badge.Apply(show ? (view.Lock == ShieldsLock.Hard ? "Frozen" : direction) : null, tip);
+        => badge.Apply(show ? (view.Lock == ShieldsLock.Frozen ? "Frozen" : direction) : null, tip);
 
     private void PaintEarlyIntent()
     {
@@ -586,7 +585,7 @@ public sealed partial class ShieldsPage : PanelPageBase
         section.Show(view.Way);
 
         // Outside a hard lock the badge reads "To add". With badges off it is hidden.
-        var badge = view.ShowBadges ? (view.Lock == ShieldsLock.Hard ? "Frozen" : "To add") : null;
+        var badge = view.ShowBadges ? (view.Lock == ShieldsLock.Frozen ? "Frozen" : "To add") : null;
         section.About.ApplyLock(badge, BadgeTipNow());
     }
 
@@ -670,7 +669,7 @@ public sealed partial class ShieldsPage : PanelPageBase
         {
             ColumnSpacing = 8;
 
-            held = new(string.Empty, TagTone.Neutral, GlyphCalendar,
+            held = new(string.Empty, TagTone.Plain, GlyphCalendar,
                        platform.Id + "-held") { Visibility = Visibility.Collapsed };
 
             Box = new()
@@ -706,7 +705,7 @@ public sealed partial class ShieldsPage : PanelPageBase
 
     private void PaintExcluded()
     {
-        var badge = view.ShowBadges ? (view.Lock == ShieldsLock.Hard ? "Frozen" : "To add") : null;
+        var badge = view.ShowBadges ? (view.Lock == ShieldsLock.Frozen ? "Frozen" : "To add") : null;
         ExcludedBody.Show(view, badge, BadgeTipNow());
     }
 
@@ -847,7 +846,7 @@ public sealed partial class ShieldsPage : PanelPageBase
         // Only the close button dismisses the first-run bar for good. A close from painting IsOpen
         // false does not.
         if (args.Reason == InfoBarCloseReason.CloseButton)
-            Model?.DismissFirstRun(PanelPage.Protection);
+            Model?.DismissFirstRun(PanelPage.Shields);
     }
 
     private void OnYouthOpen(object sender, RoutedEventArgs e) => Model?.Select(PanelPage.Youth);
@@ -1010,7 +1009,7 @@ public sealed partial class ShieldsPage : PanelPageBase
 
         var refusal = await model.UseRecommendedAsync(shield, CancellationToken.None);
 
-        if (refusal.Length > 0 && view.Lock == ShieldsLock.Hard) ShowRefusal(anchor);
+        if (refusal.Length > 0 && view.Lock == ShieldsLock.Frozen) ShowRefusal(anchor);
     }
 
     private async Task SetSensitivityAsync(FrameworkElement anchor, ShieldId shield, int percent)
@@ -1020,7 +1019,7 @@ public sealed partial class ShieldsPage : PanelPageBase
 
         var refusal = await model.SetSensitivityAsync(shield, percent, CancellationToken.None);
 
-        if (refusal.Length > 0 && view.Lock == ShieldsLock.Hard) ShowRefusal(anchor);
+        if (refusal.Length > 0 && view.Lock == ShieldsLock.Frozen) ShowRefusal(anchor);
     }
 
     private async Task SetShieldAsync(FrameworkElement anchor, ShieldId shield, bool on)
@@ -1066,7 +1065,7 @@ public sealed partial class ShieldsPage : PanelPageBase
         var result = await save;
 
         // A refused save on a frozen setting shows why, beside the control.
-        if (result.Kind == SaveResultKind.Refused && view.Lock == ShieldsLock.Hard)
+        if (result.Kind == SaveResultKind.Refused && view.Lock == ShieldsLock.Frozen)
             ShowRefusal(anchor);
     }
 

@@ -19,7 +19,7 @@ internal static class UlyssesLengthDialog
 		ArgumentNullException.ThrowIfNull(data);
 		if (root is null) return null;
 		FormDialog dialog = new(root, "dlg-ulysses", "\uE72E", data.Title);
-		dialog.Text(data.Body, copy: false);
+		dialog.Text(data.Body);
 		// The hours limit is only a starting ceiling; Refresh replaces it with the selected unit's
 		// limit.
 		NumberBox length = new()

@@ -195,7 +195,7 @@ public sealed partial class YouthPage : PanelPageBase, IYouthHost
                     Severity = InfoBarSeverity.Success,
                     IsOpen = true,
                     IsClosable = false,
-                    IconSource = ShieldMark.CreateIconSource("AgAccentInkBrush", 20, outline: false)
+                    IconSource = ShieldMark.CreateIconSource("AgAccentInkBrush", 20, check: false)
                 };
                 AutomationProperties.SetAutomationId(bar_, bar.Id);
                 armedBars[bar.Id] = bar_;
@@ -340,9 +340,9 @@ public sealed partial class YouthPage : PanelPageBase, IYouthHost
         }
         catch (Exception error) when (error is not OutOfMemoryException)
         {
-            // Every failure except running out of memory becomes the same WriteFailed outcome, so
+            // Every failure except running out of memory becomes the same Failed outcome, so
             // the exception text never reaches the user.
-            outcome = new YouthOutcome(YouthOutcomeKind.WriteFailed,
+            outcome = new YouthOutcome(YouthOutcomeKind.Failed,
                 "That change did not go through. The setting shown is what TalbeRia has now. Try again.");
         }
 
@@ -350,7 +350,7 @@ public sealed partial class YouthPage : PanelPageBase, IYouthHost
         {
             switch (outcome.Kind)
             {
-                case YouthOutcomeKind.Succeeded:
+                case YouthOutcomeKind.Applied:
                     save.End(SaveOutcome.Success, DateTimeOffset.UtcNow);
                     break;
                 case YouthOutcomeKind.Cancelled:

@@ -82,11 +82,11 @@ public sealed partial class YouthProfileCard : UserControl
 
         // Every tag id carries the profile id so that several cards on one page never share an
         // automation id.
-        stateTag = new Tag("", TagTone.Neutral, null, "yo-card-" + id + "-tag");
+        stateTag = new Tag("", TagTone.Plain, null, "yo-card-" + id + "-tag");
         Root.Tags = stateTag;
-        allowedNoChange = new Tag("No change", TagTone.Neutral, null, "yo-nochange-allowed-" + id);
-        forbiddenNoChange = new Tag("No change", TagTone.Neutral, null, "yo-nochange-forbidden-" + id);
-        forbiddenTag = new Tag("", TagTone.Neutral, null, "yo-forbidden-bar-" + id + "-tag");
+        allowedNoChange = new Tag("No change", TagTone.Plain, null, "yo-nochange-allowed-" + id);
+        forbiddenNoChange = new Tag("No change", TagTone.Plain, null, "yo-nochange-forbidden-" + id);
+        forbiddenTag = new Tag("", TagTone.Plain, null, "yo-forbidden-bar-" + id + "-tag");
         ForbiddenTagHost.Content = forbiddenTag;
 
         NameAutomation();
@@ -279,7 +279,7 @@ public sealed partial class YouthProfileCard : UserControl
         Root.Glyph = "\uE716";
         Root.IconMuted = !card.IsArmed;
         stateTag.Text = card.TagText;
-        stateTag.Tone = card.IsArmed ? TagTone.Good : TagTone.Neutral;
+        stateTag.Tone = card.IsArmed ? TagTone.Ok : TagTone.Plain;
         stateTag.Glyph = card.IsArmed ? "ag:shield" : null;
         // The toggle says what it does in words, not only with a glyph.
         ToggleText.Text = card.ToggleLabel;
@@ -359,7 +359,7 @@ public sealed partial class YouthProfileCard : UserControl
     {
         if (painting || host.Model == null) return;
         YouthChange change = on ? YouthChange.Arm(current) : YouthChange.Disarm(current);
-        host.Run(m => m.ChangeYouthAsync(change, host.Confirm), ArmedRow);
+        host.Run(m => m.ChangeYouthAsync(change, host.Confirm, CancellationToken.None), ArmedRow);
     }
 
     void OnNameChanged(object sender, TextChangedEventArgs e)
@@ -409,7 +409,7 @@ public sealed partial class YouthProfileCard : UserControl
                 // Only the "Signed in now" tag is shown in the Good tone; any other tag text is
                 // neutral.
                 content.Children.Add(new Tag(account.Tag,
-                    account.Tag == "Signed in now" ? TagTone.Good : TagTone.Neutral,
+                    account.Tag == "Signed in now" ? TagTone.Ok : TagTone.Plain,
                     null, account.Id + "-tag"));
             }
             // Tag holds the position in card.Accounts, and OnAccountToggled maps it back through
@@ -453,7 +453,7 @@ public sealed partial class YouthProfileCard : UserControl
             return;
         }
         YouthChange change = YouthChange.Account(current, account, again);
-        host.Run(m => m.ChangeYouthAsync(change, host.Confirm), box);
+        host.Run(m => m.ChangeYouthAsync(change, host.Confirm, CancellationToken.None), box);
     }
 
     // --- wording ---------------------------------------------------
@@ -471,7 +471,7 @@ public sealed partial class YouthProfileCard : UserControl
 
         YouthParts.Show(ForbiddenField, card.ForbiddenVisible);
         forbiddenTag.Text = card.ForbiddenTag;
-        forbiddenTag.Tone = card.ForbiddenInUse ? TagTone.Good : TagTone.Neutral;
+        forbiddenTag.Tone = card.ForbiddenInUse ? TagTone.Ok : TagTone.Plain;
         AutomationProperties.SetName(ForbiddenField, card.ForbiddenBarName);
         PaintBox(ForbiddenBox, card.Draft.Forbidden, ForbiddenCount, card.ForbiddenCount, card.BoxesEnabled);
 
@@ -483,13 +483,13 @@ public sealed partial class YouthProfileCard : UserControl
             statusKey = s;
             StatusIcon.Glyph = card.StatusGlyph switch
             {
-                YouthGlyph.Ok => "\uE73E",
+                YouthGlyph.Check => "\uE73E",
                 YouthGlyph.Warning => "\uE7BA",
                 _ => "\uE946",
             };
             StatusIcon.Foreground = Brushes.Get(
-                card.StatusTone == YouthTone.Good ? "AgAccentInkBrush"
-                : card.StatusTone == YouthTone.Caution ? "AgGoldInkBrush"
+                card.StatusTone == YouthTone.Ok ? "AgAccentInkBrush"
+                : card.StatusTone == YouthTone.Gold ? "AgGoldInkBrush"
                 : "AgMutedBrush");
         }
         StatusText.Text = card.StatusText;
@@ -548,12 +548,12 @@ public sealed partial class YouthProfileCard : UserControl
 
     void PaintResult(YouthCardView card)
     {
-        YouthParts.Show(SuggestPanel, card.Result == YouthResultKind.Suggestion);
+        YouthParts.Show(SuggestPanel, card.Result == YouthResultKind.Suggest);
         SameBar.IsOpen = card.Result == YouthResultKind.Same;
         SameBar.Message = card.SameBody;
-        NoneBar.IsOpen = card.Result == YouthResultKind.None;
-        // A Suggestion without an Allowed diff leaves any earlier diff text in place.
-        if (card.Result != YouthResultKind.Suggestion || card.AllowedDiff == null)
+        NoneBar.IsOpen = card.Result == YouthResultKind.NoSuggestion;
+        // A Suggest without an Allowed diff leaves any earlier diff text in place.
+        if (card.Result != YouthResultKind.Suggest || card.AllowedDiff == null)
             return;
         // Rebuilding the diff text is skipped unless either signature changes. A missing Never
         // allowed diff adds nothing after the "|", so the key still differs from the empty start
@@ -623,20 +623,20 @@ public sealed partial class YouthProfileCard : UserControl
     {
         if (host.Model is PanelModel model && sender is Button b && b.Tag is YouthPreset preset)
         {
-            await MainWindow.Run(model.UseYouthPresetAsync(id, preset, host.Confirm));
+            await MainWindow.Run(model.UseYouthPresetAsync(id, preset, host.Confirm, CancellationToken.None));
         }
     }
 
     async void OnCheck(object sender, RoutedEventArgs e)
     {
         if (host.Model is PanelModel model)
-            await MainWindow.Run(model.CheckYouthWordingAsync(id));
+            await MainWindow.Run(model.CheckYouthWordingAsync(id, CancellationToken.None));
     }
 
     void OnSave(object sender, RoutedEventArgs e)
     {
         if (host.Model == null) return;
-        host.Run(m => m.SaveYouthWordingAsync(id, host.Confirm), SaveButton);
+        host.Run(m => m.SaveYouthWordingAsync(id, host.Confirm, CancellationToken.None), SaveButton);
     }
 
     void OnRevert(object sender, RoutedEventArgs e) => host.Model?.DiscardYouthChanges(id);
@@ -702,7 +702,7 @@ public sealed partial class YouthProfileCard : UserControl
         // pressing Recommended at 55 does nothing.
         if (host.Model == null || line == current.Line) return;
         YouthChange change = YouthChange.Line(current, line);
-        host.Run(m => m.ChangeYouthAsync(change, host.Confirm), LineRow);
+        host.Run(m => m.ChangeYouthAsync(change, host.Confirm, CancellationToken.None), LineRow);
     }
 
     void OnGraceChanged(NumberBox sender, NumberBoxValueChangedEventArgs args)
@@ -728,21 +728,21 @@ public sealed partial class YouthProfileCard : UserControl
         // sent.
         if (seconds == current.GraceSeconds) return;
         YouthChange change = YouthChange.Grace(current, seconds);
-        host.Run(m => m.ChangeYouthAsync(change, host.Confirm), GraceBox);
+        host.Run(m => m.ChangeYouthAsync(change, host.Confirm, CancellationToken.None), GraceBox);
     }
 
     void OnSecondLookToggled(object? sender, bool on)
     {
         if (painting || host.Model == null) return;
         YouthChange change = YouthChange.SecondLook(current, on);
-        host.Run(m => m.ChangeYouthAsync(change, host.Confirm), SecondLookRow);
+        host.Run(m => m.ChangeYouthAsync(change, host.Confirm, CancellationToken.None), SecondLookRow);
     }
 
     void OnSafeRevealToggled(object? sender, bool on)
     {
         if (painting || host.Model == null) return;
         YouthChange change = YouthChange.SafeReveal(current, on);
-        host.Run(m => m.ChangeYouthAsync(change, host.Confirm), SafeRevealRow);
+        host.Run(m => m.ChangeYouthAsync(change, host.Confirm, CancellationToken.None), SafeRevealRow);
     }
 
     // --- platform blocks -------------------------------------------
@@ -791,12 +791,12 @@ public sealed partial class YouthProfileCard : UserControl
             || index >= current.Platforms.Count) return;
         YouthChange change = YouthChange.Platform(current,
             current.Platforms[index], box.IsChecked == true);
-        host.Run(m => m.ChangeYouthAsync(change, host.Confirm), box);
+        host.Run(m => m.ChangeYouthAsync(change, host.Confirm, CancellationToken.None), box);
     }
 
     void OnRemove(object sender, RoutedEventArgs e)
     {
         if (host.Model == null) return;
-        host.Run(m => m.RemoveYouthAsync(id, host.Confirm), RemoveButton);
+        host.Run(m => m.RemoveYouthAsync(id, host.Confirm, CancellationToken.None), RemoveButton);
     }
 }

@@ -19,7 +19,7 @@ public sealed partial class YouthSafetyFloor : UserControl
         BadgeHost.Content = always;
         HelpText.Text = "This applies on every armed account, whatever the wording says. You don't need to repeat it.";
 
-        PornIcon.Content = ShieldMark.FromGlyph("ag:shield", 14, tintBrushKey: "AgAccentInkBrush");
+        PornIcon.Content = ShieldMark.FromGlyph("ag:shield", 14, brushKey: "AgAccentInkBrush");
         PornText.Text = "The Pornography Shield stays on.";
         IntentIcon.Glyph = "\uE9D9";
         IntentText.Text = "The Early Intent Shield stays on.";

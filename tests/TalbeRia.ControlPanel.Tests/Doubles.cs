@@ -1,0 +1,69 @@
+namespace TalbeRia.ControlPanel.Tests;
+
+/// <summary>Answers each unlock prompt with the next scripted reply; null abandons.</summary>
+sealed class ScriptedUnlock(params UnlockScript?[] replies) : IUnlockPrompt
+{
+    readonly Queue<UnlockScript?> _replies = new(replies);
+    public List<UnlockPrompt> Asked { get; } = [];
+
+    public Task<UnlockScript?> CollectAsync(UnlockPrompt prompt, CancellationToken cancellationToken)
+    {
+        Asked.Add(prompt);
+        return Task.FromResult(_replies.Count > 0 ? _replies.Dequeue() : null);
+    }
+
+    public static ScriptedUnlock Password(string password) => new(new UnlockScript { Password = password });
+}
+
+/// <summary>Answers every confirmation the same way and keeps what it was asked.</summary>
+sealed class ScriptedConfirm(ConfirmResult answer = ConfirmResult.Confirmed) : IConfirmPrompt
+{
+    public List<ConfirmRequest> Asked { get; } = [];
+
+    public Task<ConfirmResult> ConfirmAsync(ConfirmRequest request, CancellationToken cancellationToken = default)
+    {
+        Asked.Add(request);
+        return Task.FromResult(answer);
+    }
+
+    public static ScriptedConfirm Yes => new();
+    public static ScriptedConfirm No => new(ConfirmResult.Cancelled);
+}
+
+/// <summary>The fake service with a support desk: a redeemed code gets the scripted answer.</summary>
+sealed class SupportDesk(FakeServiceClient fake, SupportOutcome answer) : IServiceClient
+{
+    public Task<bool> TryConnectAsync(CancellationToken cancellationToken) => fake.TryConnectAsync(cancellationToken);
+    public Task<ServiceStatus?> GetStatusAsync(CancellationToken cancellationToken) => fake.GetStatusAsync(cancellationToken);
+    public Task<IntentReply> SendAsync(Intent intent, CancellationToken cancellationToken) => fake.SendAsync(intent, cancellationToken);
+
+    public Task<ProtocolBody?> ExchangeAsync(ProtocolBody body, CancellationToken cancellationToken) =>
+        body is ProtocolBody.RedeemSupportCode && fake.PipeUp
+            ? Task.FromResult<ProtocolBody?>(new ProtocolBody.SupportCodeResult(answer))
+            : fake.ExchangeAsync(body, cancellationToken);
+}
+
+static class Panel
+{
+    public static readonly DateTimeOffset Now = new(2026, 12, 3, 12, 0, 0, TimeSpan.Zero);
+
+    /// <summary>The model as the app builds it, with a fixed clock and no local ledger file.</summary>
+    public static async Task<PanelModel> OpenAsync(IServiceClient fake, IUnlockPrompt? prompt = null,
+        Func<IReadOnlyList<ShieldActionView>>? feed = null, Action? clear = null)
+    {
+        var model = new PanelModel(fake, prompt ?? new ScriptedUnlock(), () => Now, feed ?? (() => []), clear)
+        {
+            Zone = TimeZoneInfo.Utc,
+        };
+        await model.RefreshAsync(default);
+        return model;
+    }
+
+    /// <summary>A protected demo: tier 1, password set, no delay.</summary>
+    public static FakeServiceClient Protected(ulong delayMs = 0)
+    {
+        var fake = FakeServiceClient.Demo();
+        fake.Status = fake.Status with { Tier = 1, PasswordSet = true, DelayMs = delayMs };
+        return fake;
+    }
+}
