@@ -262,7 +262,6 @@ public enum NoticeAction
 {
     None,
     OpenDashboard,
-    FollowThrough,
 }
 
 /// <summary>None is the "no notice" value.</summary>

@@ -378,13 +378,16 @@ public sealed partial class PanelModel
     {
         await _session.ExchangeAsync(new ProtocolBody.ArmUlysses(endUnixMs), cancellationToken);
         var refusal = _session.Refusal;
+        // The exchange is never resent after an unlock, so an unlock on the way leaves it unsealed.
+        var unlocked = _session.LastUnlock is not null;
         _commitmentNotice = !_session.PipeUp
             ? Outcome("The Ulysses Contract did not change.", new SaveResult(SaveResultKind.Down))
             : refusal is { } reason
                 ? "The Ulysses Contract did not change. " + CustomerCopy.ReasonText(reason, Reported)
+                : unlocked ? "The Ulysses Contract did not change. " + CustomerCopy.PressAgain
                 : "Your Ulysses Contract is sealed.";
         Publish();
-        return new CommitmentResult(_session.PipeUp && refusal is null, refusal, false);
+        return new CommitmentResult(_session.PipeUp && refusal is null && !unlocked, refusal, _session.UnlockedNotApplied);
     }
 
     /// <summary>

@@ -293,8 +293,8 @@ public static partial class ProtocolCodec
             {
                 return DecodeResult<Envelope>.Fail(Malformed);
             }
-            // Requests and responses have separate kind lists. "intent" and "error" are valid only
-            // as responses.
+            // Requests and responses have separate kind lists: "intent" is valid only as a request,
+            // "error" only as a response.
             var kinds = request ? RequestKinds : ResponseKinds;
             if (!kinds.Contains(kind))
             {

@@ -218,7 +218,7 @@ public sealed record ShellView
                     Tone.Gold => NoticeSeverity.Warning,
                     _ => NoticeSeverity.Error,
                 },
-                Action = Kind == BannerKind.ShieldsDown ? NoticeAction.FollowThrough : NoticeAction.None,
+                Action = Kind == BannerKind.ShieldsDown ? NoticeAction.OpenDashboard : NoticeAction.None,
             };
         }
         else

@@ -38,7 +38,7 @@ public partial class App : Application
 
     protected override void OnLaunched(Microsoft.UI.Xaml.LaunchActivatedEventArgs e)
     {
-        // The process's own arguments: e.Arguments is empty for an unpackaged app.
+        // The process's own arguments: WinUI leaves e.Arguments unset in a desktop app.
         var args = Environment.GetCommandLineArgs();
         var version = typeof(App).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? "";
         var prompt = new LatePrompt();

@@ -234,7 +234,7 @@ internal sealed class LockScreenForgot
         var result = await this.model.RedeemSupportCodeAsync(CommitmentForms.NormalSupportCode(this.supportCode.Text), CancellationToken.None);
         // A service that is down also ends with true, like an applied code; only a refusal the
         // service gives a reason for keeps the dialog on the support code.
-        if (result.Applied || result.Down)
+        if (result.Kind is not null || result.Down)
         {
             return true;
         }

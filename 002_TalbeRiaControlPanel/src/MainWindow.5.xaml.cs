@@ -14,9 +14,9 @@ namespace TalbeRia.ControlPanel
     public sealed partial class MainWindow : Window
     {
         /// <summary>
-        /// The pages in the order the enum declares them.
+        /// The pages the page table shows, in its order; a property, so the table is built first.
         /// </summary>
-        private static readonly PanelPage[] ShotPages = Enum.GetValues<PanelPage>();
+        private static PanelPage[] ShotPages => [.. PageTypes.Keys];
 
         /// <summary>
         /// The fixed instant the schedule views are rendered against: a Wednesday afternoon,
@@ -44,8 +44,8 @@ namespace TalbeRia.ControlPanel
         /// </summary>
         internal static Task<UnlockResult> ShotUnlockAsync(UnlockScript script, CancellationToken token) =>
             Task.FromResult(new UnlockResult(
-                UnlockResultKind.Unavailable,
-                Reason.ServiceUnreachable,
+                UnlockResultKind.Failed,
+                Reason.Offline,
                 "",
                 default(SessionScope?),
                 default(ulong?)));
@@ -92,7 +92,7 @@ namespace TalbeRia.ControlPanel
             /// yielding.
             /// </summary>
             public Task<ConfirmResult> ConfirmAsync(ConfirmRequest request, CancellationToken cancellationToken = default) =>
-                Task.FromResult(ConfirmResult.Yes);
+                Task.FromResult(ConfirmResult.Confirmed);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace TalbeRia.ControlPanel
             /// token.
             /// </summary>
             public Task<ConfirmResult> ConfirmAsync(ConfirmRequest request, CancellationToken cancellationToken = default) =>
-                Task.FromResult(ConfirmResult.Yes);
+                Task.FromResult(ConfirmResult.Confirmed);
         }
     }
 }

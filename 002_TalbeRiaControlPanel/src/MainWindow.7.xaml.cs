@@ -21,15 +21,15 @@ public sealed partial class MainWindow : Window
             new AccountRow(ParentSid, "Parent", false),
             sam,
         ];
-        var school = nb("school", KidSid, true, "School nights",
+        var school = ShotYouth("school", KidSid, true, "School nights",
             "Schoolwork on the school portal, Khan Academy, typing practice, reading on the library site, writing in Word",
             "Video games, video sites, chat with strangers", true) with
         {
-            Platforms = PlatformFlags.None.With(PlatformId.Xbox, true).With(PlatformId.Windows, true),
+            Platforms = PlatformFlags.None.With(PlatformId.Youtube, true).With(PlatformId.Tiktok, true),
         };
         // GraceMs 10000 is 10 seconds. This profile belongs to the third account, not to the
         // child.
-        var weekend = nb("weekend", sam.Sid, false, "Weekend reading",
+        var weekend = ShotYouth("weekend", sam.Sid, false, "Weekend reading",
             "Reading on the library site and Khan Academy for 30 minutes a day, drawing stuff, typing practice, etc.",
             "no games & no video sites, only after homework is done", false) with
         {
@@ -42,7 +42,7 @@ public sealed partial class MainWindow : Window
             PasswordSet = true,
             Accounts = accounts,
             Youth = new[] { school, weekend },
-            Platforms = PlatformFlags.None.With(PlatformId.Xbox, true),
+            Platforms = PlatformFlags.None.With(PlatformId.Youtube, true),
         };
         // The parent SID stays signed in for every shot and is cleared in the finally block.
         Model.YouthSignedInSid = ParentSid;
@@ -55,7 +55,7 @@ public sealed partial class MainWindow : Window
             await YouthShotAsync(directory, fake, "youth-migrated",
                 status with
                 {
-                    Youth = new[] { nb("youth", KidSid, true, string.Empty, "Homework and reading", string.Empty, false) },
+                    Youth = new[] { ShotYouth("youth", KidSid, true, string.Empty, "Homework and reading", string.Empty, false) },
                 },
                 "youth", false);
             await YouthShotAsync(directory, fake, "youth-tier0",
@@ -71,9 +71,9 @@ public sealed partial class MainWindow : Window
             await YouthShotAsync(directory, fake, "youth-delay",
                 status with { DelayMs = 1800000 }, "weekend", false);
             await YouthShotAsync(directory, fake, "youth-frozen",
-                status with { SettingsFreeze = true, Lock = LockState.Locked }, "school", false);
+                status with { SettingsFreeze = true, Lock = LockState.SettingsFreeze }, "school", false);
             await YouthShotAsync(directory, fake, "youth-session",
-                status with { Session = new SessionInfo(SessionScope.Parent, 840000) }, "school", false);
+                status with { Session = new SessionInfo(SessionScope.YouthOnly, 840000) }, "school", false);
 
             // A suggestion, accepted and saved.
             fake.Status = Published(status);
@@ -183,7 +183,7 @@ public sealed partial class MainWindow : Window
             // The refresh makes the model show the restored status before the panel goes back to
             // the overview.
             await Run(Model.RefreshAsync(CancellationToken.None));
-            Model.Select(PanelPage.Overview);
+            Model.Select(PanelPage.Dashboard);
         }
     }
 }

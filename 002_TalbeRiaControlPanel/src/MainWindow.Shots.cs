@@ -23,11 +23,11 @@ public sealed partial class MainWindow
     private async Task ConfirmShotAsync(string directory, FakeServiceClient fake, string name,
         ServiceStatus status)
     {
-        // Names ending in "lockdown-off" open on Shields and flip the switch. Every other name
-        // opens on Support and presses a button. The match is ordinal and case-sensitive.
+        // Names ending in "lockdown-off" open on Commitment and flip the switch. Every other name
+        // opens on Preferences and presses a button. The match is ordinal and case-sensitive.
         bool lockdown = name.EndsWith("lockdown-off", StringComparison.Ordinal);
-        await ShowCommitmentAsync(fake, status, valid: false,
-            page: lockdown ? PanelPage.Shields : PanelPage.Support);
+        await ShowCommitmentAsync(fake, status, lockedOut: false,
+            page: lockdown ? PanelPage.Commitment : PanelPage.Preferences);
         if (lockdown)
         {
             // If the switch is not in the page's tree, the shot is still taken with the page
@@ -59,7 +59,7 @@ public sealed partial class MainWindow
         ServiceStatus calm = fake.Status with
         {
             SettingsFreeze = false,
-            Lock = LockState.Unlocked,
+            Lock = LockState.None,
             UlyssesRemainingMs = null,
             SystemLockdown = false,
             Session = null,
@@ -71,20 +71,20 @@ public sealed partial class MainWindow
 
         (string Name, UnlockPrompt Prompt, Func<Task>? Then)[] gaps =
         [
-            ("unlock-wrong-password", new UnlockPrompt(Purpose.Unlock, tier2, false, string.Empty,
-                null, AnswerUnlockAsync, string.Empty),
+            ("unlock-wrong-password", new UnlockPrompt(Purpose.Weaken, tier2, false, string.Empty,
+                null, ShotUnlockAsync, string.Empty),
                 async () =>
                 {
                     this.SetPopupText("dlg-unlock-pw", "not-it-at-all");
                     await Task.Delay(300);
                     this.PressPopup("dlg-unlock-go");
                 }),
-            ("unlock-lockout", new UnlockPrompt(Purpose.Unlock,
+            ("unlock-lockout", new UnlockPrompt(Purpose.Weaken,
                 tier2 with { PasswordLockoutRemainingMs = 24_000 }, false, string.Empty, null,
-                AnswerUnlockAsync, string.Empty), null),
+                ShotUnlockAsync, string.Empty), null),
             // A protection delay in force, with a wrong password typed into the request dialog.
-            ("unlock-request-wrong-password", new UnlockPrompt(Purpose.Unlock, tier1, false,
-                string.Empty, null, AnswerUnlockAsync, string.Empty),
+            ("unlock-request-wrong-password", new UnlockPrompt(Purpose.Weaken, tier1, false,
+                string.Empty, null, ShotUnlockAsync, string.Empty),
                 async () =>
                 {
                     this.SetPopupText("dlg-request-pw", "not-it-at-all");
@@ -99,7 +99,7 @@ public sealed partial class MainWindow
             fake.Status = (prompt.Status ?? calm) with { PasswordLockoutRemainingMs = null };
             // The refresh and layout come before the dialog opens, so it renders against the new
             // status.
-            await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+            await Run(this.Model.RefreshAsync(CancellationToken.None));
             this.Root.UpdateLayout();
             var view = new UnlockPromptView(this);
             await this.ShowAndCaptureAsync(directory, name,
@@ -183,7 +183,7 @@ public sealed partial class MainWindow
     {
         // The session bar goes first. It restores the status and refreshes before the dialogs run.
         await this.CaptureSessionBarAsync(directory, fake);
-        await this.CaptureGalleryAsync(directory);
+        await this.CaptureControlsGalleryAsync(directory);
         await this.CaptureUnlockDialogsAsync(directory, fake);
     }
 
@@ -194,13 +194,13 @@ public sealed partial class MainWindow
 
         foreach (var (name, scope) in new[]
         {
-            ("session-bar", SessionScope.Account),
-            ("session-bar-youth", SessionScope.Youth),
+            ("session-bar", SessionScope.General),
+            ("session-bar-youth", SessionScope.YouthOnly),
         })
         {
             // 872_000 ms is 14 min 32 s left on the session.
             fake.Status = saved with { Session = new SessionInfo(scope, 872_000) };
-            await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+            await Run(this.Model.RefreshAsync(CancellationToken.None));
             this.Root.UpdateLayout();
             await Task.Delay(400);
             // Captured at 100 and 200 percent.
@@ -210,13 +210,13 @@ public sealed partial class MainWindow
 
         // Restores the status and refreshes so later sets see the original state.
         fake.Status = saved;
-        await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+        await Run(this.Model.RefreshAsync(CancellationToken.None));
     }
 
     private async Task CaptureUnlockDialogsAsync(string directory, FakeServiceClient fake)
     {
         // One change note supplies the label and consequence used by most prompts below.
-        ChangeNote note = ProtectedChanges.For(new Intent.SetToggle(ShieldId.LiveReporting, false));
+        ChangeNote note = ProtectedChanges.For(new Intent.SetToggle(ShieldId.EarlyIntent, false), fake.Status);
         string label = note.Label, cost = note.Consequence;
         ServiceStatus password = new() { Tier = 1, PasswordSet = true };
         // 900_000 ms is a 15-minute delay. The waiting state below has 540_000 ms (9 min) left,
@@ -233,26 +233,26 @@ public sealed partial class MainWindow
 
         (string Name, UnlockPrompt Prompt, Func<Task>? Then)[] prompts =
         [
-            ("unlock-tier1", new UnlockPrompt(Purpose.Protected, password, true, label, null, null, cost), null),
-            ("unlock-tier1-lockrow", new UnlockPrompt(Purpose.Protected, password, false, string.Empty, null, null, string.Empty), null),
+            ("unlock-tier1", new UnlockPrompt(Purpose.Weaken, password, true, label, null, null, cost), null),
+            ("unlock-tier1-lockrow", new UnlockPrompt(Purpose.Weaken, password, false, string.Empty, null, null, string.Empty), null),
             // A protection delay in force, before any request.
-            ("unlock-delay-request", new UnlockPrompt(Purpose.Protected,
+            ("unlock-delay-request", new UnlockPrompt(Purpose.Weaken,
                 delayed, false, label, null, null, cost), null),
             // A request waiting out its delay.
-            ("unlock-delay-waiting", new UnlockPrompt(Purpose.Protected,
+            ("unlock-delay-waiting", new UnlockPrompt(Purpose.Weaken,
                 delayed with { UnlockWait = new UnlockWait(540_000, WaitPhase.Waiting, false, null) },
                 false, label, null, null, cost), null),
             // The delay served: the ready state, with its expiry.
-            ("unlock-delay-ready", new UnlockPrompt(Purpose.Protected,
+            ("unlock-delay-ready", new UnlockPrompt(Purpose.Weaken,
                 delayed with { UnlockWait = new UnlockWait(0, WaitPhase.Ready, false, 86_400_000) },
                 true, label, null, null, cost), null),
             // Tier 2 asks first; the code entry follows pressing send.
-            ("unlock-tier2-ask", new UnlockPrompt(Purpose.Protected, partner, true, label,
+            ("unlock-tier2-ask", new UnlockPrompt(Purpose.Weaken, partner, true, label,
                 _ => Task.FromResult<Reason?>(null), null, cost), null),
-            ("unlock-tier2-code", new UnlockPrompt(Purpose.Protected, partner, true, label,
+            ("unlock-tier2-code", new UnlockPrompt(Purpose.Weaken, partner, true, label,
                 _ => Task.FromResult<Reason?>(null), null, cost),
                 () => this.PressAsync("dlg-partner-send")),
-            ("unlock-youth", new UnlockPrompt(Purpose.YouthDisarm, partner, true,
+            ("unlock-youth", new UnlockPrompt(Purpose.YouthEdit, partner, true,
                 CustomerCopy.YouthDisarmLabel("youth"), null, null,
                 CustomerCopy.YouthDisarmGone("Child")), null),
         ];
@@ -356,35 +356,54 @@ public sealed partial class MainWindow
         string[]? only = Environment.GetEnvironmentVariable("AG_SHOTS_ONLY")?.Split(
             ',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
-        await this.Try("pages", async () =>
+        // Runs one named set, if AG_SHOTS_ONLY lets it, and logs how it ended into the report.
+        async Task Try(string name, Func<Task> capture)
+        {
+            if (only is not null && !only.Contains(name))
+            {
+                return;
+            }
+
+            try
+            {
+                await capture();
+                report.Add("ok " + name);
+            }
+            catch (Exception error)
+            {
+                report.Add($"FAILED {name}: {error.Message}");
+            }
+        }
+
+        await Try("pages", async () =>
         {
             // Every shot page, then again in game mode.
             await this.CaptureSetAsync(directory, string.Empty);
-            // Game mode is applied through the service. It is undone to the saved status, so later
+            // Game mode is set on the fake service. It is undone to the saved status, so later
             // sets start from the original state.
-            await fake.SetAsync(ServicePresets.GameMode, CancellationToken.None);
-            await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+            fake.Status = ServicePresets.GameMode;
+            await Run(this.Model.RefreshAsync(CancellationToken.None));
             await this.CaptureSetAsync(directory, "-game");
-            await fake.SetAsync(saved, CancellationToken.None);
-            await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+            fake.Status = saved;
+            await Run(this.Model.RefreshAsync(CancellationToken.None));
         });
 
-        await this.Try("wizard", () => this.CaptureWizardAsync(directory, fake));
-        await this.Try("wizard-states", () => this.CaptureWizardStatesAsync(directory, fake));
-        await this.Try("shared-controls", () => this.CaptureSharedControlsAsync(directory, fake));
+        await Try("wizard", () => this.CaptureWizardAsync(directory, fake));
+        await Try("wizard-states", () => this.CaptureWizardStatesAsync(directory, fake));
+        await Try("shared-controls", () => this.CaptureSharedControlsAsync(directory, fake));
 
-        await this.Try("shell", () => ShotCapture.SaveWindowAsync(this, Path.Combine(directory, "_shell.png")));
-        await this.Try("dashboard", () => this.CaptureDashboardAsync(directory, fake));
-        await this.Try("shields", () => this.CaptureShieldsAsync(directory, fake));
-        await this.Try("schedules", () => this.CaptureSchedulesAsync(directory, fake));
-        await this.Try("youth", () => this.CaptureYouthAsync(directory, fake));
-        await this.Try("commitment", () => this.CaptureCommitmentAsync(directory, fake));
-        await this.Try("preferences", () => this.CapturePreferencesAsync(directory, fake));
-        await this.Try("updates", () => this.CaptureUpdatesAsync(directory, fake));
-        await this.Try("account-moved", () => this.CaptureMovedAwayAsync(directory, fake));
-        await this.Try("text-scale", () => this.CaptureTextScaleAsync(directory));
-        await this.Try("lock-screen", () => this.CaptureLockScreenAsync(directory));
-        await this.Try("pages-down", () => this.CaptureShortWindowAsync(directory, fake));
+        await Try("shell", () => ShotCapture.SaveWindowAsync(this, Path.Combine(directory, "_shell.png")));
+        await Try("dashboard", () => this.CaptureDashboardAsync(directory, fake));
+        await Try("shields", () => this.CaptureShieldsStatesAsync(directory, fake));
+        await Try("schedules", () => this.CaptureSchedulesAsync(directory, fake));
+        await Try("youth", () => this.ShotYouthAsync(directory, fake));
+        await Try("commitment", () => this.CaptureCommitmentAsync(directory, fake));
+        await Try("preferences", () => this.CapturePreferencesStatesAsync(directory, fake));
+        await Try("updates", () => this.CaptureUpdatesAsync(directory, fake));
+        await Try("account-moved", () => this.CaptureMovedAwayAsync(directory, fake));
+        await Try("text-scale", () => this.CaptureTextScaleAsync(directory, fake));
+        await Try("lock-screen", () => this.CaptureLockScreenAsync(directory, fake));
+        await Try("pages-down", () => this.CaptureShellAsync(directory, fake));
 
         await File.WriteAllLinesAsync(Path.Combine(directory, "shots-report.txt"), report);
         // Ordinal prefix match. Only lines beginning exactly with "FAILED" set the exit code to 1.
@@ -401,14 +420,14 @@ public sealed partial class MainWindow
         // Held and restored at the end, so later sets keep the account.
         AccountInfo account = fake.Account!;
         fake.Account = null;
-        fake.Status = saved with { Health = Health.ServiceProblem, LicenseMoved = true };
-        await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+        fake.Status = saved with { Health = Health.LicenseGap, LicenseMoved = true };
+        await Run(this.Model.RefreshAsync(CancellationToken.None));
         // Waits HealthSettle plus a 500 ms margin, so the second refresh comes after that interval
         // has passed.
         await Task.Delay(DisplayComputer.HealthSettle + TimeSpan.FromMilliseconds(500));
-        await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+        await Run(this.Model.RefreshAsync(CancellationToken.None));
 
-        this.Model.Select(PanelPage.AccountMoved);
+        this.Model.Select(PanelPage.Account);
         this.Root.UpdateLayout();
         await Task.Delay(400);
         await ShotCapture.SaveAsync(this.Root, Path.Combine(directory, "account-moved.png"));
@@ -416,7 +435,7 @@ public sealed partial class MainWindow
         // Account and status are both put back, then refreshed.
         fake.Account = account;
         fake.Status = saved;
-        await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+        await Run(this.Model.RefreshAsync(CancellationToken.None));
     }
 
     // Captures each wizard step on a first-run status, records where the lockup sits in
@@ -429,7 +448,7 @@ public sealed partial class MainWindow
         string shellLockup = this.Where("rail-lockup");
 
         fake.Status = saved with { FirstRun = true };
-        await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+        await Run(this.Model.RefreshAsync(CancellationToken.None));
         // Each step on the path, named by its position.
         for (int step = 1; step <= 7; step++)
         {
@@ -451,10 +470,10 @@ public sealed partial class MainWindow
             "wizard " + this.Where("wz-lockup"),
         ]);
 
-        // Support needs the wizard clear.
+        // Preferences (the support page) needs the wizard clear.
         fake.Status = saved with { FirstRun = false };
-        await this.Run(this.Model.RefreshAsync(CancellationToken.None));
-        this.Model.Select(PanelPage.Support);
+        await Run(this.Model.RefreshAsync(CancellationToken.None));
+        this.Model.Select(PanelPage.Preferences);
         this.Root.UpdateLayout();
         await Task.Delay(250);
         // A page longer than the window is captured scrolled to its end.
@@ -472,7 +491,7 @@ public sealed partial class MainWindow
     // One capture set: each shot page at 100 then 200 percent, with its overflow below it.
     private async Task CaptureSetAsync(string directory, string suffix)
     {
-        await this.Run(this.Model.RefreshAsync(CancellationToken.None));
+        await Run(this.Model.RefreshAsync(CancellationToken.None));
         foreach (PanelPage page in MainWindow.ShotPages)
         {
             this.Model.Select(page);

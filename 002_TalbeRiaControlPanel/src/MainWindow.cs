@@ -163,7 +163,7 @@ public sealed partial class MainWindow
         ulong delayMinutes = 30) => new()
     {
         Monitoring = true,
-        Health = Health.Healthy,
+        Health = Health.Ok,
         Shields = new ShieldFlags(true, true, true, false),
         Tier = tier,
         DelayMs = tier == 1 ? delayMinutes * 60_000 : 0,
@@ -208,10 +208,10 @@ public sealed partial class MainWindow
         Sched("homework", "Homework hours", [0, 1, 3], 960, 1110,
             distraction: true,
             scopes: ScopeFlags.AllOff.With(ScopeId.Gaming, true).With(ScopeId.Video, true),
-            platforms: PlatformFlags.None.With(PlatformId.Youtube, true).With(PlatformId.Steam, true),
+            platforms: PlatformFlags.None.With(PlatformId.Youtube, true),
             locked: true),
         Sched("sunday", "Sunday rest", [6], 0, 1439,
-            scopes: ScopeFlags.AllOff.With(ScopeId.Adult, true).With(ScopeId.Social, true)),
+            scopes: ScopeFlags.AllOff.With(ScopeId.SocialMedia, true)),
         Sched("exam", "Exam day", [], 480, 720,
             distraction: true,
             zone: "Pacific Standard Time", offset: -480, date: "2026-11-13"),
@@ -233,16 +233,16 @@ public sealed partial class MainWindow
         // settle is used only for the non-healthy states, where the label depends on how long the
         // state has lasted.
         await ShellShotAsync(fake, directory, "shell-active",
-            saved with { Monitoring = true, Health = Health.Healthy, Session = null }, settle: false);
+            saved with { Monitoring = true, Health = Health.Ok, Session = null }, settle: false);
         await ShellShotAsync(fake, directory, "shell-reconnecting",
-            saved with { Health = Health.Reconnecting }, settle: true);
+            saved with { Health = Health.Degraded }, settle: true);
         await ShellShotAsync(fake, directory, "shell-review-down",
-            saved with { Health = Health.Review }, settle: true);
+            saved with { Health = Health.ReviewDown }, settle: true);
         await ShellShotAsync(fake, directory, "shell-signed-out",
-            saved with { Health = Health.SignedOut }, settle: true);
+            saved with { Health = Health.LicenseGap }, settle: true);
         await ShellShotAsync(fake, directory, "shell-shields-down",
-            saved with { Monitoring = false, Health = Health.Healthy }, settle: false);
-        var active = saved with { Monitoring = true, Health = Health.Healthy, PasswordSet = true };
+            saved with { Monitoring = false, Health = Health.Ok }, settle: false);
+        var active = saved with { Monitoring = true, Health = Health.Ok, PasswordSet = true };
         await ShellShotAsync(fake, directory, "shell-lock-tier0",
             active with { Tier = 0 }, settle: false);
         await ShellShotAsync(fake, directory, "shell-lock-locked", active, settle: false);
@@ -250,9 +250,9 @@ public sealed partial class MainWindow
             active with { Tier = 2 }, settle: false);
         // 872_000 ms is 14 min 32 s left in the session.
         await ShellShotAsync(fake, directory, "shell-lock-session",
-            active with { Session = new SessionInfo(SessionScope.Shared, 872_000) }, settle: false);
+            active with { Session = new SessionInfo(SessionScope.General, 872_000) }, settle: false);
         await ShellShotAsync(fake, directory, "shell-lock-youth-session",
-            active with { Tier = 2, Session = new SessionInfo(SessionScope.Youth, 120_000) }, settle: false);
+            active with { Tier = 2, Session = new SessionInfo(SessionScope.YouthOnly, 120_000) }, settle: false);
         // 540_000 ms is 9 min; 86_400_000 is 24 h.
         await ShellShotAsync(fake, directory, "shell-lock-waiting",
             active with { UnlockWait = new UnlockWait(540_000, WaitPhase.Waiting, false, null) }, settle: false);
@@ -263,7 +263,7 @@ public sealed partial class MainWindow
             active with { SettingsFreeze = true, UlyssesRemainingMs = 9_960_000 }, settle: false);
         await ShellShotAsync(fake, directory, "shell-youth-armed",
             active with { YouthArmed = true }, settle: false);
-        Model.Select(PanelPage.Home);
+        Model.Select(PanelPage.Dashboard);
         // The pipe is taken down only after the Shields shots, so every shell state above renders
         // with the service reachable.
         fake.PipeUp = false;
@@ -278,7 +278,7 @@ public sealed partial class MainWindow
         fake.PipeUp = pipe;
         fake.Status = saved;
         await Run(Model.RefreshAsync(CancellationToken.None));
-        Model.Select(PanelPage.Home);
+        Model.Select(PanelPage.Dashboard);
     }
 
     private async Task ShellShotAsync(
@@ -334,7 +334,7 @@ public sealed partial class MainWindow
                     Tier = 2, DelayMs = 0, PasswordSet = true,
                     PartnerSaved = true, PartnerName = "Jordan", PartnerMasked = "j•••••@example.com"
                 }),
-            ("shields-session", tier1 with { Session = new SessionInfo(SessionScope.Shared, 840_000) }),
+            ("shields-session", tier1 with { Session = new SessionInfo(SessionScope.General, 840_000) }),
             ("shields-waiting",
                 saved with
                 {
@@ -348,7 +348,7 @@ public sealed partial class MainWindow
                     UnlockWait = new UnlockWait(0, WaitPhase.Ready, false, 86_400_000)
                 }),
             ("shields-frozen",
-                tier1 with { SettingsFreeze = true, Lock = LockState.Indefinite, UlyssesRemainingMs = 10_800_000 }),
+                tier1 with { SettingsFreeze = true, Lock = LockState.SettingsFreeze, UlyssesRemainingMs = 10_800_000 }),
             ("shields-youth-armed", tier1 with { YouthArmed = true, Youth = [saved.Youth[0] with { Armed = true }] }),
             ("shields-ei-off", tier1 with { Shields = saved.Shields with { EarlyIntent = false } }),
             ("shields-distraction-none",
@@ -404,7 +404,7 @@ public sealed partial class MainWindow
                 {
                     Schedules = [focus],
                     DistractionWay = new DistractionStatus(
-                        DistractionMode.MainList, true, ScopeFlags.AllOff, false,
+                        DistractionMode.Main, true, ScopeFlags.AllOff, false,
                         ScopeFlags.AllOff with { Gaming = true }),
                     Enforced = new Enforced
                     {
@@ -432,16 +432,16 @@ public sealed partial class MainWindow
         });
         await CaptureShieldsDialogAsync(directory, fake, tier1 with { Tier = 0, DelayMs = 0 });
         await CaptureShieldsRefusalAsync(
-            directory, fake, tier1 with { SettingsFreeze = true, Lock = LockState.Indefinite, UlyssesRemainingMs = 10_800_000 });
+            directory, fake, tier1 with { SettingsFreeze = true, Lock = LockState.SettingsFreeze, UlyssesRemainingMs = 10_800_000 });
         fake.Status = saved;
         await Run(Model.RefreshAsync(CancellationToken.None));
     }
 
     /// <summary>
-    /// The second value is true only for MainList.
+    /// The second value is true only for Main.
     /// </summary>
     private static DistractionStatus Way(DistractionMode mode) => new(
-        mode, mode == DistractionMode.MainList, ScopeFlags.AllOff, false, ScopeFlags.AllOff);
+        mode, mode == DistractionMode.Main, ScopeFlags.AllOff, false, ScopeFlags.AllOff);
 
     /// <summary>Open the about list on Shields, bring it into view, capture it and close it again.</summary>
     private async Task CaptureAboutOpenAsync(
@@ -526,7 +526,7 @@ public sealed partial class MainWindow
         await Task.Delay(500);
         // The reply is set before the toggle so that the request it sends gets the refusal, and it
         // is cleared afterwards so later settings go through normally.
-        fake.NextSettingReply = new IntentReply.Refused(Reason.OptionFrozen, null);
+        fake.NextSettingReply = new IntentReply.Refused(Reason.SettingsFreeze, null);
         PressShieldsSwitch("ei-on");
         await Task.Delay(900);
         await ShotCapture.SaveWindowAsync(this, Path.Combine(directory, "shields-refusal-tip.png"));
@@ -576,7 +576,7 @@ public sealed partial class MainWindow
             // would see.
             await Task.Delay(DisplayComputer.HealthSettle + TimeSpan.FromMilliseconds(500));
             await Run(Model.RefreshAsync(CancellationToken.None));
-            foreach (var page in new[] { PanelPage.Home, PanelPage.Shields, PanelPage.Help })
+            foreach (var page in new[] { PanelPage.Dashboard, PanelPage.Shields, PanelPage.Preferences })
             {
                 Model.Select(page);
                 await TextScaledShotAsync(directory, page.ToString().ToLowerInvariant() + "-text200");
@@ -603,7 +603,7 @@ public sealed partial class MainWindow
             fake.Status = saved with { FirstRun = false };
             Model.ResumeWizard(new WizardProgress());
             await Run(Model.RefreshAsync(CancellationToken.None));
-            Model.Select(PanelPage.Home);
+            Model.Select(PanelPage.Dashboard);
         }
     }
 

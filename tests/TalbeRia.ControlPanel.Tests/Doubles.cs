@@ -45,7 +45,7 @@ sealed class SupportDesk(FakeServiceClient fake, SupportOutcome answer) : IServi
 
 static class Panel
 {
-    public static readonly DateTimeOffset Now = new(2026, 12, 3, 12, 0, 0, TimeSpan.Zero);
+    public static readonly DateTimeOffset Now = DateTimeOffset.UtcNow;
 
     /// <summary>The model as the app builds it, with a fixed clock and no local ledger file.</summary>
     public static async Task<PanelModel> OpenAsync(IServiceClient fake, IUnlockPrompt? prompt = null,
@@ -65,5 +65,18 @@ static class Panel
         var fake = FakeServiceClient.Demo();
         fake.Status = fake.Status with { Tier = 1, PasswordSet = true, DelayMs = delayMs };
         return fake;
+    }
+}
+
+/// <summary>Answers each report password question with the next scripted reply; null cancels.</summary>
+sealed class ScriptedReportPassword(params string?[] replies) : IReportPasswordPrompt
+{
+    readonly Queue<string?> _replies = new(replies);
+    public List<(bool WithImage, bool Wrong)> Asked { get; } = [];
+
+    public Task<string?> AskAsync(bool withImage, bool wrong, CancellationToken cancellationToken)
+    {
+        Asked.Add((withImage, wrong));
+        return Task.FromResult(_replies.Count > 0 ? _replies.Dequeue() : null);
     }
 }

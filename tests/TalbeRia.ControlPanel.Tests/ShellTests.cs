@@ -121,19 +121,24 @@ public class ShellTests
             Assert.StartsWith("Unlock requested.", model.Views.Shell.ActionNotice.Body);
     }
 
-    [Fact]
-    public async Task A_ready_wait_is_activated_from_the_bar_and_opens_settings()
+    [Theory]
+    [InlineData(true, LockRowKind.Unlocked)]
+    [InlineData(false, LockRowKind.Locked)]
+    public async Task A_ready_wait_is_activated_or_cancelled_from_the_bar(bool activate, LockRowKind row)
     {
         var fake = Panel.Protected(60_000);
         var model = await Panel.OpenAsync(fake, ScriptedUnlock.Password("fixture-secret"));
         await model.OpenUnlockAsync(default);
         Assert.Equal(LockRowKind.Ready, model.Views.Shell.LockRow.Kind);
         Assert.True(model.ActivateCommand.CanExecute(null));
+        Assert.True(model.CancelRequestCommand.CanExecute(null));
 
-        await model.ActivatePendingAsync(default);
+        await (activate ? model.ActivateCommand : model.CancelRequestCommand).ExecuteAsync();
 
-        Assert.True(fake.Status.GeneralSessionOpen);
-        Assert.Equal(LockRowKind.Unlocked, model.Views.Shell.LockRow.Kind);
+        Assert.Equal(activate, fake.Status.GeneralSessionOpen);
+        Assert.Null(fake.Status.UnlockWait);
+        Assert.Equal(row, model.Views.Shell.LockRow.Kind);
+        Assert.False(model.CancelRequestCommand.CanExecute(null));
     }
 
     [Theory]

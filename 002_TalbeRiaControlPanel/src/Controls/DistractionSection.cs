@@ -366,7 +366,7 @@ internal sealed class DistractionSection : UserControl
         // Tiles are built once, from a default view, only to get the set and order of categories.
         // Their content comes from each later paint.
         var shape = DistractionView.ForSetup(new PanelSnapshot(), DistractionChoice.Nothing,
-            DistractionPending.None, categoriesOpen: false);
+            DistractionPending.None, open: false);
         foreach (var entry in shape.Tiles)
         {
             var tile = new CategoryTile(entry, ids);
