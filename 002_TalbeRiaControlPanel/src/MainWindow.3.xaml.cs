@@ -126,7 +126,7 @@ public sealed partial class MainWindow : Window
         var now = DateTimeOffset.Now;
         var noExtras = UpdatesExtras.None;
         // A neutral baseline: a running service with no session and no wait.
-        var baseline = saved with { Health = Health.Running, Tier = 0, Session = null, UnlockWait = null };
+        var baseline = saved with { Health = Health.Ok, Tier = 0, Session = null, UnlockWait = null };
         (string Name, PanelSnapshot Snapshot, UpdatesExtras Extras)[] states =
         [
             ("updates-checking", Snap(baseline with { Update = Update(UpdatePhase.Checking) }), noExtras),
@@ -140,11 +140,11 @@ public sealed partial class MainWindow : Window
             ("updates-manual-tier0", Snap(baseline with { Update = Manual() }), noExtras),
             ("updates-manual-tier1", Snap(baseline with { Tier = 1, Update = Manual() }), noExtras),
             ("updates-manual-delay", Snap(baseline with { Tier = 1, DelayMs = 1800000, Update = Manual() }), noExtras),
-            ("updates-manual-waiting", Snap(baseline with { Tier = 1, DelayMs = 1800000, Update = Manual(), UnlockWait = new UnlockWait(540000, WaitPhase.Unknown, false, null) }), noExtras),
-            ("updates-manual-ready", Snap(baseline with { Tier = 1, DelayMs = 1800000, Update = Manual(), UnlockWait = new UnlockWait(0, WaitPhase.Complete, false, 86400000) }), noExtras),
+            ("updates-manual-waiting", Snap(baseline with { Tier = 1, DelayMs = 1800000, Update = Manual(), UnlockWait = new UnlockWait(540000, WaitPhase.Waiting, false, null) }), noExtras),
+            ("updates-manual-ready", Snap(baseline with { Tier = 1, DelayMs = 1800000, Update = Manual(), UnlockWait = new UnlockWait(0, WaitPhase.Ready, false, 86400000) }), noExtras),
             ("updates-manual-tier2", Snap(baseline with { Tier = 2, PartnerSaved = true, PartnerName = "Dana", Update = Manual() }), noExtras),
-            ("updates-manual-session", Snap(baseline with { Tier = 1, Update = Manual(), Session = new SessionInfo(SessionScope.Day, 725000) }), noExtras),
-            ("updates-manual-frozen", Snap(baseline with { Tier = 1, SettingsFreeze = true, Lock = LockState.Permanent, UlyssesRemainingMs = 259200000, Update = Manual() }), noExtras),
+            ("updates-manual-session", Snap(baseline with { Tier = 1, Update = Manual(), Session = new SessionInfo(SessionScope.General, 725000) }), noExtras),
+            ("updates-manual-frozen", Snap(baseline with { Tier = 1, SettingsFreeze = true, Lock = LockState.SettingsFreeze, UlyssesRemainingMs = 259200000, Update = Manual() }), noExtras),
         ];
         // Each state is drawn straight onto the page from its snapshot, and the fake is not told.
         // In the states, 1800000 ms is 30 minutes, 540000 is 9 minutes, and 20272640 of 54790919
@@ -230,7 +230,7 @@ public sealed partial class MainWindow : Window
         {
             // The password "short" goes through the next step, so the picture shows the wizard's
             // own error.
-            Model.SetWizardText(WizardField.NewPassword, "short");
+            Model.SetWizardText(WizardField.Password, "short");
             await Run(Model.WizardNextAsync(CancellationToken.None));
         });
         await ShowWizardAsync(directory, "wizard-partner", 6, 2, () => Task.CompletedTask);
@@ -245,46 +245,40 @@ public sealed partial class MainWindow : Window
         await ShowWizardAsync(directory, "wizard-tier2-kept", 5, 2, () => Task.CompletedTask);
         await ShowWizardAsync(directory, "wizard-done-tier2", 7, 2, () =>
         {
-            Model.SetWizardText(WizardField.PartnerFirst, "Pat");
+            Model.SetWizardText(WizardField.PartnerName, "Pat");
             Model.SetWizardText(WizardField.PartnerEmail, "pat@example.com");
             return Task.CompletedTask;
         });
-        await ShowWizardAsync(directory, "wizard-done-tier1", 7, 1, () =>
-        {
-            Model.SetWizardSwitch(WizardSwitch.EmailReceipt, false);
-            return Task.CompletedTask;
-        });
+        await ShowWizardAsync(directory, "wizard-done-tier1", 7, 1, () => Task.CompletedTask);
         await ShowWizardAsync(directory, "wizard-done-refused", 7, 0, async () =>
         {
             // The refusal is queued before finishing, so the finish gets this reply.
-            fake.NextSettingReply = new IntentReply.Refused(Reason.PartnerNotSaved, null);
+            fake.NextSettingReply = new IntentReply.Refused(Reason.PartnerRequired, null);
             await Run(Model.FinishWizardAsync(CancellationToken.None));
         });
         await ShowWizardAsync(directory, "wizard-cool-on", 3, 0, () =>
         {
             Model.SetWizardSwitch(WizardSwitch.CoolOff, true);
-            Model.SetWizardCoolNumber(CoolOffNumber.Delay, 30);
-            Model.SetWizardSwitch(WizardSwitch.Weekend, true);
+            Model.SetWizardCoolNumber(CoolOffNumber.Block, 30);
             return Task.CompletedTask;
         });
         await ShowWizardAsync(directory, "wizard-distraction-categories", 4, 0, async () =>
         {
-            await Model.ChooseWizardCategoryAsync(ScopeId.Games, true, new AutoYes(), CancellationToken.None);
-            await Model.ChooseWizardCategoryAsync(ScopeId.Timewaster, true, new AutoYes(), CancellationToken.None);
+            await Model.ChooseWizardCategoryAsync(ScopeId.Gaming, true, new AutoYes(), CancellationToken.None);
+            await Model.ChooseWizardCategoryAsync(ScopeId.SocialMedia, true, new AutoYes(), CancellationToken.None);
         });
         await ShowWizardAsync(directory, "wizard-distraction-main", 4, 0, async () =>
         {
-            await Model.ChooseWizardWayAsync(DistractionMode.MainEager, new AutoYes(), CancellationToken.None);
+            await Model.ChooseWizardWayAsync(DistractionMode.Main, new AutoYes(), CancellationToken.None);
         });
         await ShowWizardAsync(directory, "wizard-distraction-pending", 4, 0, async () =>
         {
-            await Model.ChooseWizardWayAsync(DistractionMode.Pending, new AutoYes(), CancellationToken.None);
+            await Model.ChooseWizardWayAsync(DistractionMode.Categories, new AutoYes(), CancellationToken.None);
         });
         await ShowWizardAsync(directory, "wizard-done-distraction", 7, 0, async () =>
         {
-            await Model.ChooseWizardWayAsync(DistractionMode.MainEager, new AutoYes(), CancellationToken.None);
+            await Model.ChooseWizardWayAsync(DistractionMode.Main, new AutoYes(), CancellationToken.None);
             Model.SetWizardSwitch(WizardSwitch.CoolOff, true);
-            Model.SetWizardSwitch(WizardSwitch.Weekend, true);
         });
         await ShowWizardAsync(directory, "wizard-down", 3, 0, async () =>
         {
@@ -397,7 +391,7 @@ public sealed partial class MainWindow : Window
     private async Task YouthDialogsAsync(string directory, FakeServiceClient fake, ServiceStatus tier1)
     {
         // The session runs for a week with 840000 ms, which is 14 minutes.
-        fake.Status = Published(tier1 with { Session = new SessionInfo(SessionScope.Week, 840000) });
+        fake.Status = Published(tier1 with { Session = new SessionInfo(SessionScope.General, 840000) });
         await Run(Model.RefreshAsync(CancellationToken.None));
         Model.Select(PanelPage.Youth);
         Root.UpdateLayout();

@@ -332,15 +332,15 @@ namespace TalbeRia.ControlPanel
                 Tier = 2, PartnerSaved = true, PartnerName = "Jordan",
                 PartnerMasked = "j*****@example.com", Recovery = null,
             };
-            var session = new SessionInfo(SessionScope.Password, 872_000);
+            var session = new SessionInfo(SessionScope.General, 872_000);
             // The frozen override: a sealed contract under system lockdown.
             var sealedContract = tier1 with
             {
-                SettingsFreeze = true, Lock = LockState.Sealed,
+                SettingsFreeze = true, Lock = LockState.SettingsFreeze,
                 UlyssesRemainingMs = 266_400_000, SystemLockdown = true,
             };
             var invite = new PartnerPending(
-                "Sam", "s***@example.com", InviteState.Sent, true, PartnerMode.Fixed);
+                "Sam", "s***@example.com", InviteState.Waiting, true, PartnerMode.Key);
             // Each frame is captured by name.
             var queued = tier1 with { PartnerPending = invite };
             // Each frame resets the window through ShowCommitmentAsync, so the order here changes
@@ -348,7 +348,7 @@ namespace TalbeRia.ControlPanel
             var shots = new (string Name, ServiceStatus State)[]
             {
                 ("commitment-invite-queued", queued),
-                ("commitment-invite-sending", tier1 with { Tier = 0, Recovery = null, PartnerPending = invite with { State = InviteState.Queued } }),
+                ("commitment-invite-sending", tier1 with { Tier = 0, Recovery = null, PartnerPending = invite with { State = InviteState.Sending } }),
                 ("commitment-invite-expired", tier1 with { PartnerPending = invite with { State = InviteState.Expired } }),
                 ("commitment-invite-replacing", tier2 with { PartnerPending = invite with { TierOnConfirm = false } }),
                 ("commitment-tier2-silence-off", tier2 with { SilenceAlertDays = 0, Session = session }),
