@@ -37,7 +37,9 @@ public sealed record DeviceCardView
     {
         if (status is null) return new() { ResetDetail = string.Empty, QuitDetail = string.Empty };
         var state = CommitmentView.LockOf(status);
-        var badge = CommitmentView.Badge(state, "To change", CustomerCopy.CmNeed(status));
+        var need = CustomerCopy.CmNeed(status);
+        var badge = CommitmentView.Badge(state, "To change", need);
+        var detail = badge is null ? string.Empty : CustomerCopy.CmBadgeTip(need);
         var sealedLeft = status.UlyssesRemainingMs ?? 0;
         return new()
         {
@@ -47,8 +49,8 @@ public sealed record DeviceCardView
             Sealed = sealedLeft > 0,
             SealedLeftMs = sealedLeft,
             Badge = badge,
-            ResetDetail = badge is null ? string.Empty : CustomerCopy.CmBadgeTip(CustomerCopy.CmNeed(status)),
-            QuitDetail = badge is null ? string.Empty : CustomerCopy.CmBadgeTip(CustomerCopy.CmNeed(status)),
+            ResetDetail = detail,
+            QuitDetail = detail,
             ShowUninstall = status.Tier >= 1,
             UninstallBadge = badge,
         };
