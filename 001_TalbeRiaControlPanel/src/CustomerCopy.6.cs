@@ -153,8 +153,6 @@ public static partial class CustomerCopy
         _ => (what + " " + (refusal is { } reason ? ReasonText(reason, status) : "Try again.")).Trim(),
     };
 
-    public static string ChangeDone(string what) => "Your " + what + " was changed.";
-
     public static string WaitStarted(ServiceStatus? status) => status?.UnlockWait is { Phase: WaitPhase.Waiting, Paused: false } wait
         ? "Unlock requested. It is ready in " + Left(wait.RemainingMs) + ". Nothing has changed yet."
         : UnlockNoticeRequested;

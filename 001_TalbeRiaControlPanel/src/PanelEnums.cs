@@ -304,17 +304,12 @@ public enum PanelPage
 }
 
 /// <summary>
-/// The wire knows two modes, "key" and "informed". Key is zero and the default; the other names
-/// the code uses for the key mode are the same value, so they write and read back as "key".
+/// The wire knows two modes, "key" and "informed". Key is zero and the default.
 /// </summary>
 public enum PartnerMode
 {
     Key,
     Informed,
-    Accountability = Key,
-    Locked = Key,
-    None = Key,
-    Off = Key,
 }
 
 public enum PeopleMode

@@ -109,8 +109,8 @@ public sealed partial class PanelModel
                 return "The partner was not saved. " + CustomerCopy.ReasonText(refused, Reported);
         }
         var how = WizardRules.HowFor(tier, _draft.PartnerMode, _draft.How);
-        // Below the second tier the partner mode is always sent as off.
-        var asked = tier >= 2 ? _draft.PartnerMode : PartnerMode.Off;
+        // Below the second tier the partner mode is always sent as Key.
+        var asked = tier >= 2 ? _draft.PartnerMode : PartnerMode.Key;
         if (WizardRules.TierToSend(tier, asked, Reported) is { } day
             && await SendWizardAsync(new Intent.SetTier(day, asked), SettingSection.Preferences,
                 "The tier did not change.", cancellationToken)

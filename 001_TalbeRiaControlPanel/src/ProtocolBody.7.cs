@@ -7,7 +7,7 @@ namespace TalbeRia.ControlPanel;
 /// </summary>
 public abstract partial record ProtocolBody
 {
-#if false // Built once, from ProtocolBody.6.cs; this copy stays out of the build.
+#if false // A second copy of FeedbackHoldView; the one in ProtocolBody.6.cs is built.
     /// <summary>Body for the hold prompt.</summary>
     public sealed record FeedbackHoldView(
         string HoldId,

@@ -82,9 +82,9 @@ public static partial class ProtocolCodec
         {
             writer.WriteNumber("delay_ms", status.DelayMs);
         }
-        // Accountability is the default and is left out, so a reader must treat a missing
-        // partner_mode as Accountability. The same rule applies inside partner_pending.
-        if (status.PartnerMode != PartnerMode.Accountability)
+        // Key is the default and is left out, so a reader must treat a missing
+        // partner_mode as Key. The same rule applies inside partner_pending.
+        if (status.PartnerMode != PartnerMode.Key)
         {
             writer.WriteString("partner_mode", PartnerModeName(status.PartnerMode));
         }
@@ -151,7 +151,7 @@ public static partial class ProtocolCodec
             writer.WriteString("masked", pending.Masked);
             writer.WriteString("state", InviteStateName(pending.State));
             WriteFlag(writer, "tier_on_confirm", pending.TierOnConfirm);
-            if (pending.Mode != PartnerMode.Accountability)
+            if (pending.Mode != PartnerMode.Key)
             {
                 writer.WriteString("partner_mode", PartnerModeName(pending.Mode));
             }

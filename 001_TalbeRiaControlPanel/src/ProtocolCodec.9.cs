@@ -59,8 +59,8 @@ public static partial class ProtocolCodec
             case Intent.SetTier intentValue:
                 writer.WriteString("kind", "set_tier");
                 writer.WriteNumber("tier", intentValue.Tier);
-                // partner_mode is omitted for None rather than written as a value.
-                if (intentValue.Mode != PartnerMode.None) writer.WriteString("partner_mode", PartnerModeName(intentValue.Mode));
+                // partner_mode is omitted for Key rather than written as a value.
+                if (intentValue.Mode != PartnerMode.Key) writer.WriteString("partner_mode", PartnerModeName(intentValue.Mode));
                 break;
             case Intent.SetDelay intentValue:
                 writer.WriteString("kind", "set_delay");

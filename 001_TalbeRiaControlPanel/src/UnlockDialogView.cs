@@ -111,7 +111,7 @@ public sealed record UnlockDialogView
         var needsPartner = status is not null
             && status.Tier >= 2
             && !youth && !refuseExport
-            && (status.PartnerMode == PartnerMode.None
+            && (status.PartnerMode == PartnerMode.Key
                 || prompt.Purpose == Purpose.PartnerCode);
 
         // The wait never applies to Youth edits, a Tier 2 partner ask or the export refusal, which

@@ -139,7 +139,7 @@ public static partial class WizardRules
         int tier, PartnerMode mode)
     {
         // Only Locked mode at Tier 2 or 3 swaps the Wait card for Not now.
-        if (tier < 2 || mode != PartnerMode.Locked)
+        if (tier < 2 || mode != PartnerMode.Key)
             return new[]
             {
                 (WizardHow.Wait, "wz-how-wait", "A wait", "Every change that lowers protection waits first. Good when urges can come at any time."),
@@ -220,7 +220,7 @@ public static partial class WizardRules
     public static ulong? WaitToSend(int tier, PartnerMode mode, WizardHow how,
         ulong chosenMs, ServiceStatus? before)
     {
-        if (tier == 0 || (tier >= 2 && mode == PartnerMode.Locked))
+        if (tier == 0 || (tier >= 2 && mode == PartnerMode.Key))
             return null;
         // Any choice other than Wait counts as no wait.
         ulong chosen = how == WizardHow.Wait ? chosenMs : 0UL;

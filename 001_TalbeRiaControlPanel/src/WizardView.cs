@@ -111,7 +111,7 @@ public sealed record WizardView {
     /// <summary>
     /// The question step 5 asks.
     /// </summary>
-    public string HowTitle => Tier >= 2 && PartnerMode == PartnerMode.None
+    public string HowTitle => Tier >= 2 && PartnerMode == PartnerMode.Key
         ? "Add locked hours?"
         : "How do you want to stay committed?";
 

@@ -73,9 +73,9 @@ public sealed partial class CommitmentPage : PanelPageBase
         foreach (var line in data.Lines) form.Text(line);
 
         DialogField? pw = null, pw2 = null, name = null, email = null;
-        // Stays at Off unless the mode cards are shown, which replace it with their live
+        // Stays at Key unless the mode cards are shown, which replace it with their live
         // selection.
-        var pickedMode = () => PartnerMode.Off;
+        var pickedMode = () => PartnerMode.Key;
 
         if (data.AsksMode)
         {
@@ -97,7 +97,7 @@ public sealed partial class CommitmentPage : PanelPageBase
 
         form.Submit = async () =>
         {
-            var entry = new TierEntry { Password = pw?.Text ?? "", PasswordAgain = pw2?.Text ?? "", PartnerName = name?.Text ?? "", PartnerEmail = email?.Text ?? "", Mode = data.AsksMode ? pickedMode() : PartnerMode.Off };
+            var entry = new TierEntry { Password = pw?.Text ?? "", PasswordAgain = pw2?.Text ?? "", PartnerName = name?.Text ?? "", PartnerEmail = email?.Text ?? "", Mode = data.AsksMode ? pickedMode() : PartnerMode.Key };
             // Only one password error shows at a time: the mismatch check on the second field runs
             // only when the first field has nothing to say.
             var typed = data.Check(entry);
