@@ -1214,7 +1214,7 @@ public sealed class FakeServiceClient : IServiceClient
                 return SessionRefused(
                     Status.Tier == 0 ? Reason.PartnerRequired : Reason.BadPayload);
             // A spent code still counts as a miss. From the fifth miss on, CodeAttemptsUsed wins
-            // over CodeInvalid, which wins over CodeWrong.
+            // over CodeInvalidated, which wins over CodeMismatch.
             if (_codeInvalid || code.Value != PartnerCode)
             {
                 WrongCodes += 1;
@@ -1222,7 +1222,7 @@ public sealed class FakeServiceClient : IServiceClient
                 // After five misses the code stays spent, and says so.
                 return SessionRefused(WrongCodes >= 5
                     ? Reason.CodeAttemptsUsed
-                    : _codeInvalid ? Reason.CodeInvalid : Reason.CodeWrong);
+                    : _codeInvalid ? Reason.CodeInvalidated : Reason.CodeMismatch);
             }
             _codeInvalid = true; // a code opens once
             return Opened(SessionScope.General);

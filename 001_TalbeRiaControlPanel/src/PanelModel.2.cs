@@ -372,22 +372,15 @@ public sealed partial class PanelModel
         return await ArmUlyssesAsync(end.ToUnixTimeMilliseconds(), cancellationToken);
     }
 
-    /// <summary>Seals or extends the Ulysses Contract to the given end; reported as the master
-    /// password save is.</summary>
+    /// <summary>Seals or extends the Ulysses Contract to the given end; reported as the other
+    /// contract changes are.</summary>
     public async Task<CommitmentResult> ArmUlyssesAsync(long endUnixMs, CancellationToken cancellationToken)
     {
+        ServiceStatus? before = Reported;
         await _session.ExchangeAsync(new ProtocolBody.ArmUlysses(endUnixMs), cancellationToken);
-        var refusal = _session.Refusal;
-        // The exchange is never resent after an unlock, so an unlock on the way leaves it unsealed.
-        var unlocked = _session.LastUnlock is not null;
-        _commitmentNotice = !_session.PipeUp
-            ? Outcome("The Ulysses Contract did not change.", new SaveResult(SaveResultKind.Down))
-            : refusal is { } reason
-                ? "The Ulysses Contract did not change. " + CustomerCopy.ReasonText(reason, Reported)
-                : unlocked ? "The Ulysses Contract did not change. " + CustomerCopy.PressAgain
-                : "Your Ulysses Contract is sealed.";
-        Publish();
-        return new CommitmentResult(_session.PipeUp && refusal is null && !unlocked, refusal, _session.UnlockedNotApplied);
+        CommitmentResult result = NoteContact("The Ulysses Contract did not change.", "Your Ulysses Contract is sealed.", before);
+        Publish(recompute: true);
+        return result;
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ public sealed partial class PanelModel
     private readonly Func<DateTimeOffset> _clock;
 
     private Action<Action> _runOnUi;
-    private PanelPage _page;
+    private PanelPage _page = PanelPage.Dashboard;
     private PanelViews _views;
     private readonly Func<IReadOnlyList<ShieldActionView>> _readFeed;
     private readonly Action _clearFeed;

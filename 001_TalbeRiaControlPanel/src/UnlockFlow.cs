@@ -14,18 +14,21 @@ public sealed class UnlockFlow(IServiceClient client)
         // An attempt the prompt already finished is returned unchanged.
         if (script.Completed is { } finished) return finished;
         if (script.Abandon) return new UnlockResult(UnlockResultKind.Abandoned, null, string.Empty);
+        // The wait counts as cancelled only once the service says so; a down pipe is a failure.
         if (script.CancelWait)
-        {
-            await client.ExchangeAsync(ProtocolBody.CancelUnlockWait.Instance, cancellationToken).ConfigureAwait(false);
-            return new UnlockResult(UnlockResultKind.WaitCancelled, null, string.Empty);
-        }
-        if (script.PressedActivate)
-            return Session(await client.ExchangeAsync(ProtocolBody.ActivateUnlockWait.Instance, cancellationToken)
-                .ConfigureAwait(false));
+            return await client.ExchangeAsync(ProtocolBody.CancelUnlockWait.Instance, cancellationToken).ConfigureAwait(false)
+                is ProtocolBody.UnlockWaitBody { Wait: null }
+                ? new UnlockResult(UnlockResultKind.WaitCancelled, null, string.Empty)
+                : new UnlockResult(UnlockResultKind.Failed, null, string.Empty);
         if (script.Code.Length > 0)
             return Session(await client.ExchangeAsync(
                 new ProtocolBody.OpenSession(new Credential.PartnerCode(script.Code)), cancellationToken).ConfigureAwait(false));
-        if (script.Password.Length == 0) return new UnlockResult(UnlockResultKind.Abandoned, null, string.Empty);
+        // The prompt presses Activate with every answer; with nothing typed it activates the finished wait.
+        if (script.Password.Length == 0)
+            return script.PressedActivate
+                ? Session(await client.ExchangeAsync(ProtocolBody.ActivateUnlockWait.Instance, cancellationToken)
+                    .ConfigureAwait(false))
+                : new UnlockResult(UnlockResultKind.Abandoned, null, string.Empty);
         // Youth edits open with the password alone; anything else waits first where the status says so.
         ProtocolBody? reply = status is { WaitsToUnlock: true } && purpose != Purpose.YouthEdit
             ? await client.ExchangeAsync(new ProtocolBody.StartUnlockWait(script.Password), cancellationToken).ConfigureAwait(false)

@@ -394,7 +394,7 @@ public sealed partial class MainWindow : Window
         {
             NoticeBar.Severity = notice.Severity switch
             {
-                NoticeSeverity.Error => InfoBarSeverity.Error,
+                NoticeSeverity.Error or NoticeSeverity.Problem => InfoBarSeverity.Error,
                 NoticeSeverity.Success => InfoBarSeverity.Success,
                 NoticeSeverity.Warning => InfoBarSeverity.Warning,
                 _ => InfoBarSeverity.Informational,

@@ -12,7 +12,27 @@ sealed class ScriptedUnlock(params UnlockScript?[] replies) : IUnlockPrompt
         return Task.FromResult(_replies.Count > 0 ? _replies.Dequeue() : null);
     }
 
-    public static ScriptedUnlock Password(string password) => new(new UnlockScript { Password = password });
+    /// <summary>The password as the dialog hands it back: typed, with Activate pressed.</summary>
+    public static ScriptedUnlock Password(string password) => new(new UnlockScript { PressedActivate = true, Password = password });
+}
+
+/// <summary>Runs each typed answer through the prompt's attempt while the dialog stays open, as the
+/// unlock dialog does, and keeps how each attempt was judged.</summary>
+sealed class DialogUnlock(params UnlockScript[] typed) : IUnlockPrompt
+{
+    public List<UnlockAttemptStep> Steps { get; } = [];
+
+    public async Task<UnlockScript?> CollectAsync(UnlockPrompt prompt, CancellationToken cancellationToken)
+    {
+        foreach (var script in typed)
+        {
+            var result = await prompt.Attempt!(script, cancellationToken);
+            Steps.Add(UnlockAttempt.Judge(result));
+            if (Steps[^1] is not (UnlockAttemptStep.WrongCode or UnlockAttemptStep.WrongPassword))
+                return new UnlockScript { Completed = result };
+        }
+        return new UnlockScript { Abandon = true };
+    }
 }
 
 /// <summary>Answers every confirmation the same way and keeps what it was asked.</summary>

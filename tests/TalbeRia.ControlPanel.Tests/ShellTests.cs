@@ -3,6 +3,18 @@ namespace TalbeRia.ControlPanel.Tests;
 public class ShellTests
 {
     [Fact]
+    public async Task The_panel_starts_on_the_dashboard_with_its_save_indicator()
+    {
+        var model = new PanelModel(FakeServiceClient.Demo(), new ScriptedUnlock());
+        await model.RefreshAsync(default);
+
+        var shell = model.Views.Shell;
+        Assert.Equal(PanelPage.Dashboard, shell.Header.Page);
+        Assert.NotNull(model.SaveIndicatorFor(shell.Header.Page));
+        Assert.Equal("nav-dashboard", Assert.Single(shell.Nav, item => item.Selected).Id);
+    }
+
+    [Fact]
     public async Task Selecting_a_page_marks_it_in_the_rail_and_shows_the_service_version()
     {
         var model = await Panel.OpenAsync(FakeServiceClient.Demo());
@@ -96,11 +108,11 @@ public class ShellTests
     public static TheoryData<int, PartnerMode, ulong, UnlockScript, LockRowKind> Unlocks => new()
     {
         // Tier 1 without a delay: the password opens settings at once.
-        { 1, PartnerMode.Key, 0, new UnlockScript { Password = "fixture-secret" }, LockRowKind.Unlocked },
+        { 1, PartnerMode.Key, 0, new UnlockScript { PressedActivate = true, Password = "fixture-secret" }, LockRowKind.Unlocked },
         // A delay: the password starts the wait instead.
-        { 1, PartnerMode.Key, 60_000, new UnlockScript { Password = "fixture-secret" }, LockRowKind.Waiting },
+        { 1, PartnerMode.Key, 2_700_000, new UnlockScript { PressedActivate = true, Password = "fixture-secret" }, LockRowKind.Waiting },
         // Tier 2 with the partner's key: the partner's code opens.
-        { 2, PartnerMode.Key, 0, new UnlockScript { Code = "ABC23456" }, LockRowKind.Unlocked },
+        { 2, PartnerMode.Key, 0, new UnlockScript { PressedActivate = true, CodeSent = true, Code = "ABC23456" }, LockRowKind.Unlocked },
     };
 
     [Theory, MemberData(nameof(Unlocks))]
@@ -119,6 +131,39 @@ public class ShellTests
         Assert.Equal(row, model.Views.Shell.LockRow.Kind);
         if (row == LockRowKind.Waiting)
             Assert.StartsWith("Unlock requested.", model.Views.Shell.ActionNotice.Body);
+    }
+
+    [Fact]
+    public async Task A_wrong_partner_code_asks_again_and_the_right_one_opens()
+    {
+        var fake = Panel.Protected();
+        fake.Status = fake.Status with { Tier = 2, PartnerSaved = true };
+        var prompt = new DialogUnlock(
+            new UnlockScript { PressedActivate = true, CodeSent = true, Code = "WRONG000" },
+            new UnlockScript { PressedActivate = true, CodeSent = true, Code = "ABC23456" });
+        var model = await Panel.OpenAsync(fake, prompt);
+
+        await model.OpenUnlockAsync(default);
+
+        Assert.Equal([UnlockAttemptStep.WrongCode, UnlockAttemptStep.Close], prompt.Steps);
+        Assert.Equal(LockRowKind.Unlocked, model.Views.Shell.LockRow.Kind);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task A_wait_cancelled_from_the_prompt_counts_only_when_the_service_cancels_it(bool pipeUp)
+    {
+        var fake = Panel.Protected(60_000);
+        fake.WaitReady = false;
+        var model = await Panel.OpenAsync(fake, new ScriptedUnlock(
+            new UnlockScript { PressedActivate = true, Password = "fixture-secret" }, new UnlockScript { CancelWait = true }));
+        await model.OpenUnlockAsync(default);
+        fake.PipeUp = pipeUp;
+
+        await model.OpenUnlockAsync(default);
+
+        Assert.Equal(pipeUp, model.Views.Shell.ActionNotice.Body.StartsWith("Unlock request cancelled", StringComparison.Ordinal));
     }
 
     [Theory]
@@ -143,11 +188,11 @@ public class ShellTests
 
     [Theory]
     [InlineData("wrong", "not right")]
-    [InlineData("", null)]
-    public async Task A_failed_unlock_leaves_settings_locked_and_says_why(string password, string? says)
+    [InlineData(null, null)]
+    public async Task A_failed_unlock_leaves_settings_locked_and_says_why(string? password, string? says)
     {
         var fake = Panel.Protected();
-        var model = await Panel.OpenAsync(fake, ScriptedUnlock.Password(password));
+        var model = await Panel.OpenAsync(fake, password is null ? new ScriptedUnlock() : ScriptedUnlock.Password(password));
 
         await model.OpenUnlockAsync(default);
 
