@@ -136,6 +136,7 @@ public sealed partial class SetupWizard : UserControl
         painting = true;
         try
         {
+            PaintFrame(next);
             PaintChoices(next);
             PaintErrors(next);
             signInPanel.Visibility = next.ShowStep2 ? Visibility.Visible : Visibility.Collapsed;
@@ -224,6 +225,37 @@ public sealed partial class SetupWizard : UserControl
         Put(PartnerEmailBox, next.PartnerEmail);
         Put(DisplayNameBox, next.DisplayName);
     }
+
+    /// <summary>
+    /// The markup's panels are not in the view's step order: Step3 holds the partner, Step4 the
+    /// commitment, Step5 distraction and Step6 the shields. Each panel shows for the step whose
+    /// content it holds, so a refused step's error shows on the panel that holds its field.
+    /// </summary>
+    private void PaintFrame(WizardView next)
+    {
+        Step1.Visibility = Visible(next.ShowStep1);
+        Step2.Visibility = Visible(next.ShowStep2);
+        Step6.Visibility = Visible(next.ShowStep3);
+        Step5.Visibility = Visible(next.ShowStep4);
+        Step4.Visibility = Visible(next.ShowStep5);
+        Step3.Visibility = Visible(next.ShowStep6);
+        Step7.Visibility = Visible(next.ShowStep7);
+        BackButton.Visibility = Visible(next.ShowBack);
+        NextButton.IsEnabled = next.CanProceed;
+        // A finish the service refuses stays on step 7 and says why here.
+        AlertBar.Message = next.Alert;
+        AlertBar.IsOpen = next.HasAlert;
+        DownBar.IsOpen = next.ServiceDown;
+        DownBar.Visibility = Visible(next.ServiceDown);
+        VersionText.Text = next.VersionLine;
+        Tier0Note.Visibility = Visible(next.ShowTier0Note);
+        PasswordKept.Message = next.PasswordKeptBody;
+        PasswordKept.IsOpen = next.ShowPasswordKept;
+        PasswordKept.Visibility = Visible(next.ShowPasswordKept);
+        PasswordSection.Visibility = Visible(next.AsksPassword);
+    }
+
+    private static Visibility Visible(bool visible) => visible ? Visibility.Visible : Visibility.Collapsed;
 
     private void PaintErrors(WizardView next)
     {
