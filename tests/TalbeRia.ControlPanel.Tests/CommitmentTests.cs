@@ -214,6 +214,22 @@ public class CommitmentTests
         Assert.Equal("Your Ulysses Contract is sealed.", model.Views.Commitment.Notice);
     }
 
+    [Fact]
+    public async Task Sealing_while_locked_behind_a_delay_starts_the_wait_and_says_so()
+    {
+        var fake = AtTier(1);
+        fake.Status = fake.Status with { DelayMs = 2_700_000 };
+        fake.WaitReady = false;
+        fake.NeedsUnlockRemaining = 1;
+        var model = await Panel.OpenAsync(fake, ScriptedUnlock.Password("fixture-secret"));
+
+        var result = await model.ArmUlyssesAsync(1, UlyssesUnit.Days, ScriptedConfirm.Yes, default);
+
+        Assert.False(result.Applied);
+        Assert.Null(fake.Status.UlyssesRemainingMs);
+        Assert.Equal(CustomerCopy.WaitStarted(fake.Status), model.Views.Commitment.Notice);
+    }
+
     static LockedHoursForm Hours(int fromNow, int length)
     {
         var minute = (int)Panel.Now.TimeOfDay.TotalMinutes;
