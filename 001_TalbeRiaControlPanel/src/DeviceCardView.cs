@@ -39,7 +39,6 @@ public sealed record DeviceCardView
         var state = CommitmentView.LockOf(status);
         var need = CustomerCopy.CmNeed(status);
         var badge = CommitmentView.Badge(state, "To change", need);
-        var detail = badge is null ? string.Empty : CustomerCopy.CmBadgeTip(need);
         var sealedLeft = status.UlyssesRemainingMs ?? 0;
         return new()
         {
@@ -49,8 +48,8 @@ public sealed record DeviceCardView
             Sealed = sealedLeft > 0,
             SealedLeftMs = sealedLeft,
             Badge = badge,
-            ResetDetail = detail,
-            QuitDetail = detail,
+            ResetDetail = CustomerCopy.CmResetDetail(status) ?? string.Empty,
+            QuitDetail = CustomerCopy.CmQuitDetail(status) ?? string.Empty,
             ShowUninstall = status.Tier >= 1,
             UninstallBadge = badge,
         };

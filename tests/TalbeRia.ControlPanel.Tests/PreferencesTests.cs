@@ -188,6 +188,19 @@ public class PreferencesTests
         Assert.Single(fake.Intents, intent => intent is Intent.PrepareUninstall or Intent.SetupReset or Intent.Quit);
     }
 
+    [Fact]
+    public async Task Reset_and_quit_dialogs_say_what_the_partner_is_told()
+    {
+        var fake = Panel.Protected();
+        fake.Status = fake.Status with { Tier = 2, PartnerName = "Morgan" };
+        var model = await Panel.OpenAsync(fake);
+
+        var device = model.Views.Preferences.Device;
+
+        Assert.Equal("Morgan is told.", device.ResetDetail);
+        Assert.Equal("Morgan is told when protection stops.", device.QuitDetail);
+    }
+
     static Task<CommitmentResult> Run(PanelModel model, Device action) => action switch
     {
         Device.Uninstall => model.PrepareUninstallAsync(default),

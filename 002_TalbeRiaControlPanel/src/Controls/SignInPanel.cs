@@ -287,8 +287,8 @@ public sealed class SignInPanel : UserControl
 		Label(codeBox, "ce-code", "6-digit code");
 		// Each edit goes to the model as its own async command, not only on submit.
 		codeBox.TextChanged += (_, _) => { if (!painting) Send(model?.SetSignInCodeAsync(codeBox.Text, CancellationToken.None)); };
-		codeBox.KeyDown += (_, e) => OnEnter(e, () => Send(model?.SetSignInCodeAsync(codeBox.Text, CancellationToken.None)));
-		Primary(submitButton, "Sign in", "ce-submit", () => Send(model?.SetSignInCodeAsync(codeBox.Text, CancellationToken.None)));
+		codeBox.KeyDown += (_, e) => OnEnter(e, () => Send(model?.SubmitAsync(CancellationToken.None)));
+		Primary(submitButton, "Sign in", "ce-submit", () => Send(model?.SubmitAsync(CancellationToken.None)));
 		var entry = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12, VerticalAlignment = VerticalAlignment.Bottom };
 		entry.Children.Add(codeBox);
 		submitButton.VerticalAlignment = VerticalAlignment.Bottom;

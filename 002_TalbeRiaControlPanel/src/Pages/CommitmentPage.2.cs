@@ -465,6 +465,9 @@ public sealed partial class CommitmentPage : PanelPageBase
             // The title and the automation name are set together, so what is shown and what is
             // announced always match.
             dialog.Title = stageName;
+            // The intro has its own "I have a support code" button; the code and password steps
+            // each get the primary button that submits them.
+            dialog.PrimaryButtonText = name switch { "code" => "Check code", "password" => "Set password", _ => string.Empty };
         }
 
         have.Click += (s, e) => ShowStep("code");

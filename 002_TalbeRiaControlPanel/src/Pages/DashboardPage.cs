@@ -150,6 +150,9 @@ public sealed partial class DashboardPage : PanelPageBase
         ActivateButton.Visibility = Show(view.CanActivate);
         DeactivateButton.Visibility = Show(view.CanDeactivate);
         deactivateBadge.Apply(view.DeactivateBadge?.Text, view.DeactivateBadge?.Tip ?? string.Empty);
+        // The wait card shows only until the service has answered, which is when the hero is hidden.
+        ServiceWait.Visibility = Show(!view.ShowHero);
+        AttentionStrip.Visibility = Show(view.HasAttention);
 
         AttentionView? attention = view.Attention;
         if (attention != null)
@@ -359,7 +362,7 @@ public sealed partial class DashboardPage : PanelPageBase
 
     private void OnShieldRowClick(object sender, RoutedEventArgs e)
     {
-        // The Tag is bound to the line's Opens, and an empty string opens nothing.
+        // The Tag is bound to the line's Card, and an empty string opens nothing.
         if (sender is Button { Tag: string opens } && opens.Length > 0)
         {
             Model?.OpenShields(opens);

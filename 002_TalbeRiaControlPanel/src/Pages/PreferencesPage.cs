@@ -376,7 +376,7 @@ public sealed partial class PreferencesPage : PanelPageBase
         Show(OcrNoneBar, v.OcrBar == PreferencesBar.Warning);
         Show(OcrStuckBar, v.OcrBar == PreferencesBar.Error);
 
-        Show(RetentionPart, v.ShowPages);
+        Show(RetentionPart, v.RetentionDays is not null);
         // A null RetentionDays leaves no segment selected.
         retentionChoice.Value = v.RetentionDays?.ToString(CultureInfo.InvariantCulture);
         retentionChoice.IsEnabled = v.ShowPages;
