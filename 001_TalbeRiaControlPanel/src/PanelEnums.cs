@@ -126,10 +126,9 @@ public enum CredentialChange
 
 public enum DashUlyssesState
 {
+    Start,
     Sealed,
     HeldBySchedule,
-    Start,
-    Active,
 }
 
 public enum DelayMode

@@ -110,13 +110,14 @@ public sealed partial class PanelModel
     public void Select(PanelPage page) => ShowPage(page, visit: true);
 
     /// <summary>Moves to the dashboard once setup is done, unless the
-    /// first-run page is showing.</summary>
+    /// first-run page is showing. True only when the page changed, and so published.</summary>
     public bool ShowDashboardAfterSetup()
     {
         // While the first-run page shows, setup finishing leaves the page where it is.
         if (_page == PanelPage.FirstRun) return false;
+        var moves = _page != PanelPage.Dashboard;
         ShowPage(PanelPage.Dashboard, visit: false);
-        return true;
+        return moves;
     }
 
     private void ShowPage(PanelPage page, bool visit)
@@ -378,7 +379,10 @@ public sealed partial class PanelModel
     {
         ServiceStatus? before = Reported;
         await _session.ExchangeAsync(new ProtocolBody.ArmUlysses(endUnixMs), cancellationToken);
-        CommitmentResult result = NoteContact("The Ulysses Contract did not change.", "Your Ulysses Contract is sealed.", before);
+        // A contract running before this call was extended; otherwise it was sealed.
+        var end = DateTimeOffset.FromUnixTimeMilliseconds(endUnixMs);
+        var done = before?.UlyssesRemainingMs is null ? CustomerCopy.CmUlyssesSealed(end) : CustomerCopy.CmUlyssesExtended(end);
+        CommitmentResult result = NoteContact("The Ulysses Contract did not change.", done, before);
         Publish(recompute: true);
         return result;
     }

@@ -277,7 +277,7 @@ public sealed record ReportSuggestion
         // Youth edits depend on the session scope, not on the tier.
         if (youth)
         {
-            return status.Session?.Scope is SessionScope.YouthOnly
+            return status.Session?.Scope is SessionScope.YouthOnly or SessionScope.General
                 ? ("Youth edits are unlocked, so the change applies at once.",
                     string.Empty,
                     true)

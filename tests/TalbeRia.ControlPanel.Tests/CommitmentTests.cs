@@ -211,7 +211,7 @@ public class CommitmentTests
         Assert.True(result.Applied);
         Assert.Equal("Extend your Ulysses Contract?", Assert.Single(confirm.Asked).Title);
         Assert.Equal(86_400_000ul, fake.Status.UlyssesRemainingMs);
-        Assert.Equal("Your Ulysses Contract is sealed.", model.Views.Commitment.Notice);
+        Assert.Equal(CustomerCopy.CmUlyssesExtended(Panel.Now.AddHours(25)), model.Views.Commitment.Notice);
     }
 
     [Fact]

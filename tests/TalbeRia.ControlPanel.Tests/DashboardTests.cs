@@ -113,7 +113,7 @@ public class DashboardTests
     {
         var fake = FakeServiceClient.Demo();
         var model = await Panel.OpenAsync(fake);
-        Assert.True(model.Views.Dashboard.Ulysses.CanStart);
+        Assert.Equal(DashUlyssesState.Start, model.Views.Dashboard.Ulysses.State);
         var confirm = ScriptedConfirm.Yes;
 
         var notice = await model.ArmUlyssesFromDashboardAsync(1, UlyssesUnit.Days, confirm, default);

@@ -73,6 +73,22 @@ public sealed class ReportTests : IDisposable
     }
 
     [Theory]
+    [InlineData(SessionScope.General, "Youth edits are unlocked, so the change applies at once.")]
+    [InlineData(SessionScope.YouthOnly, "Youth edits are unlocked, so the change applies at once.")]
+    [InlineData(null, "This needs the master password.")]
+    public async Task A_youth_suggestion_applies_at_once_while_a_session_covers_youth_edits(SessionScope? scope, string need)
+    {
+        var fake = FakeServiceClient.Demo();
+        fake.Status = fake.Status with { Session = scope is { } s ? new SessionInfo(s, 600_000) : null };
+        fake.Hold = FakeServiceClient.SampleHold("trip-youth-mid");
+        var report = new ReportModel("trip-youth-mid", fake, new ReportHistory(_history), () => Panel.Now, () => fake.Status);
+        await report.LoadAsync(default);
+
+        Assert.Equal(SuggestionTarget.Youth, report.Suggestion!.Target);
+        Assert.Equal(need, report.Suggestion.Need);
+    }
+
+    [Theory]
     [InlineData("trip-gone", true, ReportPhase.Gone)]
     [InlineData("trip-mid", false, ReportPhase.ServiceDown)]
     public async Task A_trip_that_is_gone_or_a_stopped_service_says_so(string holdId, bool up, ReportPhase phase)

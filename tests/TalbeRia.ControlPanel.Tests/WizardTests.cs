@@ -38,7 +38,8 @@ public class WizardTests
         Assert.Equal("new-secret", fake.MasterPassword);
         Assert.False(model.Views.Wizard.ShowWizard);
         Assert.True(model.SetupJustFinished);
-        Assert.True(model.ShowDashboardAfterSetup());
+        // The model already shows the Dashboard, so nothing publishes and the window paints on.
+        Assert.False(model.ShowDashboardAfterSetup());
         Assert.True(model.Views.Dashboard.ShowFirstRun);
     }
 

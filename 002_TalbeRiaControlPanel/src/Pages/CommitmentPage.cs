@@ -52,7 +52,7 @@ public sealed partial class CommitmentPage : PanelPageBase
     /// <summary>The guard's words, only where the small words can belong to a field.</summary>
     private static string? Inline(Reason? reason) => reason switch
     {
-        Reason.MasterPasswordWrong => "That master password is not right.",
+        Reason.PasswordRejected => "That master password is not right.",
         Reason.TooShort => "Use at least 4 characters.",
         Reason.InvalidEmail => "That email address does not look right.",
         Reason.InvalidName => "Use 1 to 40 letters, numbers, or spaces for the name.",
@@ -180,7 +180,7 @@ public sealed partial class CommitmentPage : PanelPageBase
                     : await ActAsync(m => m.SaveMasterPasswordAsync(pw.Text, pw2.Text, CancellationToken.None), false);
             // A wrong-password answer can only be pinned to a field when this dialog is asking for
             // the current one.
-            if (!result.Applied && result.Reason == Reason.MasterPasswordWrong && current is not null)
+            if (!result.Applied && result.Reason == Reason.PasswordRejected && current is not null)
             {
                 current.SetError("That master password is not right.");
                 current.Focus();
@@ -214,7 +214,7 @@ public sealed partial class CommitmentPage : PanelPageBase
             guard.Set(LockoutNow());
             if (!result.Applied)
             {
-                if (result.Reason == Reason.MasterPasswordWrong)
+                if (result.Reason == Reason.PasswordRejected)
                 {
                     current.SetError("That master password is not right.");
                     current.Focus();

@@ -151,6 +151,7 @@ public sealed partial class DashboardPage : PanelPageBase
         DeactivateButton.Visibility = Show(view.CanDeactivate);
         deactivateBadge.Apply(view.DeactivateBadge?.Text, view.DeactivateBadge?.Tip ?? string.Empty);
         // The wait card shows only until the service has answered, which is when the hero is hidden.
+        Hero.Visibility = Show(view.ShowHero);
         ServiceWait.Visibility = Show(!view.ShowHero);
         AttentionStrip.Visibility = Show(view.HasAttention);
 
@@ -242,11 +243,11 @@ public sealed partial class DashboardPage : PanelPageBase
         ulyssesChip.Text = ulysses.ChipText(TimeSpan.Zero);
 
         UlyssesBody.Text = ulysses.Body;
-        // The start and extend rows follow the state. Start shows only the first, Active only the
+        // The start and extend rows follow the state. Start shows only the first, Sealed only the
         // second, and any other state shows neither.
         UlyssesStartRow.Visibility = Show(ulysses.State == DashUlyssesState.Start);
         UlyssesStartButton.IsEnabled = ulysses.CanStart;
-        UlyssesExtendRow.Visibility = Show(ulysses.State == DashUlyssesState.Active);
+        UlyssesExtendRow.Visibility = Show(ulysses.State == DashUlyssesState.Sealed);
         UlyssesExtendButton.IsEnabled = ulysses.CanExtend;
         UlyssesOpenButton.Visibility = Show(ulysses.ShowOpenCommitment);
     }
