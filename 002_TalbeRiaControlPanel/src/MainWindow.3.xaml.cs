@@ -300,6 +300,8 @@ public sealed partial class MainWindow : Window
     {
         // Each picture begins at the given step and tier, and the arrangement runs after that.
         Model.ResumeWizard(new WizardProgress { Step = step, Tier = tier });
+        // The resume clamps a relaunch's late step back to 5; the picture shows its own step.
+        Model.SetWizardStep(step);
         await arrange();
         Root.UpdateLayout();
         await Task.Delay(300);

@@ -51,6 +51,15 @@ namespace TalbeRia.ControlPanel
                 default(ulong?)));
 
         /// <summary>
+        /// An unlock answered the way the service would: the typed script goes through the core's
+        /// own UnlockFlow over the capture's fake, read against that prompt's status, so a wrong
+        /// password comes back PasswordRejected.
+        /// </summary>
+        internal static Func<UnlockScript, CancellationToken, Task<UnlockResult>> AnswerUnlockAsync(
+            FakeServiceClient fake, ServiceStatus status) =>
+            (script, token) => new UnlockFlow(fake).FinishAsync(Purpose.Weaken, status, script, token);
+
+        /// <summary>
         /// A youth profile with a single account and the default settings.
         /// </summary>
         internal static YouthProfile ShotYouth(

@@ -68,11 +68,12 @@ public sealed partial class MainWindow
         // unlock dialog shows.
         ServiceStatus tier1 = calm with { Tier = 1, DelayMs = 900_000, PasswordSet = true };
         ServiceStatus tier2 = calm with { Tier = 1, DelayMs = 0, PasswordSet = true };
+        ServiceStatus lockedOut = tier2 with { PasswordLockoutRemainingMs = 24_000 };
 
         (string Name, UnlockPrompt Prompt, Func<Task>? Then)[] gaps =
         [
             ("unlock-wrong-password", new UnlockPrompt(Purpose.Weaken, tier2, false, string.Empty,
-                null, ShotUnlockAsync, string.Empty),
+                null, AnswerUnlockAsync(fake, tier2), string.Empty),
                 async () =>
                 {
                     this.SetPopupText("dlg-unlock-pw", "not-it-at-all");
@@ -80,11 +81,11 @@ public sealed partial class MainWindow
                     this.PressPopup("dlg-unlock-go");
                 }),
             ("unlock-lockout", new UnlockPrompt(Purpose.Weaken,
-                tier2 with { PasswordLockoutRemainingMs = 24_000 }, false, string.Empty, null,
-                ShotUnlockAsync, string.Empty), null),
+                lockedOut, false, string.Empty, null,
+                AnswerUnlockAsync(fake, lockedOut), string.Empty), null),
             // A protection delay in force, with a wrong password typed into the request dialog.
             ("unlock-request-wrong-password", new UnlockPrompt(Purpose.Weaken, tier1, false,
-                string.Empty, null, ShotUnlockAsync, string.Empty),
+                string.Empty, null, AnswerUnlockAsync(fake, tier1), string.Empty),
                 async () =>
                 {
                     this.SetPopupText("dlg-request-pw", "not-it-at-all");

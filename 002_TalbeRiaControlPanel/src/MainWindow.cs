@@ -593,6 +593,7 @@ public sealed partial class MainWindow
                 // Setup steps 4, 5 and 7 are shown directly at Tier 1 without walking through the
                 // earlier ones.
                 Model.ResumeWizard(new WizardProgress { Step = step, Tier = 1 });
+                Model.SetWizardStep(step);
                 await TextScaledShotAsync(directory, $"wizard-{step}-text200");
             }
         }

@@ -253,6 +253,9 @@ public sealed partial class SetupWizard : UserControl
         PasswordKept.IsOpen = next.ShowPasswordKept;
         PasswordKept.Visibility = Visible(next.ShowPasswordKept);
         PasswordSection.Visibility = Visible(next.AsksPassword);
+        DisplayNameBlock.Visibility = Visible(next.AsksDisplayName);
+        SumPartnerRow.Visibility = Visible(next.ShowSumPartner);
+        SumRecoveryRow.Visibility = Visible(next.ShowSumRecovery);
     }
 
     private static Visibility Visible(bool visible) => visible ? Visibility.Visible : Visibility.Collapsed;

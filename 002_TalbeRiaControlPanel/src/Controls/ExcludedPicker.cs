@@ -71,13 +71,10 @@ internal static class ExcludedPicker
         // An app already on the list has no line and needs no word.
         if (row.Line is { } why)
         {
-            await DialogGate.ShowAsync(new ContentDialog
-            {
-                XamlRoot = root,
-                Title = CustomerCopy.ShieldsExcludedPickTitle,
-                Content = why,
-                CloseButtonText = "OK",
-            });
+            var refused = new FormDialog(root, "excl-pick-refused", "\uE71D", CustomerCopy.ShieldsExcludedPickTitle);
+            refused.Text(why);
+            refused.Dialog.CloseButtonText = CustomerCopy.Close;
+            await refused.ShowAsync();
         }
         return null;
     }
