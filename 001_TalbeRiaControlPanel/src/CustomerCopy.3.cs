@@ -69,11 +69,12 @@ public static partial class CustomerCopy
     public static string MoveFrozenBody(PlaceFrozen frozen)
     {
         ArgumentNullException.ThrowIfNull(frozen);
-        // Clamping before the cast keeps a ulong above long.MaxValue from turning into a negative
-        // time. The date is formatted in the user's current culture and local time zone.
+        // Clamping to the last instant a DateTimeOffset holds keeps a later end from throwing and a
+        // ulong above long.MaxValue from turning into a negative time. The date is formatted in the
+        // user's current culture and local time zone.
         var until = frozen.UntilMs is { } ms
             ? " on " + DateTimeOffset.FromUnixTimeMilliseconds(
-                (long)Math.Min(ms, (ulong)long.MaxValue)).ToLocalTime()
+                (long)Math.Min(ms, (ulong)DateTimeOffset.MaxValue.ToUnixTimeMilliseconds())).ToLocalTime()
                 .ToString("dddd, MMMM d, yyyy 'at' h:mm tt", CurrentCulture)
             : string.Empty;
         return $"Your account can move after the Ulysses Contract ends{until}.";
