@@ -88,7 +88,7 @@ public sealed class DraftField<T>
     }
 
     /// <summary>Service accepted what was held: it is committed now.</summary>
-    public void Saved() => End();
+    public void Saved() { _published = _draft; End(); }
 
     /// <summary>
     /// Throw the held value away. The committed value was never moved, so nothing is sent.
