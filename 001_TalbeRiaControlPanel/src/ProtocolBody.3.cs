@@ -36,15 +36,45 @@ public abstract partial record ProtocolBody
         }
     }
 
-    public sealed record SetPassword(string Password) : ProtocolBody;
+    public sealed record SetPassword(string Password) : ProtocolBody
+    {
+        /// <summary>
+        /// Same redaction as RemovePartner.
+        /// </summary>
+        protected override bool PrintMembers(StringBuilder builder)
+        {
+            builder.Append("redacted");
+            return true;
+        }
+    }
 
     public sealed record ChangePassword(
         string Current,
-        string NewPassword) : ProtocolBody;
+        string NewPassword) : ProtocolBody
+    {
+        /// <summary>
+        /// Same redaction as RemovePartner.
+        /// </summary>
+        protected override bool PrintMembers(StringBuilder builder)
+        {
+            builder.Append("redacted");
+            return true;
+        }
+    }
 
     public sealed record ResetPassword(
         string Code,
-        string NewPassword) : ProtocolBody;
+        string NewPassword) : ProtocolBody
+    {
+        /// <summary>
+        /// Same redaction as RemovePartner.
+        /// </summary>
+        protected override bool PrintMembers(StringBuilder builder)
+        {
+            builder.Append("redacted");
+            return true;
+        }
+    }
 
     /// <summary>
     /// The lock's end time, in milliseconds since the Unix epoch.
