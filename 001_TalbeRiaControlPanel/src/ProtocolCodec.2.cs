@@ -139,7 +139,7 @@ public static partial class ProtocolCodec {
             "question_set", "permissions", "youth_missing", "youth_no_profile",
             "youth_offered", "kept_offline", "early_intent_strict_left_ms",
             "about", "excluded_apps", "sign_in", "plan_ended_at",
-            "web_requests", "restore_pending"]);
+            "web_requests", "restore_pending", "cool_off"]);
         if (name is not null) return name;
         // Each step returns the first problem it finds and stops, so one status reports at most
         // one problem. The order of these calls decides which one wins when several are present.
