@@ -487,7 +487,7 @@ public static partial class ProtocolCodec
         // 1e12 are rejected rather than truncated.
         if (element.ValueKind != JsonValueKind.Number
             || !element.TryGetInt32(out var value)
-            || value is < 0 or > ExcludedNameMaxChars)
+            || value is < 0 or > 100)
         {
             return false;
         }
