@@ -104,7 +104,7 @@ public static partial class ProtocolCodec
 
         foreach (JsonElement call in callsElement.EnumerateArray())
         {
-            string? provider = call.GetProperty("provider").GetString();
+            string? provider = StringOrNull(call, "provider");
 
             // One unrecognized or null provider fails the whole report with UnknownKind, even when
             // every other line is known. No partial list is returned.
@@ -146,7 +146,7 @@ public static partial class ProtocolCodec
     /// </summary>
     private static DecodeResult<ProtocolBody> ParseSession(JsonElement body)
     {
-        string? ticket = body.GetProperty("ticket").GetString();
+        string? ticket = StringOrNull(body, "ticket");
 
         // An empty ticket is treated as unset, so it is malformed.
         if (ticket is null || ticket.Length == 0)
@@ -157,7 +157,7 @@ public static partial class ProtocolCodec
         // The JWT is optional. Absent stays null, but present and empty is malformed.
         if (body.TryGetProperty("deepinfra_jwt", out JsonElement jwtElement))
         {
-            jwt = jwtElement.GetString();
+            jwt = jwtElement.ValueKind == JsonValueKind.String ? jwtElement.GetString() : null;
 
             if (string.IsNullOrEmpty(jwt))
                 return DecodeResult<ProtocolBody>.Fail(Malformed);
@@ -168,9 +168,9 @@ public static partial class ProtocolCodec
 
         JsonElement providerElement = body.GetProperty("provider");
 
-        string? provider = providerElement.GetProperty("kind").GetString();
-        string? fallback = providerElement.GetProperty("fallback").GetString();
-        string? baseUrl = providerElement.GetProperty("base_url").GetString();
+        string? provider = StringOrNull(providerElement, "kind");
+        string? fallback = StringOrNull(providerElement, "fallback");
+        string? baseUrl = StringOrNull(providerElement, "base_url");
 
         // The failure reason depends only on the kind. Any kind other than inference_worker is
         // UnknownKind. Under that kind, a null base_url or a fallback outside none and deepinfra
@@ -194,6 +194,11 @@ public static partial class ProtocolCodec
     private static bool KnownProvider(string provider) => provider is "workers-ai" or "deepinfra";
 
     private static bool KnownFallback(string? fallback) => fallback is "none" or "deepinfra";
+
+    private static string? StringOrNull(JsonElement element, string name) =>
+        element.TryGetProperty(name, out JsonElement value) && value.ValueKind == JsonValueKind.String
+            ? value.GetString()
+            : null;
 
     private static string DirectName() => "deepinfra";
 
