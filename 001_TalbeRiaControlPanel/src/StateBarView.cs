@@ -115,7 +115,7 @@ public sealed record StateBarView
             Kind = StateBarKind.Freeze,
             Title = until is { } ends ? CustomerCopy.UnlockFreezeTitle(ScheduleTime.When(ends, now, pc)) : "Settings are frozen",
             Body = CustomerCopy.UnlockFreezeBody(when),
-            RemainingMs = remaining,
+            RemainingMs = status.UlyssesRemainingMs is not null && status.UlyssesPaused ? 0UL : remaining,
             TimeText = remaining > 0 ? CustomerCopy.Left(remaining) : string.Empty,
             TimeTip = "Time left in the freeze",
         };

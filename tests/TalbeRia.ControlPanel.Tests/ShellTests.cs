@@ -166,6 +166,20 @@ public class ShellTests
         Assert.Equal(pipeUp, model.Views.Shell.ActionNotice.Body.StartsWith("Unlock request cancelled", StringComparison.Ordinal));
     }
 
+    [Fact]
+    public async Task A_paused_freeze_bar_shows_its_time_without_counting_down()
+    {
+        var fake = Panel.Protected();
+        fake.Status = fake.Status with { SettingsFreeze = true, UlyssesRemainingMs = 3_600_000, UlyssesPaused = true };
+        var model = await Panel.OpenAsync(fake);
+
+        var bar = Assert.Single(model.Views.Shell.Bars);
+        Assert.Equal(StateBarKind.Freeze, bar.Kind);
+        Assert.NotEmpty(bar.TimeText);
+        Assert.False(bar.Ticking);
+        Assert.Equal(bar.TimeText, bar.TimeTextAfter(TimeSpan.FromMinutes(10)));
+    }
+
     [Theory]
     [InlineData(true, LockRowKind.Unlocked)]
     [InlineData(false, LockRowKind.Locked)]
