@@ -135,7 +135,7 @@ public sealed class SegmentedChoice : UserControl
         // The Segment, one theme style: Standard stretches a pair or
         // row of equals; Pale keeps its ways at their own width.
         Style style = new(typeof(ToggleButton));
-        style.Setters.Add(new Setter(FrameworkElement.MinHeightProperty, pale ? 36 : 28));
+        style.Setters.Add(new Setter(FrameworkElement.MinHeightProperty, pale ? 36.0 : 28.0));
         style.Setters.Add(new Setter(Control.PaddingProperty, pale ? new Thickness(14, 8, 14, 8) : new Thickness(12, 4, 12, 4)));
         style.Setters.Add(new Setter(Control.FontFamilyProperty, Microsoft.UI.Xaml.Application.Current.Resources["AgFontBody"]));
         style.Setters.Add(new Setter(Control.FontSizeProperty, 13.0));
