@@ -29,6 +29,7 @@ public sealed class SignInPanel : UserControl
 	private IReadOnlyList<DeviceRow>? shownRows;
 	private bool shownRenaming;
 	private TextBox? renameBox;
+	private Button? renameSave;
 	private ContentDialog? addDialog;
 	private SignInView view = new();
 	/// <summary>
@@ -583,11 +584,12 @@ public sealed class SignInPanel : UserControl
 		Visible(deviceRows, account.Devices.Count > 0);
 		// Rows are rebuilt only when the model hands a different list instance or renaming starts
 		// or stops. A list changed in place is not repainted. Rebuilding during typing would
-		// replace the rename box and lose its caret and focus, so otherwise only its text is
-		// synced.
+		// replace the rename box and lose its caret and focus, so otherwise only its text and the
+		// Save button's enabled state are synced.
 		if (ReferenceEquals(shownRows, account.Devices) && shownRenaming == account.Renaming)
 		{
 			if (renameBox is not null) Put(renameBox, account.RenameText);
+			if (renameSave is not null) renameSave.IsEnabled = account.SaveEnabled;
 			return;
 		}
 		shownRows = account.Devices;
@@ -595,9 +597,10 @@ public sealed class SignInPanel : UserControl
 		// on every rebuild.
 		var freshRename = account.Renaming && !shownRenaming;
 		shownRenaming = account.Renaming;
-		// RenameLine sets this again when it builds the row of this device in rename mode;
-		// otherwise it stays null.
+		// RenameLine sets these again when it builds the row of this device in rename mode;
+		// otherwise they stay null.
 		renameBox = null;
+		renameSave = null;
 		deviceRows.Children.Clear();
 		foreach (var row in account.Devices)
 			deviceRows.Children.Add(row.ThisDevice && account.Renaming ? RenameLine(row, account) : DeviceLine(row, readOnly: false));
@@ -671,6 +674,7 @@ public sealed class SignInPanel : UserControl
 		};
 		renameBox = box;
 		var save = new Button { Content = "Save", Style = AgResources.ButtonStyle(AgButtonKind.Primary), IsEnabled = account.SaveEnabled };
+		renameSave = save;
 		Label(save, "dv-rename-save", "Save");
 		save.Click += (_, _) => Send(model?.SaveRenameAsync(CancellationToken.None));
 		var cancel = new Button { Content = "Cancel", Style = AgResources.ButtonStyle(AgButtonKind.Secondary) };
