@@ -84,6 +84,14 @@ public sealed class UnlockCard : UserControl
 
 		tick.Tick += (_, _) => Say();
 		Unloaded += (_, _) => tick.Stop();
+		Loaded += (_, _) =>
+		{
+			if (view is not null)
+			{
+				Say();
+				tick.Start();
+			}
+		};
 	}
 
 	/// <summary>The command run by the Relock button.</summary>
