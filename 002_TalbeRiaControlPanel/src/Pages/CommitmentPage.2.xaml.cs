@@ -57,7 +57,10 @@ public sealed partial class CommitmentPage : PanelPageBase
                 this.pw.Focus();
                 return false;
             default:
-                return true;
+                this.notice.Message = Model!.Views.Commitment.Notice;
+                this.notice.Visibility = Visibility.Visible;
+                this.notice.IsOpen = true;
+                return false;
         }
     }
 }
