@@ -244,9 +244,9 @@ internal sealed class FormDialog
         }
         catch (Exception ex) when (ex is not OutOfMemoryException)
         {
-            // A throwing Submit closes the dialog as if it had succeeded, and the exception is not
-            // rethrown. Only OutOfMemoryException escapes.
-            args.Cancel = false;
+            // A throwing Submit keeps the dialog open, as a false result does, and the exception is
+            // not rethrown. Only OutOfMemoryException escapes.
+            args.Cancel = true;
         }
         finally
         {
