@@ -795,7 +795,13 @@ public sealed partial class ShieldsPage : PanelPageBase
         {
             // Not laid out yet, and a scroll to an element with nothing measured scrolls
             // nowhere.
-            Loaded += (_, _) => ScrollTo(target);
+            RoutedEventHandler retry = null!;
+            retry = (_, _) =>
+            {
+                Loaded -= retry;
+                if (target == handledTarget) ScrollTo(target);
+            };
+            Loaded += retry;
             return;
         }
 
