@@ -134,11 +134,11 @@ public static partial class WizardRules
     }
 
     /// <summary>The method cards: Wait and Locked hours, or at Tier 2/3 in
-    /// Locked mode, Locked hours and Not now.</summary>
+    /// Key mode, Locked hours and Not now.</summary>
     public static IReadOnlyList<(WizardHow Which, string Element, string Title, string Body)> HowCards(
         int tier, PartnerMode mode)
     {
-        // Only Locked mode at Tier 2 or 3 swaps the Wait card for Not now.
+        // Only Key mode at Tier 2 or 3 swaps the Wait card for Not now.
         if (tier < 2 || mode != PartnerMode.Key)
             return new[]
             {
@@ -214,7 +214,7 @@ public static partial class WizardRules
 
     /// <summary>
     /// The wait to stage for the partner, or null when there is none: never at
-    /// Tier 0 or in Locked mode at Tier 2/3, and otherwise only when it is
+    /// Tier 0 or in Key mode at Tier 2/3, and otherwise only when it is
     /// longer than the current delay.
     /// </summary>
     public static ulong? WaitToSend(int tier, PartnerMode mode, WizardHow how,
