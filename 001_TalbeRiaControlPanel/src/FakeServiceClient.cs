@@ -1514,7 +1514,7 @@ public sealed class FakeServiceClient : IServiceClient
                     when number.Value <= 60_000 && number.Value % 1000 == 0 => null,
                 ("grace_ms", PreferenceValue.Number) =>
                     new IntentReply.Refused(Reason.OutOfRange, change.Id),
-                ("early_intent_grace", PreferenceValue.Switch) => (IntentReply.Refused?)null,
+                ("early_intent_grace", PreferenceValue.Switch) => null,
                 _ => new IntentReply.Refused(Reason.BadSetting, change.Id),
             };
             // The first bad change refuses the whole set, and since this runs before Apply, none

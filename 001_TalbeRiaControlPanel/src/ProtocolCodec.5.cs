@@ -873,16 +873,15 @@ public static partial class ProtocolCodec
             return DecodeResult<ProtocolBody>.Fail(Malformed);
         }
 
-        // "applied" reuses the shared Instance. The cast on the last arm gives the switch a
-        // nullable result. An unknown outcome, or a sub-parser that returns null, ends as a
-        // failure below.
+        // "applied" reuses the shared Instance. An unknown outcome, or a sub-parser that returns
+        // null, ends as a failure below.
         var outcome = result.GetProperty("outcome").GetString() switch
         {
             "applied" => IntentOutcome.Applied.Instance,
             "needs_unlock" => ParsePurposed(result),
             "refused" => ParseReasoned(result, (reason, setting) =>
-                (IntentOutcome)new IntentOutcome.Refused(reason, setting)),
-            _ => (IntentOutcome?)null,
+                new IntentOutcome.Refused(reason, setting)),
+            _ => null,
         };
         if (outcome is null)
         {

@@ -382,7 +382,7 @@ public static partial class ProtocolCodec
                 writer.WriteString("id", entry.Id);
                 // The enum's numeric value goes on the wire, so renumbering YouthMissing members
                 // changes what readers see.
-                writer.WriteNumber("missing", (int)entry.Missing);
+                writer.WriteNumber("missing", entry.Missing);
                 writer.WriteEndObject();
             }
             writer.WriteEndArray();

@@ -133,7 +133,7 @@ public static class ScheduleTime
         // after it.
         var ceiling = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(to, zone).Date);
         // An unreadable one-off date matches no day, so there is no window.
-        var date = schedule.Weekly ? (DateOnly?)null : ParseDate(schedule.Date);
+        var date = schedule.Weekly ? null : ParseDate(schedule.Date);
         var length = Length(schedule.StartMinute, schedule.EndMinute);
         for (var day = floor; day <= ceiling; day = day.AddDays(1))
         {

@@ -149,7 +149,7 @@ public static class ShieldActionFeed
 
         // An at_ms beyond the long range, or one the local clock cannot render, is dropped exactly like an
         // unknown tag.
-        if (row.AtMs > (ulong)long.MaxValue || TagName(row.Tag) is not { } shield)
+        if (row.AtMs > long.MaxValue || TagName(row.Tag) is not { } shield)
             return null;
         string when;
         try

@@ -332,6 +332,6 @@ public sealed record UpdatesView
 
         // The remaining milliseconds are added to now, so 90000 gives a moment one and a half
         // minutes ahead.
-        return CustomerCopy.SubscriptionWhen(now.AddMilliseconds((double)remaining), now);
+        return CustomerCopy.SubscriptionWhen(now.AddMilliseconds(remaining), now);
     }
 }
