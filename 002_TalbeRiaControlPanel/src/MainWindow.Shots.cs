@@ -305,7 +305,7 @@ public sealed partial class MainWindow
         {
             if (MainWindow.Find(popup.Child, automationId) is FrameworkElement el &&
                 FrameworkElementAutomationPeer.FromElement(el) is ButtonAutomationPeer peer &&
-                ((AutomationPeer)peer).GetPattern(PatternInterface.Invoke) is IInvokeProvider invoke)
+                peer.GetPattern(PatternInterface.Invoke) is IInvokeProvider invoke)
             {
                 invoke.Invoke();
             }

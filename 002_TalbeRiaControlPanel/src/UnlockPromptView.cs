@@ -214,7 +214,7 @@ public sealed class UnlockPromptView : IUnlockPrompt
         var codeError = new TextBlock
         {
             Style = AgResources.Style("AgHelp"),
-            Foreground = (Brush)Themes.Brushes.Get("AgDangerInkBrush"),
+            Foreground = Themes.Brushes.Get("AgDangerInkBrush"),
             Visibility = Visibility.Collapsed,
         };
         AutomationProperties.SetAutomationId(codeError, "dlg-partner-code-error");
@@ -403,8 +403,8 @@ public sealed class UnlockPromptView : IUnlockPrompt
                 Height = 4,
                 MinHeight = 4,
                 CornerRadius = new CornerRadius(2),
-                Foreground = (Brush)Themes.Brushes.Get("AgGoldBrush"),
-                Background = (Brush)Themes.Brushes.Get("AgLineBrush"),
+                Foreground = Themes.Brushes.Get("AgGoldBrush"),
+                Background = Themes.Brushes.Get("AgLineBrush"),
             });
         foreach (var line in view.Foot)
             content.Children.Add(new TextBlock { Text = line, Style = AgResources.Style("AgHelp") });
@@ -436,7 +436,7 @@ public sealed class UnlockPromptView : IUnlockPrompt
                     dialog.IsPrimaryButtonEnabled = !locked
                         && UnlockEntry.CanSubmit(false, false, null, password.Password);
             });
-            var errorText = new TextBlock { Style = AgResources.Style("AgHelp"), Foreground = (Brush)Themes.Brushes.Get("AgDangerInkBrush"), VerticalAlignment = VerticalAlignment.Center };
+            var errorText = new TextBlock { Style = AgResources.Style("AgHelp"), Foreground = Themes.Brushes.Get("AgDangerInkBrush"), VerticalAlignment = VerticalAlignment.Center };
             var error = new StackPanel
             {
                 Orientation = Orientation.Horizontal,

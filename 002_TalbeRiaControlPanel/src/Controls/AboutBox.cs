@@ -43,14 +43,14 @@ public sealed class AboutBox : UserControl
     private readonly DisclosureRow row = new();
     private readonly TextBlock rowTitle = new() { Style = AgResources.Style("AgLabel"), VerticalAlignment = VerticalAlignment.Center };
     private readonly TextBlock rowLine = new() { Style = AgResources.Style("AgHelp"), TextWrapping = TextWrapping.NoWrap, TextTrimming = TextTrimming.CharacterEllipsis, MaxLines = 1 };
-    private readonly TextBlock rowCount = new() { FontFamily = (FontFamily)Application.Current.Resources["AgFontMono"], FontSize = 12, Foreground = (Brush)Brushes.Get("AgMutedBrush"), VerticalAlignment = VerticalAlignment.Center };
+    private readonly TextBlock rowCount = new() { FontFamily = (FontFamily)Application.Current.Resources["AgFontMono"], FontSize = 12, Foreground = Brushes.Get("AgMutedBrush"), VerticalAlignment = VerticalAlignment.Center };
     private readonly Tag review = new(string.Empty, TagTone.Gold);
     private readonly FontIcon chevron = AgResources.Icon(GlyphChevronRight, 16, "AgMutedBrush");
 
     private readonly StackPanel panel = new() { Spacing = 12, Visibility = Visibility.Collapsed, Padding = new Thickness(66, 4, 20, 18) };
     private readonly TextBlock help = new() { Style = AgResources.Style("AgHelp"), TextWrapping = TextWrapping.Wrap };
 
-    private readonly TextBlock listCount = new() { FontFamily = (FontFamily)Application.Current.Resources["AgFontMono"], FontSize = 12, Foreground = (Brush)Brushes.Get("AgMutedBrush"), VerticalAlignment = VerticalAlignment.Center };
+    private readonly TextBlock listCount = new() { FontFamily = (FontFamily)Application.Current.Resources["AgFontMono"], FontSize = 12, Foreground = Brushes.Get("AgMutedBrush"), VerticalAlignment = VerticalAlignment.Center };
     // Hidden while the list is empty: a "Your list" heading over nothing
     // reads as a broken layout, and the empty state carries that heading.
     private readonly StackPanel listBlock = new() { Spacing = 8 };
@@ -64,13 +64,13 @@ public sealed class AboutBox : UserControl
     private readonly Border suggestion = new()
     {
         Visibility = Visibility.Collapsed,
-        Background = (Brush)Brushes.Get("AgInfoWashBrush"),
-        BorderBrush = (Brush)Brushes.Get("AgInfoLineBrush"),
+        Background = Brushes.Get("AgInfoWashBrush"),
+        BorderBrush = Brushes.Get("AgInfoLineBrush"),
         BorderThickness = new Thickness(1),
         CornerRadius = new CornerRadius(6),
         Padding = new Thickness(12, 10, 12, 10),
     };
-    private readonly TextBlock suggestionText = new() { Style = AgResources.Style("AgBody"), TextWrapping = TextWrapping.Wrap, Foreground = (Brush)Brushes.Get("AgInfoInkBrush"), VerticalAlignment = VerticalAlignment.Center };
+    private readonly TextBlock suggestionText = new() { Style = AgResources.Style("AgBody"), TextWrapping = TextWrapping.Wrap, Foreground = Brushes.Get("AgInfoInkBrush"), VerticalAlignment = VerticalAlignment.Center };
     private readonly Button use = new() { Content = "Use it", Style = AgResources.ButtonStyle(AgButtonKind.Secondary) };
     private readonly Button keep = new() { Content = "Keep mine", Style = AgResources.ButtonStyle(AgButtonKind.Secondary) };
     private readonly TextBlock keepWhy = new() { Style = AgResources.Style("AgHelp"), TextWrapping = TextWrapping.Wrap, Text = "Yours is over 40 characters, so it cannot be kept.", Visibility = Visibility.Collapsed };
@@ -243,8 +243,8 @@ public sealed class AboutBox : UserControl
             Width = 32,
             Height = 32,
             CornerRadius = new CornerRadius(8),
-            Background = (Brush)Brushes.Get("AgRaisedBrush"),
-            BorderBrush = (Brush)Brushes.Get("AgLineBrush"),
+            Background = Brushes.Get("AgRaisedBrush"),
+            BorderBrush = Brushes.Get("AgLineBrush"),
             BorderThickness = new Thickness(1),
             Child = ico,
             VerticalAlignment = VerticalAlignment.Center,
@@ -453,7 +453,7 @@ public sealed class AboutBox : UserControl
     private void Say(string text, bool error = false)
     {
         status.Text = text;
-        status.Foreground = (Brush)Brushes.Get(error ? "AgDangerInkBrush" : "AgMutedBrush");
+        status.Foreground = Brushes.Get(error ? "AgDangerInkBrush" : "AgMutedBrush");
         statusIcon.Visibility = error ? Visibility.Visible : Visibility.Collapsed;
         // An empty text collapses the whole line, icon included. Say(string.Empty) is how the line
         // is cleared.
@@ -477,7 +477,7 @@ public sealed class AboutBox : UserControl
         var lead = sentence.EndsWith(text, StringComparison.Ordinal) ? sentence[..^text.Length] : sentence;
         suggestionText.Inlines.Clear();
         suggestionText.Inlines.Add(new Run { Text = lead });
-        suggestionText.Inlines.Add(new Run { Text = text, Foreground = (Brush)Brushes.Get("AgTextStrongBrush"), FontWeight = FontWeights.SemiBold });
+        suggestionText.Inlines.Add(new Run { Text = text, Foreground = Brushes.Get("AgTextStrongBrush"), FontWeight = FontWeights.SemiBold });
         suggestion.Visibility = Visibility.Visible;
         Say(string.Empty);
         PaintInput(); // Keep mine depends on whether this fits, and there is no TextChanged to say it

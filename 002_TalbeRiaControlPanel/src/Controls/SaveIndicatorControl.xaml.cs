@@ -88,8 +88,8 @@ public sealed partial class SaveIndicatorControl : UserControl
 
         Icon.Glyph = glyph;
         Icon.Visibility = glyph.Length > 0 ? Visibility.Visible : Visibility.Collapsed;
-        Icon.Foreground = (Brush)Brushes.Get(brushKey);
-        Label.Foreground = (Brush)Brushes.Get(brushKey);
+        Icon.Foreground = Brushes.Get(brushKey);
+        Label.Foreground = Brushes.Get(brushKey);
 
         Root.Opacity = 1;
 

@@ -255,7 +255,7 @@ public sealed class SignInPanel : UserControl
 		words.FontFamily = (FontFamily)Application.Current.Resources["AgFontDisplay"];
 		words.FontSize = 28;
 		words.FontWeight = FontWeights.SemiBold;
-		words.Foreground = (Brush)Brushes.Get("AgAccentInkBrush");
+		words.Foreground = Brushes.Get("AgAccentInkBrush");
 		words.IsTextSelectionEnabled = true;
 		Ids.Name(words, "ce-words");
 
@@ -438,7 +438,7 @@ public sealed class SignInPanel : UserControl
 		devicesCard.Title = "Devices";
 		devicesCard.Glyph = "\uE977";
 		for (var placeholder = 0; placeholder < 3; placeholder++)
-			loadingRows.Children.Add(new Border { Height = 40, CornerRadius = new CornerRadius(6), Background = (Brush)Brushes.Get("AgRaisedBrush") });
+			loadingRows.Children.Add(new Border { Height = 40, CornerRadius = new CornerRadius(6), Background = Brushes.Get("AgRaisedBrush") });
 		Ids.Name(loadingRows, "dv-loading");
 		AutomationProperties.SetName(loadingRows, "Devices");
 		var offline = new TextBlock { Text = "Can't load your devices right now.", Style = AgResources.Style("AgBody"), TextWrapping = TextWrapping.Wrap };
@@ -816,7 +816,7 @@ public sealed class SignInPanel : UserControl
 	private static void LiveLine(TextBlock line, string id, string brush, bool assertive)
 	{
 		line.Style = AgResources.Style("AgHelp");
-		line.Foreground = (Brush)Brushes.Get(brush);
+		line.Foreground = Brushes.Get(brush);
 		line.TextWrapping = TextWrapping.Wrap;
 		line.Visibility = Visibility.Collapsed;
 		AutomationProperties.SetLiveSetting(line, assertive ? AutomationLiveSetting.Assertive : AutomationLiveSetting.Polite);

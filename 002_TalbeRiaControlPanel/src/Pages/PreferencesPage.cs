@@ -135,13 +135,13 @@ public sealed partial class PreferencesPage : PanelPageBase
         // string) becomes a Grid whose Children[1] is the text block, after the bullet at [0].
         // Reordering the HelpInclude items or the children added in Bullets breaks this lookup.
         // RenderHelp fills in the text later.
-        includeVersion = (TextBlock)((Grid)((StackPanel)HelpInclude).Children[2]).Children[1];
+        includeVersion = (TextBlock)((Grid)HelpInclude.Children[2]).Children[1];
 
-        ((ContentControl)HelpCopy).Content = "Copy address";
+        HelpCopy.Content = "Copy address";
         copiedTimer.Tick += (_, _) =>
         {
             copiedTimer.Stop();
-            ((ContentControl)HelpCopy).Content = "Copy address";
+            HelpCopy.Content = "Copy address";
         };
         // The timer is stopped on unload so no tick fires after the page is gone.
         Unloaded += (_, _) => copiedTimer.Stop();
@@ -433,7 +433,7 @@ public sealed partial class PreferencesPage : PanelPageBase
         includeVersion.Text = v.IncludeVersion;
         // Index 2 is the same placeholder line found in the constructor. The whole bullet line is
         // hidden, not just its text, so no bare bullet is left behind.
-        Show(((StackPanel)HelpInclude).Children[2], v.ShowIncludeVersion);
+        Show(HelpInclude.Children[2], v.ShowIncludeVersion);
     }
 
     private void RenderTip(PreferencesView v)
@@ -839,7 +839,7 @@ public sealed partial class PreferencesPage : PanelPageBase
             return;
         }
 
-        ((ContentControl)HelpCopy).Content = "Copied";
+        HelpCopy.Content = "Copied";
         // Stopping before starting restarts the 3-second countdown on repeat clicks.
         copiedTimer.Stop();
         copiedTimer.Start();

@@ -931,7 +931,7 @@ public sealed partial class ShieldsPage : PanelPageBase
         // Compares all three boxes with the published values, so a repaint or a box reset to its
         // published value sends nothing. The int casts drop any fraction: 2.7 is sent as 2.
         var (count, window, block) = (coolCount.Value, coolWindow.Value, coolBlock.Value);
-        if (((double)view.CoolCount, (double)view.CoolWindowMinutes, (double)view.CoolBlockMinutes)
+        if ((view.CoolCount, view.CoolWindowMinutes, view.CoolBlockMinutes)
             == (count, window, block)) return;
 
         // With no model, the task is null and SendAsync returns at once.

@@ -45,7 +45,7 @@ internal static class UlyssesLengthDialog
 		TextBlock lengthError = new()
 		{
 			Style = AgResources.Style("AgHelp"),
-			Foreground = (Brush)TalbeRia.ControlPanel.Themes.Brushes.Get("AgDangerInkBrush"),
+			Foreground = TalbeRia.ControlPanel.Themes.Brushes.Get("AgDangerInkBrush"),
 			Visibility = Microsoft.UI.Xaml.Visibility.Collapsed
 		};
 		TextBlock ends = new() { Style = AgResources.Style("AgHelp") };
