@@ -296,7 +296,7 @@ public static class ScheduleRules
         }
         // The end minute is inclusive, so the block lifts one minute later: 1439 gives 0,
         // midnight. The last argument is true when the window crosses midnight.
-        return CustomerCopy.SchSum(hours, ScheduleTime.Clock((form.EndMinute + 1) % 1440),
+        return CustomerCopy.SchSum(hours, ScheduleTime.Clock((form.EndMinute + 1) % ScheduleTime.Day),
             form.EndMinute < form.StartMinute);
     }
 

@@ -25,7 +25,7 @@ public static class ScheduleTime
 
     /// <summary>1 to 1,440: start equal to end is one minute, not empty.</summary>
     public static int Length(int start, int end) =>
-        end >= start ? end - start + 1 : 1440 - start + end + 1;
+        end >= start ? end - start + 1 : Day - start + end + 1;
 
     /// <summary>The schedule's own clock, or the PC's when it doesn't name one.</summary>
     public static TimeZoneInfo ZoneOf(ScheduleDraft schedule)
@@ -58,7 +58,7 @@ public static class ScheduleTime
     {
         // Wraps any integer into the day: -30 gives 1,410 ("11:30 PM"), 1,500 gives 60 ("1:00
         // AM").
-        var m = ((minute % 1440) + 1440) % 1440;
+        var m = ((minute % Day) + Day) % Day;
         // The date only carries the time and never shows.
         return new DateTime(2000, 1, 3, m / 60, m % 60, 0, DateTimeKind.Unspecified).ToString("h:mm tt", Words);
     }
@@ -207,10 +207,10 @@ public static class ScheduleTime
         // 9:00 AM through 4:59 PM".
         var last = Math.Max(start, end - 1);
         // Min keeps the index in the table when a minute is exactly 10,080.
-        var from = CustomerCopy.SchDayShort[Math.Min(6, start / 1440)] + " " + Clock(start % 1440);
-        var to = last / 1440 == start / 1440
-            ? Clock(last % 1440)
-            : CustomerCopy.SchDayShort[Math.Min(6, last / 1440)] + " " + Clock(last % 1440);
+        var from = CustomerCopy.SchDayShort[Math.Min(6, start / Day)] + " " + Clock(start % Day);
+        var to = last / Day == start / Day
+            ? Clock(last % Day)
+            : CustomerCopy.SchDayShort[Math.Min(6, last / Day)] + " " + Clock(last % Day);
         return from + " through " + to;
     }
 

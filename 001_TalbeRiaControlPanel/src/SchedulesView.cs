@@ -320,7 +320,7 @@ public sealed record SchedulesView : PageView
             Description = CustomerCopy.SchWeekDescription(active),
             AnyRunning = active.Length > 0,
             TodayIndex = Math.Clamp(ScheduleTime.DayIndex(DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(now, pc).Date)), 0, 6),
-            NowMinute = Math.Clamp(ScheduleTime.MinutesIn(now, monday, pc), 0, 10080),
+            NowMinute = Math.Clamp(ScheduleTime.MinutesIn(now, monday, pc), 0, ScheduleTime.Week),
             Rows = weekRows,
             Overlaps = overlaps,
             OverlapPairs = pairs,
