@@ -7,7 +7,7 @@ namespace TalbeRia.ControlPanel;
 /// </summary>
 public abstract partial record ProtocolBody
 {
-#if false // A second copy of FeedbackHoldView; the one in ProtocolBody.6.cs is built.
+#if false // A second copy of FeedbackHoldView; the one in ProtocolBody.HeldReports.cs is built.
     /// <summary>Body for the hold prompt.</summary>
     public sealed record FeedbackHoldView(
         string HoldId,
