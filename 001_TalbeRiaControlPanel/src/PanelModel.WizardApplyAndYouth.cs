@@ -327,7 +327,7 @@ public sealed partial class PanelModel
         }
 
         // The user may have walked away while the short wait was open.
-        if (!_youthEdits.TryGetValue(id, out var current2) || current2.Phase != YouthPhase.Checking)
+        if (!_youthEdits.TryGetValue(id, out var latest) || latest.Phase != YouthPhase.Checking)
             return;
         // Rate limiting records when the helper reopens. Without a retry time it stays limited,
         // because YouthNow only reopens it once a time has passed.
@@ -340,19 +340,19 @@ public sealed partial class PanelModel
         _youthEdits[id] = outcome switch
         {
             WordingOutcome.Suggested { Allowed: "" } or WordingOutcome.NoSuggestion
-                => current2 with { Phase = YouthPhase.None, Base = null },
+                => latest with { Phase = YouthPhase.None, Base = null },
             WordingOutcome.Suggested suggested
                 => new YouthWording(suggested.Allowed, suggested.Forbidden) == sent
-                    ? current2 with { Phase = YouthPhase.Same, Base = null, Reply = sent }
-                    : current2 with
+                    ? latest with { Phase = YouthPhase.Same, Base = null, Reply = sent }
+                    : latest with
                     {
                         Phase = YouthPhase.Suggest,
                         Base = sent,
                         Reply = new YouthWording(suggested.Allowed, suggested.Forbidden)
                     },
             WordingOutcome.Refused refused
-                => current2 with { Phase = YouthPhase.Refused, Base = null, Refusal = refused.Reason },
-            _ => current2 with { Phase = YouthPhase.Idle, Base = null }
+                => latest with { Phase = YouthPhase.Refused, Base = null, Refusal = refused.Reason },
+            _ => latest with { Phase = YouthPhase.Idle, Base = null }
         };
         RaiseYouth();
     }
