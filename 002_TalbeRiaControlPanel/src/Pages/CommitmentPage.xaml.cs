@@ -52,7 +52,9 @@ public sealed partial class CommitmentPage : PanelPageBase
             UlyssesChip.Content = sealedChip;
             // The formatter reads view.Ulysses.Paused on every tick rather than the captured card,
             // so a pause shows without painting the card again.
-            sealedChip.Start(until, left => view.Ulysses.Paused
+            // A paused contract's time does not run, so its chip holds the reported time.
+            if (card.Paused) sealedChip.Text = CustomerCopy.CmUlyssesPausedChip(card.LeftMs);
+            else sealedChip.Start(until, left => view.Ulysses.Paused
                 ? CustomerCopy.CmUlyssesPausedChip(left)
                 : CustomerCopy.Left(left));
 
