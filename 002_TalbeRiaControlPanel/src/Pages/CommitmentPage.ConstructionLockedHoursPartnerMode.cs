@@ -486,7 +486,7 @@ public sealed partial class CommitmentPage : PanelPageBase
             TextWrapping = TextWrapping.Wrap,
             VerticalAlignment = VerticalAlignment.Center,
         };
-        var infoIcon = AgResources.Icon("ag:shield", 16, "AgAccentInkBrush");
+        var infoIcon = AgResources.GlyphElement("ag:shield", 16, "AgAccentInkBrush");
         Grid.SetColumn(info, 1);
         var infoRow = new Grid
         {

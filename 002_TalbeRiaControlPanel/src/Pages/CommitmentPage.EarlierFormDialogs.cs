@@ -325,7 +325,20 @@ public sealed partial class CommitmentPage : PanelPageBase
             code.Focus();
         }
 
-        form.Primary("Save", async () => await FinishReset(), 2);
+        // The code and the new password typed on this sheet reset the password.
+        async Task<bool> Reset()
+        {
+            code.SetError(CommitmentForms.ResetCode(code.Text));
+            pw.SetError(CommitmentForms.NewPassword(pw.Text));
+            pw2.SetError(pw.HasError ? null : CommitmentForms.NewPasswordAgain(pw.Text, pw2.Text));
+            if (code.HasError || pw.HasError || pw2.HasError) { new[] { code, pw, pw2 }.First(field => field.HasError).Focus(); return false; }
+            var result = await ActAsync(m => m.ResetPasswordAsync(CommitmentForms.Digits(code.Text), pw.Text, pw2.Text), false);
+            if (result.Applied) return true;
+            notice.Message = Model.Views.Commitment.Notice; notice.Visibility = Visibility.Visible; notice.IsOpen = true;
+            return false;
+        }
+
+        form.Primary("Save", Reset, 2);
         send.Click += async (_, _) => await Send();
         again.Click += async (_, _) => await Send();
         have.Click += (_, _) => { codeStep = true; Render(); code.Focus(); };

@@ -9,8 +9,8 @@ namespace TalbeRia.ControlPanel.Pages;
 internal static class CommitmentParts
 {
     /// <summary>
-    /// Each glyph constant is a value handed to AgResources.Icon, which also receives a literal
-    /// check-mark glyph elsewhere in this class.
+    /// Each glyph constant is a value handed to Style, which draws it with AgResources.GlyphElement,
+    /// so the shield name becomes the drawn shield.
     /// </summary>
     public const string GlyphShieldCheck = "ag:shield";
     public const string GlyphKey = "\uE192";
@@ -58,7 +58,7 @@ internal static class CommitmentParts
     /// <param name="button">A fresh Button.</param>
     /// <param name="text">The visible label (also the name for assistive technologies when a glyph leads it).</param>
     /// <param name="kind">The semantic color role of the button.</param>
-    /// <param name="glyph">A Segoe Fluent Icons glyph to lead the label.</param>
+    /// <param name="glyph">A Segoe Fluent Icons glyph, or the shield name, to lead the label.</param>
     public static void Style(Button button, string text, AgButtonKind kind, string? glyph = null)
     {
         ArgumentNullException.ThrowIfNull(button);
@@ -76,7 +76,7 @@ internal static class CommitmentParts
             ? "AgOnAccentBrush"
             : kind is AgButtonKind.Danger or AgButtonKind.DangerQuiet ? "AgDangerInkBrush" : "AgTextStrongBrush";
         var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
-        row.Children.Add(AgResources.Icon(glyph, 14, iconKey));
+        row.Children.Add(AgResources.GlyphElement(glyph, 14, iconKey));
         row.Children.Add(new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center });
         button.Content = row;
         // Content here is a panel rather than a string, so the label is set as the automation name
